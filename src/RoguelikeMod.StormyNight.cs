@@ -15,7 +15,6 @@ using UnityEngine.EventSystems;
 using FishNet.Managing;
 using System.Collections.Concurrent;
 using System.Linq;
-using DG.Tweening;
 using FishNet.Connection;
 using FishNet.Object;
 using FishNet.Serializing;
@@ -54,7 +53,6 @@ namespace HowToFishRoguelike
         private static float activeWorldEventTimer = 0f;
         private static float vanillaSeagullWatchdogTimer = 0f;
         private static bool stormUnderwaterForcedOn = false;
-        private static bool lastEnforcedCamUnder = false;
         private static readonly Dictionary<Renderer, bool> dimmedVanillaClouds = new Dictionary<Renderer, bool>();
         /// <summary>Atmosphere bolt near the player.</summary>
         private static void SpawnStormLightningBolt() {

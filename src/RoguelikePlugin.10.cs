@@ -26,7 +26,6 @@ namespace HowToFishRoguelike
         public static bool IsRadialMenuOpen = false;
         public static bool IsDebugMenuOpen = false;
         private static FieldInfo f_fullAuto;
-        private static FieldInfo f_defaultAmmoPerMag;
         private static FieldInfo f_extendedAmmoPerMag;
         public static bool IsBuffsOverlayOpen = false;
         public static bool IsDeathsOverlayOpen = false;
@@ -39,7 +38,6 @@ namespace HowToFishRoguelike
         private static FieldInfo f_jumpForce;
         private static FieldInfo f_itemDrawSpeed;
         private static FieldInfo f_health;
-        private static FieldInfo f_maxHealth;
         private static FieldInfo f_hunger;
         private static FieldInfo f_maxHunger;
         private static FieldInfo f_creatureLocalIsDead;
@@ -55,7 +53,6 @@ namespace HowToFishRoguelike
         private static FieldInfo f_shotDamage;
         private static FieldInfo f_projDamage;
         private static FieldInfo f_projCountPerShot;
-        private static FieldInfo f_weaponAmmo;
         private static FieldInfo f_meleeRange;
         private static FieldInfo f_meleeForce;
         private static FieldInfo f_meleeHitRadius;

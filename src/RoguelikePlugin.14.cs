@@ -17,19 +17,13 @@ namespace HowToFishRoguelike
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
         public static bool isTimeFrozen = false;
-		private static float respawnProtectionTimer = 0f;
 		public static int PerkPoints = 0;
 		public static int GunTokens = 0;
-		public static HashSet<string> IslandsAwardedGunToken = new HashSet<string>();
 
-        private static GameObject cobblePreviewObj = null;
-		private static float cobblePlaceTimer = 0f;
 
 		private static Item lastBloomHookedFish = null;
 		private static float bloomBaitGraceTimer = 0f;
 
-		private static bool isStormyNightActive = false;
-		private static float stormRestoreLerp = 0f;
 		private static bool stormRestoreHadWater = false;
 		private static Material cleanDaytimeSkybox = null;
 
@@ -37,7 +31,6 @@ namespace HowToFishRoguelike
 		private static float frenzyBiteCooldown = 0f;
 
 		private static bool worldEventsEnabled = true;
-		private static float inGameRunTime = 0f;
 		private static float nextWorldEventCountdown = 90f;
 		private static bool hasTriggeredFirstWorldEvent = false;
 		private static bool hasTriggeredSecondWorldEvent = false;
@@ -56,10 +49,7 @@ namespace HowToFishRoguelike
 
 		private static int lastWorldEventType = -1;
 
-		private static float activeWorldEventTimer = 0f;
 		
-		private static Vector3 bloomSpotPos;
-		private static float bloomRadius = 11f;
 		private static bool bloomBaitInPool = false;
 		private static GameObject bloomVisualRoot = null;
 		private static List<GameObject> bloomOrbs = new List<GameObject>();

@@ -27,12 +27,9 @@ using FishNet.Transporting.Tugboat.Client;
 
 namespace HowToFishRoguelike
 {
-    [BepInPlugin("com.bosh.reelbound", "How to Fish: Roguelike Mod", "0.9.52")]
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
         // Cobblestone Placement Parameters
-        private static GameObject cobblePreviewObj = null;
-        private static float cobblePlaceTimer = 0.0f;
 
         // MP Multiplayer World Events & Cobblestone Sync Caches
         private static Vector3? mpSyncedEventPos = null;
@@ -45,11 +42,6 @@ namespace HowToFishRoguelike
         private static float inGameRunTime = 0.0f;
         
         // World Event State
-        private static bool isBioluminescentBloomActive = false;
-        private static bool isSeagullSwarmActive = false;
-        private static bool isFishFrenzyActive = false;
-        private static int lastWorldEventType = 0; // 0=Bloom, 1=Swarm, 2=Frenzy
-        private static float activeWorldEventTimer = 0f;
 
         // Bioluminescent Bloom State
         private static int bloomDripFishCaught = 0;
@@ -59,33 +51,9 @@ namespace HowToFishRoguelike
         /// before the first bloom.
         /// </summary>
         private static float bloomRadius = 10.5f;
-        private static GameObject bloomVisualRoot = null;
-        private static List<GameObject> bloomOrbs = new List<GameObject>();
-        private static Renderer bloomRingRenderer = null;
-        private static LineRenderer bloomRingLine = null;
-        private static LineRenderer bloomBeamLine = null;
 
-        // Seagull Swarm State
-        private struct SwarmGullEntry
-        {
-            public Bird BirdComp;
-            public GameObject RootObj;
-            public Item CarriedFish;
-            public bool IsDripCarry;
-            public float OrbitAngle;
-            public float OrbitRadius;
-            public float OrbitSpeed;
-            public float FlyHeight;
-            public bool FlyingAway;
-        }
-        private static List<SwarmGullEntry> swarmGulls = new List<SwarmGullEntry>();
-        private static bool swarmDripFishDropped = false;
 
         // Fish Frenzy State
-        private static List<Creature> frenzyFishList = new List<Creature>();
-        private static int frenzyFishKilledCount = 0;
-        private static int frenzyPendingSpawns = 0;
-        private static float frenzySpawnTimer = 0f;
         private static List<Fish> frenzySpawnPool = new List<Fish>();
         private static Vector3 frenzySpawnCenter = Vector3.zero;
         private static float frenzyOpenWaterYaw = 0f;

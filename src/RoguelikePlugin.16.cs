@@ -27,44 +27,21 @@ namespace HowToFishRoguelike
 {
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
-        private static GameObject cobblePreviewObj;
-        private static float cobblePlaceTimer = -1f;
 
-        private static bool isStormyNightActive = false;
-        private static float stormSafeTimer = 0f;
-        private static int stormLastKnownHp = -1;
-        private static float stormWarningTimer = 0f;
 
-        private static bool stormFloodActive = false;
-        private static bool stormWashPending = false;
-        private static float stormWashDelayTimer = 0f;
-        private static bool stormWashNotificationShown = false;
-        private static float stormDrownCooldown = 0f;
         private static bool stormHasSavedEnv = false;
         private static Color stormOrigAmbient;
         private static Color stormOrigFogCol;
-        private static float stormOrigFogDensity;
         private static Light stormSunLight = null;
         private static float stormOrigSunInt = 0f;
-        private static Color stormOrigSunCol;
-        private static float stormOrigWaterLevel = 0f;
         private static float stormOrigWave1 = 0f;
         private static float stormOrigWave2 = 0f;
-        private static GameObject stormCloudRoot = null;
 
         private static Material stormOrigSkybox = null;
-        private static Material cleanDaytimeSkybox = null;
-        private static CameraClearFlags stormOrigCamFlags;
-        private static Color stormOrigCamBg;
 
         private static float stormOrigMainWaterY = 0f;
         private static float stormOrigWaterHolderY = 0f;
-        private static float stormSubmergedTimer = 0f;
-        private static float stormLightningTimer = 0f;
-        private static float stormLightningFlash = 0f;
 
-        private static int lastWorldEventType = -1;
-        private static float activeWorldEventTimer = 0f;
 
         private static readonly Dictionary<string, Mesh> pirateHighPolyMeshes = new Dictionary<string, Mesh>();
 

@@ -6,8 +6,6 @@ using FishNet.Connection;
 using FishNet.Managing.Scened;
 using FishNet.Managing.Timing;
 using FishNet.Object;
-using FPS_Mod.Inventory;
-using FPS_Mod.PlayerController;
 using HarmonyLib;
 using TMPro;
 using UnityEngine;
@@ -20,19 +18,11 @@ namespace HowToFishRoguelike
 {
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
-        public static int GunTokens = 0;
-        public static HashSet<string> IslandsAwardedGunToken = new HashSet<string>();
 
         // ── SPAWNABLE COBBLESTONE CAUSEWAY ASSET ──────────────
-        private static GameObject cobblePreviewObj = null;
-        private static float cobblePlaceTimer = 0f;
         // ==========================================================
         // ☠️ PIRATE PARTY WORLD EVENT — 5 CREW + DECK CANNONS
         // ==========================================================
-        private static bool isPiratePartyActive = false;
-        private static GameObject pirateShipRoot = null;
-        private static readonly List<PirateCrewMember> pirateCrewList = new List<PirateCrewMember>();
-        private static int pirateAliveCount = 0;
 
         // ==========================================================
         // 🛠 BUILD ROBUST PURE PRIMITIVE HULL, DECK & ATTACHED HELM/WHEEL

@@ -14,7 +14,6 @@ namespace HowToFishRoguelike
 {
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
-        public static int GunTokens = 0;
         /// <summary>
         /// Holds the keys of islands that have already granted a gun token, for the life of the
         /// session.
@@ -147,30 +146,14 @@ namespace HowToFishRoguelike
 
             return chest;
         }
-        private static GameObject cobblePreviewObj = null;
-        private static float cobblePlaceTimer = -1f;
 
         // ==========================================
         // STORMY NIGHT WITH LIGHTNING & RISING WATER
         // ==========================================
-        private static bool isStormyNightActive = false;
-        private static float stormRestoreLerp = 0f;
-        private static bool stormRestoreHadWater = false;
-        private static bool stormHasSavedEnv = false;
-        private static Color stormOrigAmbient, stormOrigFogCol;
         private static float stormOrigFogDensity = 0.1f;
-        private static Light stormSunLight;
-        private static float stormOrigSunInt;
         private static Color stormOrigSunCol = Color.white;
-        private static float stormOrigWaterLevel = 0f;
-        private static float stormOrigWave1 = 0f;
-        private static float stormOrigWave2 = 0f;
-        private static Material stormOrigSkybox = null;
-        private static Material cleanDaytimeSkybox = null;
         private static CameraClearFlags stormOrigCamFlags = CameraClearFlags.Skybox;
         private static Color stormOrigCamBg = Color.clear;
-        private static float stormOrigMainWaterY = 0f;
-        private static float stormOrigWaterHolderY = 0f;
 
         private static void ApplyStormEnvironment(float skyAmt, float waterAmt)
         {
@@ -346,22 +329,13 @@ namespace HowToFishRoguelike
             catch { }
         }
 
-        private static float stormLightningFlash = 0f;
-        private static Vector3? mpSyncedEventPos = null; // null = event doesn't exist, has value = active at this location
 
         // ==========================================
         // PIRATE PARTY EVENT
         // ==========================================
-        private static bool isPiratePartyActive = false;
-        private static bool isMeteorShowerActive = false;
-        private static GameObject pirateShipRoot = null;
         private static AudioSource pirateMusicSource = null;
-        private static readonly List<PirateCrewMember> pirateCrewList = new List<PirateCrewMember>();
-        private static int pirateAliveCount = 0;
-        private static float piratePartyTimer = 0f;
         private static int piratePartySpawnCount = 0;
         private static Vector3 pirateIslandCenter = Vector3.zero;
-        private static int lastWorldEventType = -1;
 
         /// <summary>
         /// Destroys the ship and drops a chest. With keepSurvivorsOnIsland the raid goes on with

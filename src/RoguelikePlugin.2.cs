@@ -19,7 +19,6 @@ namespace HowToFishRoguelike
 {
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
-        private static Dictionary<string, int> CustomBulletLevels = new Dictionary<string, int>();
 
         private static int GetBulletLevel(string gunId)
         {
@@ -37,11 +36,7 @@ namespace HowToFishRoguelike
         // 三巨头战期间隐藏原版 BossUI 的画布与倒计时，战斗结束后恢复；
         // 非三巨头战时按 Boss 的真实血量刷新原版血条。
 
-        /// <summary>大厅三巨头奖励是否已解锁。</summary>
-        public static bool LobbyTwinTitansUnlocked;
 
-        /// <summary>当前检测到的三巨头实例（由 UpdateVanillaDuplicateTwinBossBar 扫描获得）。</summary>
-        private static Creature activeTwinBoss;
 
         private static bool vanillaBossUiSuppressed;
 
@@ -198,11 +193,6 @@ namespace HowToFishRoguelike
         //   - 服务器：收到客户端发来的消息后记录并转发给所有客户端；
         //   - 客户端：收到广播后更新本地镜像（武器枪收到后刷新远端玩家身上的立绘枪）。
 
-        private struct ReelboundGearSync
-        {
-            public int PlayerObjectId;
-            public string GearId;
-        }
 
         private static bool mpSerializersRegistered;
         private static bool mpServerHooksRegistered;
@@ -354,23 +344,10 @@ namespace HowToFishRoguelike
         private static readonly Dictionary<int, string> mpRemoteGearMap = new Dictionary<int, string>();    // playerObjectId → gunId（客户端镜像）
         private static string mpLastSentGearId = "__init__";
 
-        private struct ReelboundPlayerStatsSync
-        {
-            public int PlayerObjectId;
-            public string PlayerName;
-            public int Kills;
-            public int Deaths;
-            public int Prestige;
-            public string LastKill;
-            public string LastDeath;
-        }
 
         private static readonly Dictionary<int, ReelboundPlayerStatsSync> mpServerStatsMap = new Dictionary<int, ReelboundPlayerStatsSync>();
-        private static readonly Dictionary<int, ReelboundPlayerStatsSync> mpRemoteStatsMap = new Dictionary<int, ReelboundPlayerStatsSync>();
         private static string mpLastSentStatsKey = "__init__";
 
-        private static bool isBioluminescentBloomActive;
-        private static int bloomDripFishCaught;
 
         private static void OnServerGearSync(NetworkConnection conn, ReelboundGearSync msg, Channel ch)
         {

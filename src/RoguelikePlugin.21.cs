@@ -15,7 +15,7 @@ using System.Reflection.Emit;
 
 namespace HowToFishRoguelike
 {
-    public partial class RoguelikePlugin : BaseUnityPlugin { public static string EquippedCustomGunId = null; 
+    public partial class RoguelikePlugin : BaseUnityPlugin {
         /// <summary>
         /// Both dictionaries are keyed by custom gun id.
         /// </summary>
@@ -88,19 +88,11 @@ namespace HowToFishRoguelike
         public static bool SharpnessPurchasableInteractPrefix(SharpnessPurchasable __instance, Player player) { try { if (IsCarryingCustomItem()) return false; if (__instance == null || !IsUsingStandaloneCustomGun() || !IsMeleeOrToolCustomGun(EquippedCustomGunId)) return true; string gId = EquippedCustomGunId; CustomGunDef cg = GetCustomGunDef(gId); string gName = cg != null ? cg.Name : gId; int curLvl = GetBulletLevel(gId); int cost = 250 * (curLvl + 1); if (curLvl >= 5) ShowNotification($"{gName.ToUpper()} SHARPNESS MAXED (Lv.5)!"); else if (MoneyManager.Money >= cost) { DeductPlayerMoney(cost); CustomBulletLevels[gId] = curLvl + 1; SaveCurrentProfile(); ProceduralGunAudio.PlayOneShot(ProceduralGunAudio.GetGunUnlockJingleClip(), 0.85f); ShowNotification($"WEAPON SHARPENED! {gName} Lv.{curLvl + 1} (+{(curLvl + 1) * 25}% DMG)!"); SharpnessPurchasableHoverPrefix(__instance); } else ShowNotification($"Need ${cost} to sharpen {gName}!"); return false; } catch { return true; } }
 
 
-        private static Material stormOrigSkybox; private static Material cleanDaytimeSkybox;
-        private static Item lastBloomHookedFish;
-        private static bool isStormyNightActive; private static float stormWarningTimer; private static bool stormFloodActive; private static float stormRestoreLerp; private static bool stormRestoreHadWater; private static bool stormHasSavedEnv;
-        private static Color stormOrigAmbient; private static Color stormOrigFogCol; private static float stormOrigFogDensity; private static Light stormSunLight; private static float stormOrigSunInt; private static Color stormOrigSunCol;
-        private static float stormOrigWaterLevel; private static float stormOrigWave1; private static float stormOrigWave2; private static GameObject stormCloudRoot; private static CameraClearFlags stormOrigCamFlags; private static Color stormOrigCamBg;
-        private static float stormOrigMainWaterY; private static float stormOrigWaterHolderY; private static float stormSubmergedTimer; private static float stormLightningFlash; private static bool stormUnderwaterForcedOn;
-        private static bool isBioluminescentBloomActive; private static bool isSeagullSwarmActive; private static bool isFishFrenzyActive; private static bool isPiratePartyActive; private static bool isMeteorShowerActive; private static bool isLeviathanNestActive;
-        private static int leviathanPearlsCollected; private static readonly List<GameObject> leviathanPearlObjs = new List<GameObject>(); private static readonly List<GameObject> leviathanVentObjs = new List<GameObject>(); private static GameObject leviathanBossRoot; private static readonly List<Transform> leviathanSpineSegs = new List<Transform>();
-        private static Transform leviathanArmL; private static Transform leviathanArmR; private static Transform leviathanJawLower; private static int leviathanState; private static readonly List<GameObject> leviathanMineObjs = new List<GameObject>(); private static readonly List<GameObject> leviathanSceneryObjs = new List<GameObject>(); private static int leviathanNearbyPearlIdx;
+        private static readonly List<GameObject> leviathanPearlObjs = new List<GameObject>(); private static readonly List<GameObject> leviathanVentObjs = new List<GameObject>(); private static readonly List<Transform> leviathanSpineSegs = new List<Transform>();
+        private static readonly List<GameObject> leviathanSceneryObjs = new List<GameObject>();
         private static float meteorShowerElapsed; private static bool meteorHasImpacted; private static float meteorPostImpactTimer; private static GameObject meteorShadowObj; private static GameObject meteorImpactCometObj; private static readonly List<GameObject> activeAestheticComets = new List<GameObject>();
-        private static GameObject pirateShipRoot; private static AudioSource pirateMusicSource; private static readonly List<AudioSource> pausedForScimitarMusic = new List<AudioSource>(); private static readonly List<PirateCrewMember> pirateCrewList = new List<PirateCrewMember>(); private static int pirateAliveCount;
-        private static float activeWorldEventTimer; private static int bloomDripFishCaught; private static bool bloomBaitInPool; private static GameObject bloomVisualRoot; private static List<GameObject> bloomOrbs = new List<GameObject>(); private static Renderer bloomRingRenderer; private static Renderer bloomBeamRenderer; private static LineRenderer bloomRingLine; private static LineRenderer bloomBeamLine;
-        private static List<SwarmGullEntry> swarmGulls = new List<SwarmGullEntry>(); private static List<Creature> frenzyFishList = new List<Creature>(); private static int frenzyFishKilledCount; private static int frenzyPendingSpawns; private static List<Fish> frenzySpawnPool = new List<Fish>();
+        private static readonly List<AudioSource> pausedForScimitarMusic = new List<AudioSource>();
+        private static Renderer bloomBeamRenderer;
         /// <summary>
         /// This ends every world event at once, whichever is active. Each step null-checks or
         /// clears, so it can be called when no event is running.

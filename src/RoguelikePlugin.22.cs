@@ -19,28 +19,11 @@ namespace HowToFishRoguelike
 {
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
-        public static List<string> UnlockedCustomGuns = new List<string>();
-        private static GameObject cobblePreviewObj;
-        private static float cobblePlaceTimer = -1f;
-        private static FieldInfo f_health;
-        private static float stormRestoreLerp;
-        private static bool stormRestoreHadWater;
-        private static Vector3? mpSyncedEventPos;
-        private static bool isMeteorShowerActive;
-        private static float meteorShowerElapsed;
         private static float meteorImpactDelay;
-        private static bool meteorHasImpacted;
-        private static float meteorPostImpactTimer;
         private static Vector3 meteorImpactPos;
-        private static GameObject meteorShadowObj;
-        private static GameObject meteorImpactCometObj;
-        private static readonly List<GameObject> activeAestheticComets = new List<GameObject>();
         private static float aestheticCometSpawnTimer;
         private static float playerBurnTimer;
         private static float playerBurnTickTimer;
-        private static int lastWorldEventType;
-        private static bool stormUnderwaterForcedOn;
-        private static bool lastEnforcedCamUnder;
 
         // Solo + any client: one live storm / meteor / meat rain only.
         private void TriggerMeteorShower(float syncedDelay = -1f)

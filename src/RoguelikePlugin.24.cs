@@ -19,45 +19,27 @@ namespace HowToFishRoguelike
         // --- CURRENCY, TOKENS, & KRAKEN PEDESTAL ---
         private static int localPlayerBonusMoney = 0;
 
-        public static int PerkPoints = 0;
-        public static int GunTokens = 0;
-        public static HashSet<string> IslandsAwardedGunToken = new HashSet<string>();
-        public static List<string> UnlockedCustomGuns = new List<string>();
 
         private static float customInspectTimer = 0f;
-        private static GameObject cobblePreviewObj = null;
-        private static float cobblePlaceTimer = 0f;
 
         // Scuba Diving Oxygen System
-       	private static float scubaOxygen = -1f;
         private static bool scubaIsUnderwater = false;
 
         // --- WORLD EVENT 1: THE LEVIATHAN'S NEST ---
-        private static bool isLeviathanNestActive = false;
         private static int leviathanPearlsCollected = 0;
         private static int leviathanCompletionCounter = 0;
         private static Vector3 leviathanNestCenter;
-        private static readonly List<GameObject> leviathanPearlObjs = new List<GameObject>();
-        private static readonly List<GameObject> leviathanVentObjs = new List<GameObject>();
 
         // Leviathan Boss State Machine
-        private static GameObject leviathanBossRoot;
-        private static readonly List<Transform> leviathanSpineSegs = new List<Transform>();
-        private static Transform leviathanArmL;
-        private static Transform leviathanArmR;
-        private static Transform leviathanJawLower;
         private static int leviathanState = 0; // 0=Orbit, 1=Rise&Track, 2=Scratch, 3=Retreat
         private static float leviathanAttackCooldown = 6.2f;
         private static float leviathanScratchTimer = 0f;
         private static float leviathanOrbitAngle = 0f;
         private static bool leviathanDidDealScratchDmg = false;
-        private static readonly List<GameObject> leviathanMineObjs = new List<GameObject>();
         private static readonly float[] leviathanVentCooldowns = new float[2] { 0f, 0f };
         private static int leviathanNearbyPearlIdx = -1;
 
         // --- TIMED WORLD EVENT ---
-        private static float activeWorldEventTimer = 0f;
-        private static bool suppressKillRewards = false;
 
         // --- OPTIONAL KRAKEN BOSS + MASTER SWORD PEDESTAL ---
         private static GameObject krakenPedestalRoot;

@@ -9,12 +9,7 @@ namespace HowToFishRoguelike
 {
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
-        private static float respawnProtectionTimer = 0f;
 
-        public static int PerkPoints;
-        public static int GunTokens;
-        public static List<string> UnlockedCustomGuns = new List<string>();
-        public static string EquippedCustomGunId = "";
 
         private static float scimitarSwingTimer    = 0f;
         private static float scimitarSwingDur      = 0f;
@@ -23,15 +18,11 @@ namespace HowToFishRoguelike
         private static CustomWeaponRig standaloneRig = null;
 
         private static readonly Vector3 KRAKEN_ARENA_ORIGIN = new Vector3(8493f, 322f, 3130f);
-        private static GameObject krakenPedestalRoot;
-        private static GameObject krakenPedestalSwordObj;
 
         // Position captured before teleporting into the arena.
         private static Vector3 krakenReturnPos;
-        private static bool isMasterSwordCutscene;
         private static float krakenFlashAlpha;
 
-        private static bool isKrakenArenaActive;
         private static GameObject krakenArenaRoot;
         private static GameObject krakenBossRoot;
         private static Transform[] krakenTentacleRoots = new Transform[3];

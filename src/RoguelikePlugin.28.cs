@@ -4,7 +4,6 @@ using UnityEngine;
 
 namespace HowToFishRoguelike
 {
-    [BepInPlugin("com.examplemodder.reelbound", "How to Fish: Roguelike Mod", "0.9.52")]
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
         /// <summary>

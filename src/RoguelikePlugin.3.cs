@@ -18,35 +18,15 @@ namespace HowToFishRoguelike
 {
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
-        private static int localPlayerBonusMoney = 0;
-        private static int leviathanHp = 0;
-        public static int PerkPoints = 0;
-        public static int GunTokens = 0;
-        public static HashSet<string> IslandsAwardedGunToken = new HashSet<string>();
 
-        private static GameObject cobblePreviewObj = null;
-        private static float cobblePlaceTimer = 0f;
 
-        private static bool isStormyNightActive = false;
-        private static float stormSafeTimer = 0f;
         public static bool LobbyTwinTitansUnlocked = false;
         private static bool mpApplyingRemoteEvent = false;
-        private static Vector3? mpSyncedEventPos = null;
-        private static int mpSyncedEventSharedCount = 0;
         private static RoguelikePlugin mpInstance = null;
 
-        private static bool isBioluminescentBloomActive = false;
-        private static bool isFishFrenzyActive = false;
-        private static bool isPiratePartyActive = false;
 
-        private static bool isLeviathanNestActive = false;
-        private static int leviathanPearlsCollected = 0;
-        private static readonly List<GameObject> leviathanPearlObjs = new List<GameObject>();
         private static GameObject leviathanBossRoot = null;
-        private static readonly List<GameObject> leviathanMineObjs = new List<GameObject>();
 
-        private static int bloomDripFishCaught = 0;
-        private static bool bloomBaitInPool = false;
 
         private static void OnClientWorldEventSync(ReelboundWorldEventSync msg, Channel ch)
         {

@@ -22,26 +22,18 @@ namespace HowToFishRoguelike
 {
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
-        private static GameObject fpKatanaRig;
         private static int katanaComboStep;
         private static float katanaSwingAnimTimer;
         private static float katanaSwingDuration;
         private static float katanaComboResetTimer;
-        public static bool IsTopMenuOpen;
 
-        public static string EquippedCustomGunId;
-        public static bool IsVendingOpen;
-        public static bool IsRadialMenuOpen;
-        public static bool IsDebugMenuOpen;
 
 
         private static float katanaInspectTimer;
-        public static bool HasKatanaTransformation;
         /// <summary>
         /// Spawned katana models, keyed by the melee's instance ID.
         /// </summary>
         private static readonly Dictionary<int, GameObject> spawnedKatanaModels = new Dictionary<int, GameObject>();
-        public static bool IsBuffsOverlayOpen;
 
         /// <summary>
         /// Runs after an item's skin is applied. When no custom gun or custom item is in use, it
@@ -600,8 +592,6 @@ namespace HowToFishRoguelike
             }
         }
 
-        private static bool customHotbarActive = false;
-        private static RoguelikePlugin mpInstance;
 
 
         private static bool debugThirdPersonMode = false;

@@ -20,13 +20,9 @@ namespace HowToFishRoguelike
     {
         // Debug / Developer Test state for Infinite Ammo
         public static bool debugInfiniteAmmo = false;
-        private static int leviathanHp = 0;
         // Custom weapons unlocking + ammo state
-        public static List<string> UnlockedCustomGuns = new List<string> { "none" };
-        public static string EquippedCustomGunId = "none";
         private static Dictionary<string, int> standaloneAmmo = new Dictionary<string, int>();
         private static Dictionary<string, int> standaloneMaxAmmo = new Dictionary<string, int>();
-        private static CustomWeaponRig standaloneRig;
         private static string standaloneRigGunId = null;
         public static float TotalGunDamageDelta = 0f;
         public static bool HasDragonsBreathFire = false;
@@ -34,14 +30,10 @@ namespace HowToFishRoguelike
         private static float playerMana = 100f;
         private static HashSet<string> UpgradedCustomGuns = new HashSet<string>();
         private static CustomWeaponRig dualDeagleLeftRig = null;
-        private static bool isLeviathanNestActive;
-        private static GameObject leviathanBossRoot;
         /// <summary>
         /// A mine's index here is what peers use to identify it.
         /// </summary>
         private static readonly List<GameObject> leviathanMineObjs = new List<GameObject>();
-        private static bool isKrakenArenaActive;
-        private static int heldPowerRingsCount;
         private static float powerRingScatterCooldown;
 
         // HELPER: Raycast wall blocking filter (explicitly ignores character bodies)

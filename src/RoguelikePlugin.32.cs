@@ -16,42 +16,23 @@ using UnityEngine.SceneManagement;
 using UnityEngine.InputSystem.UI;
 using UnityEngine.UI;
 using TMPro;
-using LOT;
 using System.Security.Authentication;
 
 namespace HowToFishRoguelike
 {
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
-        private static GameObject fpKatanaRig;
         public static List<CardDefinition> ActivePerks = new List<CardDefinition>();
-        public static bool IsTopMenuOpen = false;
-        public static string EquippedCustomGunId = "";
-        public static bool IsVendingOpen = false;
-        public static bool IsRadialMenuOpen = false;
-        public static bool IsDebugMenuOpen = false;
         
         private static float customReloadTimer = 0f;
-        private static float adsProgress = 0f;
-        private static float standaloneFireCooldown = 0f;
-        private static CustomWeaponRig standaloneRig;
         public static bool HasPraiseTheGods = false;
         private static string secretUnlockCardId = null;
         private static bool hasPlayerShotSun = false;
-        private static float sunUnlockAnimTimer = 0f;
-        public static bool IsBuffsOverlayOpen = false;
-        private static bool customHotbarActive = false;
-        private static float customHotbarIdleTimer = 0f;
         private static string lastSelectedCustomGunId = "";
-        private static CustomWeaponRig dualDeagleLeftRig;
-        private static bool debugThirdPersonMode = false;
         private static bool wasAnyModMenuOpen = false;
-        private static readonly HashSet<UnityEngine.Renderer> hiddenByCustomGunRenderers =
-            new HashSet<UnityEngine.Renderer>();
 		private static bool playerHandsHidden = false;
         private static Mesh cachedSolarFlameMesh = null;
         private static readonly List<SolarFlameNode> solarFlameNodes = new List<SolarFlameNode>();
-        private static readonly Dictionary<int, float> solarFlameLastHitTime = new Dictionary<int, float>();
         private static bool solarFlameHasLastPos = false;
 
         private static bool IsInGameplayScene()

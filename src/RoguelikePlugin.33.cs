@@ -12,21 +12,14 @@ namespace HowToFishRoguelike
 {
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
-        public static string EquippedCustomGunId = null;
-        private static CustomWeaponRig standaloneRig = null;
 
-        public static bool HasDragonsBreathFire = false;
-        public static bool HasPraiseTheGods = false;
-        private static float sunUnlockAnimTimer = 0f;
 
-        private static readonly List<SolarFlameNode> solarFlameNodes = new List<SolarFlameNode>();
         /// <summary>
         /// Keyed by Unity instance ID and shared by creatures, crew and dummies.
         /// </summary>
         private static readonly Dictionary<int, float> solarFlameLastHitTime = new Dictionary<int, float>();
         private static float solarFlameSpawnCooldown = 0f;
         private static Vector3 solarFlameLastPos;
-        private static bool solarFlameHasLastPos = false;
 
         /// <summary>
         /// Builds one flame node visual: a flattened ember pool and core on the ground,

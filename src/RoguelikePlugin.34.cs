@@ -17,10 +17,6 @@ namespace HowToFishRoguelike
 {
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
-        public static int GunTokens = 0;
-        public static HashSet<string> IslandsAwardedGunToken = new HashSet<string>();
-        public static List<string> UnlockedCustomGuns = new List<string>();
-        public static string EquippedCustomGunId = "handgun";
 
         
         
@@ -347,14 +343,9 @@ namespace HowToFishRoguelike
             catch { }
         }
 
-        public static float TotalGunDamageDelta = 0f;
-        public static bool HasDragonsBreathFire = false;
 
-        private static float adsProgress = 0f;
-        private static CustomWeaponRig standaloneRig;
         private static string notificationMessage = "";
         private static float notificationTimer = 0f;
-        private static CustomWeaponRig dualDeagleLeftRig;
 
         private static string GetCurrentIslandKey()
         {
@@ -413,12 +404,10 @@ namespace HowToFishRoguelike
             }
         }
         
-        public static bool LobbyTwinTitansUnlocked = false;
         private static int lastDoubledBossId = -1;
 
         private static Creature activeTwinBoss = null;
         private static int lastDeadTwinBossId = -1;
-        private static float twinBossFightStartTime = 0f;
 
         private static bool AreAllLobbyPlayersDead()
         {
@@ -631,8 +620,6 @@ namespace HowToFishRoguelike
             catch { }
         }
 
-        private static bool suppressKillRewards = false;
         private static float hitmarkerTimer = 0f;
-        private static bool isKrakenArenaActive = false;
     }
 }

@@ -17,7 +17,6 @@ namespace HowToFishRoguelike
         private static Texture2D bmcBlackTex;
         private static Texture2D bmcCoffeeTex;
 
-        private static RectTransform cachedDiscordRt;
 
         private static Texture2D ixnonorBgTex;
         private static Texture2D ixnonorHoverTex;

@@ -11,10 +11,6 @@ namespace HowToFishRoguelike
 {
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
-        public static bool IsTopMenuOpen;
-        public static bool IsVendingOpen;
-        public static bool IsDebugMenuOpen;
-        public static bool IsBuffsOverlayOpen;
         private static FieldInfo f_closeItemsDotsEnabled;
         private static FieldInfo f_closeItemsDotPrefab;
         private static CloseItemsUI cachedCloseItemsUI;

@@ -18,51 +18,20 @@ namespace HowToFishRoguelike
     // =========================================================================
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
-        private static bool isPrestigeModalOpen;
-        public static bool IsTopMenuOpen;
-        public static List<string> UnlockedCustomGuns;
-        public static string EquippedCustomGunId;
-        public static bool IsVendingOpen;
-        public static bool IsRadialMenuOpen;
         private float vendingSlideProgress;
-        public static bool IsDebugMenuOpen;
         private float debugSlideProgress;
-        private static float customReloadTimer;
-        private static Dictionary<string, int> standaloneAmmo;
-        private static Dictionary<string, int> standaloneMaxAmmo;
-        private static Dictionary<string, int> standaloneReserveMags;
         private static float dragonSpecEnergy;
-        private static float adsProgress;
         private static float minigunHeat;
         private static float minigunOverheatTimer;
         private static float lancerChainsawHeat;
         private static float lancerOverheatTimer;
-        private static float standaloneFireCooldown;
-        public static bool HasSteelYourHeart;
-        public static int SteelHeartStacks;
         private static int steelHeartLastLost;
         private static float steelHeartLossTimer;
-        private static float sunUnlockAnimTimer;
-        private float menuSlideProgress;
-        public static bool IsBuffsOverlayOpen;
-        public static bool IsDeathsOverlayOpen;
-        public static bool IsKillsOverlayOpen;
-        private static float deathsSlideProgress;
-        private static float killsSlideProgress;
-        private float buffsSlideProgress;
-        private static float playerMana;
-        private static string notificationMessage;
         private Texture2D hudBgTex;
         private Texture2D cardBgTex;
-        private Texture2D overlayTex;
         private Texture2D goldBadgeTex;
         private static bool isHylianShieldBlocking;
-        private static bool debugThirdPersonMode;
-        private static bool wasAnyModMenuOpen;
-        private static readonly List<OsrsHitsplatEntry> activeOsrsHitsplats;
         private static bool keybladeNextBlizzaga;
-        private static float hitmarkerTimer;
-        private static float activeMenuBottomY;
 
         void OnGUI()
         {

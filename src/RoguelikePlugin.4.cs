@@ -29,33 +29,23 @@ namespace HowToFishRoguelike
         public static readonly List<DeathRecord> KillHistory = new List<DeathRecord>();
         public static int KillCount = 0;
 
-        public static List<string> UnlockedCustomGuns = new List<string>();
-        public static string EquippedCustomGunId = "";
 
 
         public static bool HasThornsShell = false;
         public static bool HasSteelYourHeart = false;
         public static int SteelHeartStacks = 0;
         public static bool HasKatanaTransformation = false;
-        private static bool customHotbarActive = false;
 
     
 
         private static int lastSyncedClientCount = 0;
 
         // Twin Titans: re-broadcast from the host to clients whenever a new client joins.
-        public static bool LobbyTwinTitansUnlocked = false;
 
-        private static string mpLastSentGearId = "";
         private static float mpGearHeartbeatTimer = 0f;
         private static float mpRemoteVisualSyncTimer = 0f;
-        private static readonly Dictionary<int, string> mpServerGearMap = new Dictionary<int, string>();
-        private static readonly Dictionary<int, string> mpRemoteGearMap = new Dictionary<int, string>();
         private static readonly Dictionary<int, GameObject> mpRemoteGearObjs = new Dictionary<int, GameObject>();
         private static readonly Dictionary<int, string> mpRemoteGearObjIds = new Dictionary<int, string>();
-        private static readonly Dictionary<int, ReelboundPlayerStatsSync> mpServerStatsMap = new Dictionary<int, ReelboundPlayerStatsSync>();
-        private static readonly Dictionary<int, ReelboundPlayerStatsSync> mpRemoteStatsMap = new Dictionary<int, ReelboundPlayerStatsSync>();
-        private static string mpLastSentStatsKey = "";
         private static float mpStatsHeartbeatTimer = 0f;
 
         private static void UpdateMultiplayerSync(Player pCur, float dt)

@@ -22,31 +22,20 @@ namespace HowToFishRoguelike
     // ==========================================
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
-        private static List<CardDefinition> allCards;
         public static int TotalFishCaught = 0;
         public static int CurrentUnlockTier = 1;
         public static int FishTowardCurrentTier = 0;
-        public static int PerkPoints = 0;
         public static int RerollsRemaining = 0;
 
-        public static List<CardDefinition> ActivePerks = new List<CardDefinition>();
 
-        public static bool IsTopMenuOpen = false;
         public static CardDefinition[] CurrentDraft = null;
 
-        public static bool IsVendingOpen = false;
-        public static bool IsRadialMenuOpen = false;
 
         private static List<CardBorderParticle> borderParticles = new List<CardBorderParticle>();
-        public static bool IsDebugMenuOpen = false;
 
         private float menuSlideProgress = 0f;
 
-        public static bool IsBuffsOverlayOpen = false;
-        private static string notificationMessage = "";
-        private static float notificationTimer = 0f;
 
-        private Texture2D hudBgTex;
 
         // ==========================================
         // TUTORIAL PROMPT STATE

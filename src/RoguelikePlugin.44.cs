@@ -7,18 +7,13 @@ using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using TMPro;
 using UnityEngine.UI;
-using Unity.Profiling;
 
 namespace HowToFishRoguelike
 {
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
-        public static int CurrentUnlockTier = 1;
-        public static int FishTowardCurrentTier = 0;
         public static bool[] CardRevealed = new bool[3];
 
-        private Texture2D hudBgTex;
-        private Texture2D cardBgTex;
         private Texture2D progressBarBg;
         private Texture2D progressBarFill;
         private static float[] cardSpinTimer;
@@ -32,7 +27,6 @@ namespace HowToFishRoguelike
         private static float cardEntryDuration;
         private Texture2D roundedBtnTex;
         private Texture2D roundedBtnHoverTex;
-        private Texture2D roundedPillTex;
         private Texture2D roundedBuffTex;
         private Texture2D roundedPureBuffTex;
         private Texture2D roundedDebuffTex;

@@ -10,13 +10,6 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 namespace HowToFishRoguelike {
     public partial class RoguelikePlugin : BaseUnityPlugin {
-        public static int PrestigeCount = 0;
-        public static int DeathCount = 0;
-        public static readonly List<DeathRecord> DeathHistory = new List<DeathRecord>();
-        public static readonly List<DeathRecord> KillHistory = new List<DeathRecord>();
-        public static int KillCount = 0;
-        public static bool IsDeathsOverlayOpen = false;
-        public static bool IsKillsOverlayOpen = false;
         private static float deathsSlideProgress = 0f;
         private static Vector2 deathsScrollPos = Vector2.zero;
         private static float killsSlideProgress = 0f;
@@ -27,7 +20,6 @@ namespace HowToFishRoguelike {
         /// shown with zeroes until one arrives.
         /// </summary>
         private static readonly Dictionary<int, ReelboundPlayerStatsSync> mpRemoteStatsMap = new Dictionary<int, ReelboundPlayerStatsSync>();
-        private static float activeMenuBottomY;
         private static Vector2 serverStatsScrollPos;
 
         /// <summary>

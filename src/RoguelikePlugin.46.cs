@@ -20,33 +20,21 @@ namespace HowToFishRoguelike
         // =====================================================================
         // PERMANENT PRESTIGE SYSTEM: 10th Card MODAL CEREMONY + HEIRLOOM CARDS
         // =====================================================================
-        public static int PrestigeCount = 0;
         /// <summary>
         /// The reference is readonly, but ids are still added and removed elsewhere. A card counts
         /// as a kept heirloom whenever its Id is in this list.
         /// </summary>
         public static readonly List<string> PermanentPrestigeCardIds = new List<string>();
-        private static bool isPrestigeModalOpen = false;
-        private static CardDefinition prestigeAnimatingCard = null;
         private static CardDefinition prestigeSelectedCandidate = null;
         private static float prestigeAnimTimer = 0f;
         private static float prestigeModalOpenAnim = 0f;
         private static readonly Dictionary<string, float> prestigeCardHoverAnims = new Dictionary<string, float>();
-        private static readonly List<CardBorderParticle> prestigeParticles = new List<CardBorderParticle>();
 
         // =====================================================================
         // NET CARD BUFF / DEBUFF VIEWER
         // =====================================================================
-        public static int TotalFishCaught = 0;
-        public static int CurrentUnlockTier = 0;
-        public static List<CardDefinition> ActivePerks = new List<CardDefinition>();
-        public static bool IsTopMenuOpen = false;
-        public static bool IsVendingOpen = false;
-        public static bool IsRadialMenuOpen = false;
 
-        private static List<CardBorderParticle> borderParticles = new List<CardBorderParticle>();
         private static List<CardBorderParticle> buffsBorderParticles = new List<CardBorderParticle>();
-        public static bool IsDebugMenuOpen = false;
         public static bool HasFaustianBargain;
         public static bool HasSoulboundAegis;
         public static bool HasUsedSoulboundRevive;
@@ -56,17 +44,12 @@ namespace HowToFishRoguelike
         public static float TotalJumpForceDelta;
         public static float TotalBiteRateDelta;
         public static int TotalMaxHealthDelta;
-        public static float TotalDamageTakenDelta;
         public static float TotalHungerDrainDelta;
         public static int TotalHealOnCatch;
         public static int TotalGoldOnCatch;
-        public static float TotalSellValueDelta;
         public static float TotalFishWeightDelta;
-        public static float TotalMeleeForceDelta;
         public static float TotalMeleeRangeDelta;
-        public static float TotalMeleeHitRadiusDelta;
         public static float TotalMeleeReturnSpeedDelta;
-        public static float TotalGunDamageDelta;
         public static float TotalGunFireRateDelta;
         public static float TotalGunProjSpeedDelta;
         public static float TotalGunRecoilDelta;
@@ -81,14 +64,11 @@ namespace HowToFishRoguelike
         public static bool HasChainArc;
         public static bool HasSanguineFang;
         public static bool HasDoubleJump;
-        public static bool HasThornsShell;
         public static bool HasPhantomMag;
         public static bool HasBossSlayer;
         public static bool HasBerserkHeart;
         public static bool HasHpRegen;
         public static bool HasMidasKill;
-        public static bool HasSteelYourHeart;
-        public static int SteelHeartStacks;
         public static bool HasDetonatorCrits;
         public static bool HasLongshotScope;
         public static bool HasTidalVortex;
@@ -98,8 +78,6 @@ namespace HowToFishRoguelike
         public static int TeslaArcBonusDmgTotal;
         public static int HorizonLongshotBonusDmgTotal;
         public static int AbyssalVortexBonusDmgTotal;
-        public static int UrchinThornsBonusDmgTotal;
-        public static int ThunderstrikeBonusDmgTotal;
         public static int DragonsBreathBonusDmgTotal;
         public static int PhantomMagBonusDmgTotal;
         public static int TidalRegenHealedTotal;
@@ -108,16 +86,10 @@ namespace HowToFishRoguelike
         public static int HealOnCatchTotal;
         public static int SoulboundReviveHealedTotal;
         public static bool HasGlassCannon;
-        public static bool HasKatanaTransformation;
-        public static bool HasDragonsBreathFire;
-        public static bool HasThunderstrikeCore;
-        public static bool HasPraiseTheGods;
-        public static bool IsBuffsOverlayOpen = false;
         private float buffsSlideProgress = 0f;
         private static Vector2 netBuffsScrollPos = Vector2.zero;
         private static Vector2 netDebuffsScrollPos = Vector2.zero;
         private static Vector2 liveCountersScrollPos = Vector2.zero;
-        private static float activeMenuBottomY = 0f;
 
         private void DrawActiveBuffsAndDebuffsPanel()
         {

@@ -22,12 +22,6 @@ namespace HowToFishRoguelike
         /// </summary>
         private static readonly List<CardBorderParticle> prestigeParticles = new List<CardBorderParticle>();
 
-        private Texture2D hudBgTex;
-        private Texture2D cardBgTex;
-        private Texture2D roundedPillTex;
-        private Texture2D roundedBuffTex;
-        private Texture2D roundedPureBuffTex;
-        private Texture2D roundedDebuffTex;
 
         /// <summary>
         /// Draws one card for the current IMGUI event and returns true only on the event where the

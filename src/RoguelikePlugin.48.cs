@@ -7,32 +7,19 @@ using UnityEngine;
 
 namespace HowToFishRoguelike
 {
-    [BepInPlugin("com.bosh.reelbound", "How to Fish: Roguelike Mod", "0.9.52")]
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
         // =====================================================================
         // 🔱 PRESTIGE CEREMONY & SANCTUM STATE (PHASE 28)
         // =====================================================================
-        public static int PrestigeCount = 0;
-        /// <summary>
-        /// Ids of enshrined cards. Duplicates are never added, because of the Contains check when a
-        /// ceremony finishes.
-        /// </summary>
-        public static readonly List<string> PermanentPrestigeCardIds = new List<string>();
 
-        private static bool isPrestigeModalOpen = false;
         private static Vector2 prestigeScrollPos = Vector2.zero;
 
         /// <summary>
         /// Non-null only while the ceremony runs. It is cleared when the ceremony completes.
         /// </summary>
         private static CardDefinition prestigeAnimatingCard = null;
-        private static CardDefinition prestigeSelectedCandidate = null;
-        private static float prestigeAnimTimer = 0f;
-        private static float prestigeModalOpenAnim = 0f;
         private static float prestigeShieldPulseTimer = 0f;
-        private static readonly Dictionary<string, float> prestigeCardHoverAnims = new Dictionary<string, float>();
-        private static readonly List<CardBorderParticle> prestigeParticles = new List<CardBorderParticle>();
         private static Texture2D prestigeModalPanelTex = null;
         private static Texture2D prestigeCardCellTex = null;
         private static Texture2D prestigeCardCellSelTex = null;
@@ -822,19 +809,36 @@ namespace HowToFishRoguelike
             },
              new CustomGunDef {
                 Id = "rocket_launcher", Name = "Rocket Launcher", Description = "Heavy anti-armor explosive launcher firing guided ordnance.", MuzzleColor = new Color(0.1f, 0.1f, 0.1f)
+            },
+            new CustomGunDef
+            {
+                Id = "raygun",
+                Name = "Ray Gun",
+                Description = "Sci-fi superweapon unique to comet drops.",
+                BaseCost = 150,
+                DamageBase = 50,
+                DamageGrowthFactor = 1.35f,
+                CooldownBase = 2.2f,
+                AsigyPartStringOverride = "gun_raygun"
+            },
+            new CustomGunDef
+            {
+                Id = "needler",
+                Name = "Needler",
+                Description = "tiny diamond shards.",
+                BaseCost = 160,
+                DamageBase = 12,
+                DamageGrowthFactor = 1.25f,
+                CooldownBase = 0.15f,
+                AsigyPartStringOverride = "gun_needler"
             }
         };
 
-        public static int PerkPoints = 0;
-        public static List<CardDefinition> ActivePerks = new List<CardDefinition>();
-        public static int GunTokens = 0;
-        public static List<string> UnlockedCustomGuns = new List<string>();
         public static List<string> DeathLockedCustomGuns = new List<string>();
 
         /// <summary>
         /// Compared against 0.35 to decide whether an RPG rocket can lock on.
         /// </summary>
         private static float adsProgress = 0f;
-        private static HashSet<string> UpgradedCustomGuns = new HashSet<string>();
     }
 }

@@ -14,7 +14,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using TinyJSON;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.EventSystems;
@@ -29,11 +28,8 @@ namespace HowToFishRoguelike
 {
     public partial class RoguelikePlugin : BaseUnityPlugin
     { 
-        public static string EquippedCustomGunId = "handgun";
-        private static CustomWeaponRig standaloneRig = null;
         public static Vector2[] diamondPickaxeGlintBaseUvs = null;
         public static Vector2[] diamondPickaxeGlintAnimUvs = null;
-        private static CustomWeaponRig dualDeagleLeftRig = null;
         private static LineRenderer laserBeamLine = null;
         private static GameObject laserDotObj = null;
         private static LineRenderer laserBeamLineLeft = null;

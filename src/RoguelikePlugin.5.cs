@@ -12,7 +12,6 @@ namespace HowToFishRoguelike
     {
         private static float steelHeartVisualScale = 1.35f;
 
-        private static bool debugThirdPersonMode = false;
         private static bool tpAppliedThisRender = false;
         private static Vector3 tpSavedCamPos;
         private static readonly List<Renderer> tpToggledRenderers = new List<Renderer>();

@@ -17,31 +17,21 @@ namespace HowToFishRoguelike
     // ========================================================
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
-        public static bool debugInfiniteAmmo = false;
         /// <summary>
         /// Highest ammo count seen per weapon instance ID.
         /// </summary>
         private static readonly Dictionary<int, int> debugVanillaMaxMagSeen = new Dictionary<int, int>();
 
-        public static List<string> UnlockedCustomGuns = new List<string>();
-        public static string EquippedCustomGunId = "";
 
-        public static bool IsRadialMenuOpen = false;
         private float radialScaleProgress = 0f;
 
-        private static Dictionary<string, int> standaloneAmmo = new Dictionary<string, int>();
-        private static Dictionary<string, int> standaloneMaxAmmo = new Dictionary<string, int>();
-        private static Dictionary<string, int> standaloneReserveMags = new Dictionary<string, int>();
         private static FieldInfo f_defaultAmmoPerMag = null;
 
         // ========================================================
         // SECRET UNLOCK CEREMONY
         // ========================================================
-        private static string secretUnlockCardId = "";
         private static bool cobbleBuildHidden = false;
-        private static float sunUnlockAnimTimer = 0f;
 
-        private static bool customHotbarActive = false;
         private static float customHotbarAnim = 0f;
         private static float customHotbarScrollSlide = 0f;
         private static int customHotbarLastSelIdx = -1;
@@ -52,7 +42,6 @@ namespace HowToFishRoguelike
         private static FieldInfo f_weaponAmmo = null;
         private static float energySwordBattery = 100f;
 
-        private Texture2D roundedPillTex;
 
         private void DrawDualCustomHotbarHUD()
         {

@@ -14,7 +14,6 @@ using TMPro;
 
 namespace HowToFishRoguelike
 {
-    [BepInPlugin("com.modauthor.reelbound", "How to Fish: Roguelike Mod", "0.9.52")]
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
         /// <summary>
@@ -32,7 +31,6 @@ namespace HowToFishRoguelike
         private string debugSearchText = "";
         private int debugRarityFilter = -1;
 
-        public static int PerkPoints = 0;
         private Vector2 buffsScrollPos = Vector2.zero;
         private Stopwatch animStopwatch = new Stopwatch();
 

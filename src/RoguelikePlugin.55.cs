@@ -12,7 +12,6 @@ using TMPro;
 
 namespace HowToFishRoguelike
 {
-    [BepInPlugin("com.bosh.reelbound", "How to Fish: Roguelike Mod", "0.9.52")]
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
         public class DeathRecord

@@ -23,38 +23,20 @@ namespace HowToFishRoguelike
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
         public static bool debugInfiniteVitals = false;
-        private static float respawnProtectionTimer = 0f;
-        public static string EquippedCustomGunId = string.Empty;
         public static float TotalDamageTakenDelta = 0f;
         public static float TotalScubaOxygenDelta = 0f;
-        public static bool HasThornsShell = false;
-        private static float steelHeartVisualScale = 1f;
         private static float steelHeartCamThump = 0f;
         public static int UrchinThornsBonusDmgTotal = 0;
-        public static bool HasPowerRings = false;
-        private static bool customHotbarActive;
-        private static FieldInfo f_health;
-        private static bool isStormyNightActive;
-        private static bool stormFloodActive;
-        private static float stormRestoreLerp;
-        private static float stormOrigWaterLevel;
-        private static float scubaOxygen;
-        private static bool scubaIsUnderwater;
-        private static int scubaLastSafeHp;
         private static Texture2D scubaHdOverlayTex;
         private static GameObject scubaOverlayCanvasObj;
         private static RawImage scubaOverlayRawImg;
-        private static RawImage scubaUnderwaterWashImg;
         private static Texture2D bloodlustCircleTex;
         private static int bloodlustLastStep;
         private static bool bloodlustLastPulse;
         private static VitalsUI cachedVitalsUi;
         private static float nextVitalsLookupTime;
-        private static bool allowLightningInstakillDamage;
         private static bool allowUnderwaterHazardDamage;
-        private static bool debugDisableUnderwaterFx;
         private static bool suppressRecursiveSpecialHit;
-        private static int heldPowerRingsCount;
 
         /// <summary>
         /// This builds a single canvas on first use and then only toggles and re-sorts it.

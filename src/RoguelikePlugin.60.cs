@@ -11,10 +11,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using TMPro;
-using ROG.Effect;
-using ROG.Controller;
-using ROG.Sound;
-using ROG.Sound.Player;
 
 namespace HowToFishRoguelike
 {

@@ -15,8 +15,6 @@ namespace HowToFishRoguelike
     {
         public static partial class CustomWeaponModels
         {
-            private static Dictionary<string, Texture2D> weaponTexCache = new Dictionary<string, Texture2D>();
-            private static Texture2D cachedEnchantGlintTex = null;
 
             public static GameObject BuildWearableScubaModel(Transform parent, bool forPreview, bool withFlippers = false)
             {

@@ -17,32 +17,17 @@ namespace HowToFishRoguelike
 {
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
-        private static RoguelikePlugin mpInstance;
 
         public static bool debugNoclipMode = false;
-        public static bool IsTopMenuOpen = false;
-        public static bool IsVendingOpen = false;
-        public static bool IsDebugMenuOpen = false;
-        public static bool IsBuffsOverlayOpen = false;
-        public static bool isTimeFrozen = false;
-        private static bool debugThirdPersonMode = false;
 
-        private static FieldInfo f_health;
-        private static bool isStormyNightActive;
-        private static float stormRestoreLerp;
-        private static float stormSubmergedTimer;
 
         // Scuba kit — oxygen only drains while the player is submerged.
-        private static float scubaOxygen = 0f;
         private static readonly List<FrozenRbState> frozenRbs = new List<FrozenRbState>();
         private static readonly List<Animator> frozenAnims = new List<Animator>();
         private static readonly List<float> frozenAnimSpeeds = new List<float>();
         private static readonly List<ParticleSystem> frozenParticles = new List<ParticleSystem>();
         private static readonly List<NavMeshAgent> frozenAgents = new List<NavMeshAgent>();
 
-        private static float respawnProtectionTimer = 0f;
-        private static bool scubaIsUnderwater = false;
-        private static int scubaLastSafeHp = -1;
         private static int scubaSavedWaterDmg = -1;
         private static float scubaBreathTimer = 0f;
 
@@ -62,7 +47,6 @@ namespace HowToFishRoguelike
         private static Mesh cachedLowPolyRockMesh = null;
         private static Mesh cachedLowPolyShellMesh = null;
 
-        private static bool isMeteorShowerActive = false;
 
         private static bool leviathanSavedFog = false;
         private static FogMode leviathanOrigFogMode;

@@ -17,9 +17,6 @@ namespace HowToFishRoguelike
 {
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
-        public static List<string> UnlockedCustomGuns = new List<string> { "sun_slicer", "harpoon" };
-        public static string EquippedCustomGunId = "sun_slicer";
-        private static HashSet<string> UpgradedCustomGuns = new HashSet<string>();
         private static Dictionary<string, int> CustomGunUpgrades = new Dictionary<string, int>();
 
         private static readonly Dictionary<long, GameObject> ambientSeabedChunks = new Dictionary<long, GameObject>();
@@ -28,13 +25,9 @@ namespace HowToFishRoguelike
 
         private static float ambientSeabedCheckTimer = 0f;
 
-        private static Mesh cachedLowPolyCubeMesh;
 
-        private static Mesh cachedLowPolyPrismMesh;
 
-        private static Mesh cachedLowPolyRockMesh;
 
-        private static Mesh cachedLowPolyShellMesh;
 
         /// <summary>
         /// Bakes the source mesh into the shared lists with its position, rotation and scale
@@ -73,15 +66,11 @@ namespace HowToFishRoguelike
             }
         }
 
-        private static bool isPiratePartyActive = false;
 
-        private static readonly HashSet<int> remotePlayersWithScuba = new HashSet<int>();
 
-        private static AudioSource pirateMusicSource;
 
         private static AudioSource autumnVoyageMusicSource;
 
-        private static readonly List<AudioSource> pausedForScimitarMusic = new List<AudioSource>();
 
         private static float scimitarMusicElapsed = 0f;
 

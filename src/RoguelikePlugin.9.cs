@@ -14,7 +14,6 @@ using Object = UnityEngine.Object;
 
 namespace HowToFishRoguelike;
 
-[BepInPlugin("com.example.reelbound", "How to Fish: Roguelike Mod", "0.9.52")]
 public partial class RoguelikePlugin : BaseUnityPlugin
 {
     /// <summary>

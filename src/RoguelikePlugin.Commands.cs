@@ -8,7 +8,6 @@ using FishNet.Serializing;
 using FishNet.Connection;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using ItemID = InventoryItemData.ItemID;
 
 namespace HowToFishRoguelike
 {

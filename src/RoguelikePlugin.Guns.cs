@@ -10,10 +10,6 @@ namespace HowToFishRoguelike
 {
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
-        private static int katanaComboStep;
-        private static float katanaSwingAnimTimer;
-        private static float katanaSwingDuration;
-        private static float katanaComboResetTimer;
 
         /// <summary>
         /// Zero or less means no live boss, because the scimitar only hits it while this is above
@@ -21,34 +17,15 @@ namespace HowToFishRoguelike
         /// </summary>
         private static int leviathanHp = 0;
 
-        public static string EquippedCustomGunId = null;
         public static float TotalMeleeForceDelta = 0f;
         public static float TotalMeleeHitRadiusDelta = 0f;
-        public static float TotalGunDamageDelta = 0f;
         public static int ThunderstrikeBonusDmgTotal = 0;
-        public static bool HasKatanaTransformation = false;
-        public static bool HasDragonsBreathFire = false;
         public static bool HasThunderstrikeCore = false;
 
-        private static GameObject cobblePreviewObj = null;
-        private static float cobblePlaceTimer = -1f;
-        private static bool customHotbarActive = false;
 
 
         private static float lastBloomCatchTime = 0f;
-        private static bool isBioluminescentBloomActive = false;
-        private static bool isLeviathanNestActive = false;
-        private static GameObject leviathanBossRoot = null;
-        private static int bloomDripFishCaught = 0;
-        private static Vector3 bloomSpotPos = Vector3.zero;
-        private static float bloomRadius = 10f;
-        private static bool bloomBaitInPool = false;
 
-        /// <summary>
-        /// This tracks exactly which renderers the custom gun hid, so restoring never enables
-        /// renderers hidden by anything else.
-        /// </summary>
-        private static readonly System.Collections.Generic.HashSet<Renderer> hiddenByCustomGunRenderers = new System.Collections.Generic.HashSet<Renderer>();
         internal static bool SuppressNormalHitsplats = false;
         private static readonly System.Collections.Generic.List<OsrsHitsplatEntry> activeOsrsHitsplats = new System.Collections.Generic.List<OsrsHitsplatEntry>();
         /// <summary>
@@ -68,7 +45,6 @@ namespace HowToFishRoguelike
             new string[]{ "01110","10011","10011","01110","10011","10011","01110","00000","00000" }, // 8
             new string[]{ "01110","10011","10011","01111","00011","00110","11100","00000","00000" }  // 9
         };
-        private static System.Collections.Generic.Dictionary<string, Texture2D> roundedTexCache = new System.Collections.Generic.Dictionary<string, Texture2D>();
     
 
         /// <summary>

@@ -103,7 +103,6 @@ namespace HowToFishRoguelike
         }
 
         // Local simulator money: host AddMoney / host sell paths can still mirror MoneyManager.Money on every client.
-        private static int localPlayerBonusMoney = 0;
         private static int preSellMoneySnapshot = -1;
         private static readonly ulong[] DEV_STEAM_IDS = new ulong[] { 76561190000000001UL, 76561190000000002UL };
         private static bool devCheckResolved = false;
@@ -668,33 +667,7 @@ namespace HowToFishRoguelike
             UnityEngine.Debug.Log("[HowToFishRoguelike] Developer access check: SteamID=" + sid + "allowed=" + devAllowed.ToString());
             return devAllowed;
         }
-        public static readonly CustomGunDef[] CustomGuns = new CustomGunDef[]
-        {
-            new CustomGunDef
-            {
-                Id = "raygun",
-                Name = "Ray Gun",
-                Description = "Sci-fi superweapon unique to comet drops.",
-                BaseCost = 150,
-                DamageBase = 50,
-                DamageGrowthFactor = 1.35f,
-                CooldownBase = 2.2f,
-                AsigyPartStringOverride = "gun_raygun"
-            },
-            new CustomGunDef
-            {
-                Id = "needler",
-                Name = "Needler",
-                Description = "tiny diamond shards.",
-                BaseCost = 160,
-                DamageBase = 12,
-                DamageGrowthFactor = 1.25f,
-                CooldownBase = 0.15f,
-                AsigyPartStringOverride = "gun_needler"
-            }
-        };
 
-        private static int leviathanHp = 0;
 
         /// <summary>
         /// These ids must match entries in CustomGuns.
@@ -1063,37 +1036,25 @@ namespace HowToFishRoguelike
 
         // ── DATA MODELS ──
         private static List<CardDefinition> allCards = new List<CardDefinition>();
-        public static List<CardDefinition> ActivePerks = new List<CardDefinition>();
         /// <summary>
         /// The draft screen counts as open whenever the top menu is.
         /// </summary>
         public static bool IsDraftOpen { get { return IsTopMenuOpen; } }
-        public static bool IsTopMenuOpen = false;
 
         // Purchased custom guns
-        public static int GunTokens = 0;
-        public static List<string> UnlockedCustomGuns = new List<string>();
 
         // Cumulative card deltas
         public static float TotalSellValueDelta = 0f;
-        public static bool HasPraiseTheGods = false;
-        public static bool HasPowerRings = false;
 
         // ── SECRET UNLOCK VISUAL STATE ──
-        private static string secretUnlockCardId = "";
         private static float sunUnlockAnimTimer = 0.0f;
         // ── MULTIPLAYER BOSSES & WORLD EVENT CORE ──
-        private static RoguelikePlugin mpInstance;
 
         // ── SEA LEVIATHAN BOSS ──
-        private static bool isLeviathanNestActive = false;
-        private static GameObject leviathanBossRoot = null;
-        private static readonly List<Transform> leviathanSpineSegs = new List<Transform>();
         private static Transform leviathanArmL = null;
         private static Transform leviathanArmR = null;
         private static Transform leviathanJawLower = null;
         private static int heldPowerRingsCount = 0;
 
-        internal static bool SuppressNormalHitsplats;
     }
 }

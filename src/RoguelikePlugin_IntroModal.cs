@@ -8,7 +8,6 @@ namespace HowToFishRoguelike
 {
     public partial class RoguelikePlugin : BepInEx.BaseUnityPlugin
     {
-    private static RoguelikePlugin mpInstance;
     private static GameObject titlePirateShip;
     private static Transform titleBoatTr;
     private static Vector3 titleBoatLastPos;

@@ -1,0 +1,6 @@
+// SKELETON
+namespace UnityEngine
+{
+    public class AudioSource : Behaviour { }
+    public class AudioClip : Object { }
+}

@@ -1,0 +1,14 @@
+namespace TMPro { public class NsAnchor_TMPro { } }
+namespace UnityEngine { public class NsAnchor_UnityEngine { } }
+namespace UnityEngine.AI { public class NsAnchor_UnityEngine_AI { } }
+namespace UnityEngine.Audio { public class NsAnchor_UnityEngine_Audio { } }
+namespace UnityEngine.EventSystems { public class NsAnchor_UnityEngine_EventSystems { } }
+namespace UnityEngine.Events { public class NsAnchor_UnityEngine_Events { } }
+namespace UnityEngine.InputSystem { public class NsAnchor_UnityEngine_InputSystem { } }
+namespace UnityEngine.InputSystem.Controls { public class NsAnchor_UnityEngine_InputSystem_Controls { } }
+namespace UnityEngine.InputSystem.UI { public class NsAnchor_UnityEngine_InputSystem_UI { } }
+namespace UnityEngine.Networking { public class NsAnchor_UnityEngine_Networking { } }
+namespace UnityEngine.Playables { public class NsAnchor_UnityEngine_Playables { } }
+namespace UnityEngine.Rendering { public class NsAnchor_UnityEngine_Rendering { } }
+namespace UnityEngine.SceneManagement { public class NsAnchor_UnityEngine_SceneManagement { } }
+namespace UnityEngine.UI { public class NsAnchor_UnityEngine_UI { } }
