@@ -14,7 +14,6 @@ namespace UnityEngine
     public class Camera : Behaviour { }
     public class Light : Behaviour { }
     public enum FogMode { }
-    public class Animator : Behaviour { }
     public class ParticleSystem : Component { }
     public class Texture : Object { }
     public class RenderTexture : Texture { }
@@ -40,14 +39,12 @@ namespace UnityEngine
     public static class RenderSettings { }
     public enum ParticleSystemSimulationSpace { }
     public class AnimationCurve { }
-    public class Animation : Behaviour { }
     public enum TextureFormat { }
     public enum FilterMode { }
     public class ParticleSystemRenderer : Renderer { }
     public enum ParticleSystemRenderMode { }
     public class SkinnedMeshRenderer : Renderer { }
     public enum TextureWrapMode { }
-    public class AnimationState { }
 }
 namespace UnityEngine.Rendering
 {
