@@ -9,7 +9,6 @@ using FishNet;
 using FishNet.Connection;
 using FishNet.Managing;
 using FishNet.Transporting;
-using FishNet.Transporting.Tugboat;
 
 namespace HowToFishRoguelike
 {

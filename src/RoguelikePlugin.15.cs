@@ -16,14 +16,9 @@ using TMPro;
 using FishNet.Managing;
 using FishNet.Managing.Object;
 using FishNet.Connection;
-using FishNet.Managing.Scened;
 using FishNet.Managing.Server;
 using FishNet.Object;
 using FishNet.Transporting;
-using FishNet.Transporting.Multipass;
-using FishNet.Transporting.Tugboat;
-using FishNet.Transporting.Tugboat.Server;
-using FishNet.Transporting.Tugboat.Client;
 
 namespace HowToFishRoguelike
 {

@@ -328,7 +328,7 @@ namespace HowToFishRoguelike
                 // Keep the two in step when moving the barrel.
                 muzzlePoint.transform.localPosition = new Vector3(0f, 0.04f, 0.78f);
             }
-            else if (role == PirateRole.PirateGunner)
+            else if (role == PirateRole.BurstRifle)
             {
                 // Procedural rifle, compact scale to fit the crew member's chest
                 makePart("Rifle_Stock", PrimitiveType.Cube, gunPivot.transform, new Vector3(0f, 0f, -0.16f), Vector3.zero, new Vector3(0.07f, 0.12f, 0.24f), new Color(0.14f, 0.15f, 0.18f));

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using BepInEx;
 using FishNet.Connection;
-using FishNet.Managing.Scened;
 using FishNet.Managing.Timing;
 using FishNet.Object;
 using HarmonyLib;

@@ -560,7 +560,7 @@ namespace HowToFishRoguelike
             }
 
             // CREW ON BOARD IN THE SHIP (not on the island): slots match PirateShipController
-            PirateRole[] spawnRoles = { PirateRole.Dynamiter, PirateRole.Dynamiter, PirateRole.Pistol, PirateRole.WildAK47, PirateRole.Driver };
+            PirateRole[] spawnRoles = { PirateRole.BurstRifle, PirateRole.BurstRifle, PirateRole.Pistol, PirateRole.WildAK47, PirateRole.Driver };
             // Without a controller, fixed deck sizes are used and every slot sits at the flat deck
             // height.
             PirateShipController psc = pirateShipRoot.GetComponent<PirateShipController>();

@@ -3,7 +3,6 @@ using BepInEx;
 using FishNet.Connection;
 using FishNet.Object;
 using FishNet.Serializing;
-using FishNet.Serializing.Helping;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.InputSystem;

@@ -16,7 +16,6 @@ using FishNet.Object;
 using FishNet.Connection;
 using FishNet.Transporting;
 using FishNet.Object.Synchronizing;
-using FishNet.Component.Spawning;
 
 namespace HowToFishRoguelike
 {

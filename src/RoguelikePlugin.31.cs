@@ -7,7 +7,6 @@ using UnityEngine.InputSystem;
 using BepInEx;
 using FishNet.Connection;
 using FishNet.Managing;
-using FishNet.Managing.Transporting;
 using FishNet.Object;
 using FishNet.Object.Synchronizing;
 using FishNet.Serializing;

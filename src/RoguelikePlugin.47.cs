@@ -64,15 +64,15 @@ namespace HowToFishRoguelike
             if (Event.current.type == EventType.Repaint)
             {
                 // High rarity, heirloom and selected cards produce border sparkles
-                if (card.Rarity >= CardRarity.Mythic || isHeirloomLocked || isSelected)
+                if (card.Rarity >= CardRarity.Epic || isHeirloomLocked || isSelected)
                 {
                     Color rayCol = isHeirloomLocked ? Color.Lerp(rarityColDraw, new Color(1f, 0.88f, 0.32f, 1f), 0.45f) : rarityColDraw;
                     // Only Legendary or heirloom cards use the Legendary tier. Every other
-                    // qualifying card uses Mythic.
-                    CardRarity rayTier = (card.Rarity == CardRarity.Legendary || isHeirloomLocked) ? CardRarity.Legendary : CardRarity.Mythic;
+                    // qualifying card uses Epic.
+                    CardRarity rayTier = (card.Rarity == CardRarity.Legendary || isHeirloomLocked) ? CardRarity.Legendary : CardRarity.Epic;
                     int rayCount = (rayTier == CardRarity.Legendary) ? 4 : 2;
                     // The hover test uses the raw hoverAnim, not the eased value. For example, a
-                    // hovered Legendary spawns 8 and an idle Mythic spawns 2.
+                    // hovered Legendary spawns 8 and an idle Epic spawns 2.
                     int finalRayCount = (hoverAnim > 0.3f || isSelected) ? rayCount * 2 : rayCount;
                     SpawnCardBorderParticles(r, rayTier, rayCol, finalRayCount, particleList);
                 }

@@ -8,7 +8,6 @@ using FishNet.Managing.Server;
 using FishNet.Managing.Object;
 using FishNet.Object;
 using FishNet.Transporting;
-using FishNet.Transporting.Tugboat;
 using HarmonyLib;
 using System;
 using System.Collections.Generic;

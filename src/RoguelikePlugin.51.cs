@@ -12,10 +12,7 @@ using FishNet.Connection;
 using FishNet.Object;
 using FishNet.Object.Synchronizing;
 using FishNet.Transporting;
-using FishNet.Transporting.Multipass;
-using FishNet.Transporting.Tugboat;
 using FishNet.Managing;
-using FishNet.Managing.Scened;
 using FishNet.Managing.Server;
 using FishNet.Managing.Timing;
 

@@ -1378,7 +1378,7 @@ namespace HowToFishRoguelike
                     }
                     else if (card.Id == "pandoras_mystery_box")
                     {
-                        CardRarity targetRarity = UnityEngine.Random.value > 0.8f ? CardRarity.Legend : CardRarity.Epic;
+                        CardRarity targetRarity = UnityEngine.Random.value > 0.8f ? CardRarity.Legendary : CardRarity.Epic;
                         CardDefinition awarded = GetCardByRarity(targetRarity, IsWeaponUnlockedForPlayer(), new List<string>());
                         if (awarded != null && !ActivePerks.Contains(awarded)) ActivePerks.Add(awarded);
                     }

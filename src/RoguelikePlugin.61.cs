@@ -9,7 +9,6 @@ using FishNet.Object;
 using FishNet.Object.Synchronizing;
 using FishNet.Serializing;
 using FishNet.Transporting;
-using FishNet.Utility.Performance;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -5,7 +5,6 @@ using BepInEx;
 using FishNet.Object;
 using FishNet.Connection;
 using FishNet.Object.Synchronizing;
-using FishNet.Object.Prediction;
 using UnityEngine;
 using FishNet;
 using FishNet.Serializing;

@@ -4,7 +4,6 @@ using BepInEx;
 using FishNet.Connection;
 using FishNet.Object;
 using FishNet.Serializing;
-using FishNet.Serializing.Helping;
 using FishNet.Transporting;
 using UnityEngine;
 using UnityEngine.UI;

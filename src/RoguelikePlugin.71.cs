@@ -12,17 +12,10 @@ using UnityEngine.Playables;
 using UnityEngine.Rendering;
 using FishNet;
 using FishNet.Managing.Client;
-using FishNet.Managing.Logging;
 using FishNet.Managing.Object;
 using FishNet.Serializing;
 using FishNet.Transporting;
-using FishNet.Utility;
-using FishNet.Utility.Extension;
-using FishNet.Utility.Performance;
-using FishNet.Authenticating;
-using FishNet.Component.Animating;
 using FishNet.Managing;
-using FishNet.Managing.Connection;
 using FishNet.Managing.Server;
 
 namespace HowToFishRoguelike

@@ -1,13 +1,11 @@
 using BepInEx;
 using FishNet;
-using FishNet.CodeGenerating;
 using FishNet.Connection;
 using FishNet.Managing.Client;
 using FishNet.Managing.Server;
 using FishNet.Managing.Timing;
 using FishNet.Object;
 using FishNet.Object.Synchronizing;
-using FishNet.Serializing.Helping;
 using FishNet.Transporting;
 using System;
 using System.Collections.Generic;

@@ -160,8 +160,8 @@ namespace HowToFishRoguelike
                     // least the 5 entries the loop reads.
                     PirateRole[] roles = new PirateRole[]
                     {
-                        PirateRole.Operator,
-                        PirateRole.Operator,
+                        PirateRole.BurstRifle,
+                        PirateRole.BurstRifle,
                         PirateRole.Pistol,
                         PirateRole.WildAK47,
                         PirateRole.Driver

@@ -316,11 +316,11 @@ namespace UnityEngine
             foreach (Transform child in transform.Children.ToArray()) PlayerLoop.DestroyNow(child.gameObject);
             foreach (Component c in components.ToArray()) if (!c.destroyed) PlayerLoop.DestroyComponent(c);
             destroyed = true;
-            if (transform.parent != null) transform.parent.Children.Remove(transform);
+            if (transform.parent != null) transform.parent.Children.RemoveAll(x => ReferenceEquals(x, transform));
             PlayerLoop.Unregister(this);
         }
 
-        internal void RemoveComponent(Component c) => components.Remove(c);
+        internal void RemoveComponent(Component c) => components.RemoveAll(x => ReferenceEquals(x, c));
 
         internal static GameObject CloneHierarchy(GameObject src, Transform parent, bool worldStays)
         {

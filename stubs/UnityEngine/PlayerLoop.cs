@@ -27,7 +27,7 @@ namespace UnityEngine
         }
 
         internal static void Register(GameObject go) { if (!gameObjects.Contains(go)) gameObjects.Add(go); }
-        internal static void Unregister(GameObject go) => gameObjects.Remove(go);
+        internal static void Unregister(GameObject go) => gameObjects.RemoveAll(g => ReferenceEquals(g, go));
         internal static List<GameObject> LiveGameObjects() => gameObjects.Where(g => !g.destroyed).ToList();
 
         /// <summary>Runs one frame of dt seconds: Start, FixedUpdate and physics, Update, invokes, LateUpdate, OnGUI, then destruction.</summary>
@@ -184,11 +184,8 @@ namespace UnityEngine
         private static void ProcessDestroyQueue(bool all)
         {
             var due = destroyQueue.Where(e => all || e.due <= Time.time).ToList();
-            foreach (var e in due)
-            {
-                destroyQueue.Remove(e);
-                DestroyNow(e.obj);
-            }
+            destroyQueue.RemoveAll(e => all || e.due <= Time.time);
+            foreach (var e in due) DestroyNow(e.obj);
         }
 
         internal static void DestroyNow(Object obj)

@@ -48,7 +48,7 @@ namespace UnityEngine
         public void SetParent(Transform p, bool worldPositionStays)
         {
             Vector3 wp = position; Quaternion wr = rotation; Vector3 ws = lossyScale;
-            if (parentTransform != null) parentTransform.children.Remove(this);
+            if (parentTransform != null) parentTransform.children.RemoveAll(x => ReferenceEquals(x, this));
             parentTransform = p;
             if (p != null)
             {
@@ -185,7 +185,7 @@ namespace UnityEngine
         public void SetSiblingIndex(int i)
         {
             if (parentTransform == null) return;
-            parentTransform.children.Remove(this);
+            parentTransform.children.RemoveAll(x => ReferenceEquals(x, this));
             parentTransform.children.Insert(Mathf.Clamp(i, 0, parentTransform.children.Count), this);
         }
 

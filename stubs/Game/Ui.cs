@@ -1,0 +1,317 @@
+// Stand-in for the game's own assembly: the HUD and other UI.
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+// The player's HUD. Its state is static (what the HUD shows now); an instance in the scene mirrors it into texts.
+public class PlayerUI : MonoBehaviour
+{
+    public struct DamageNumber
+    {
+        public Vector3 Position;
+        public int Damage;
+        public bool Special;
+        public float Time;
+    }
+
+    private static PlayerUI _instance;
+    private static readonly List<DamageNumber> _damageNumbers = new List<DamageNumber>();
+    private static float _dropUIDuration;
+    private static float _dropUIStart = -1f;
+    private TextMeshProUGUI _lookAtText;
+    private TextMeshProUGUI _moneyText;
+    private TextMeshProUGUI _inspectText;
+    private TextMeshProUGUI _messageText;
+    private float _messageUntil;
+
+    public static string LookAtText { get; private set; } = "";
+    public static Transform LookAtTarget { get; private set; }
+    public static Color LookAtColor { get; private set; } = Color.white;
+    public static Interactable InspectTarget { get; private set; }
+    public static string InspectTitle { get; private set; } = "";
+    public static string InspectDescription { get; private set; } = "";
+    public static bool InspectVisible { get; private set; }
+    public static string MoneyText { get; private set; } = "$0";
+    public static string LastMessage { get; private set; } = "";
+    public static IReadOnlyList<DamageNumber> DamageNumbers => _damageNumbers;
+    public static bool DropUIActive => _dropUIStart >= 0f;
+    public static float DropUIProgress => _dropUIStart < 0f ? 0f : Mathf.Clamp01((Time.time - _dropUIStart) / Mathf.Max(0.01f, _dropUIDuration));
+
+    private void Awake()
+    {
+        _instance = this;
+        _lookAtText = MakeText("LookAtText");
+        _moneyText = MakeText("MoneyText");
+        _inspectText = MakeText("InspectText");
+        _messageText = MakeText("MessageText");
+        Refresh();
+    }
+
+    private TextMeshProUGUI MakeText(string objectName)
+    {
+        var go = new GameObject(objectName, typeof(RectTransform));
+        go.transform.SetParent(transform, false);
+        return go.AddComponent<TextMeshProUGUI>();
+    }
+
+    private static void Refresh()
+    {
+        if (_instance == null) return;
+        _instance._lookAtText.text = LookAtText;
+        _instance._lookAtText.color = LookAtColor;
+        _instance._moneyText.text = MoneyText;
+        _instance._inspectText.text = InspectVisible ? InspectTitle + "\n" + InspectDescription : "";
+    }
+
+    private void Update()
+    {
+        _damageNumbers.RemoveAll(d => Time.time - d.Time > 1.5f);
+        if (_messageText.text.Length > 0 && Time.time > _messageUntil) _messageText.text = "";
+    }
+
+    private static void ShowMessage(string message)
+    {
+        LastMessage = message;
+        if (_instance == null) return;
+        _instance._messageText.text = message;
+        _instance._messageUntil = Time.time + 3f;
+    }
+
+    public static void SetMoney(int money, int change, bool gained, Currency currency)
+    {
+        MoneyText = currency == Currency.Cash ? "Cash: $" + money : "$" + money;
+        if (change != 0) ShowMessage((gained ? "+$" : "-$") + change);
+        Refresh();
+    }
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static void AddDamageNumber(Vector3 position, int damage, bool special)
+    {
+        _damageNumbers.Add(new DamageNumber { Position = position, Damage = damage, Special = special, Time = Time.time });
+    }
+
+    public static void AddHitMarker(Vector3 position, bool killed)
+    {
+        if (HitmarkerManager.Instance != null) HitmarkerManager.Instance.AddHitMarker(position, killed);
+    }
+
+    public static void SetLookAtText(string text, Transform target, Vector3 offset, bool isItem)
+    {
+        LookAtText = text ?? "";
+        LookAtTarget = target;
+        Refresh();
+    }
+
+    public static void SetLookAtColor(Color color)
+    {
+        LookAtColor = color;
+        Refresh();
+    }
+
+    public static void ForceHideLookAtText()
+    {
+        LookAtText = "";
+        LookAtTarget = null;
+        Refresh();
+    }
+
+    public static void ShowInspectInfo(Interactable target, string title, string description)
+    {
+        InspectTarget = target;
+        InspectTitle = title ?? "";
+        InspectDescription = description ?? "";
+        InspectVisible = true;
+        Refresh();
+    }
+
+    // Hides the inspect panel if it shows this target (null hides it whatever it shows).
+    public static void HideInspectInfo(Interactable target)
+    {
+        if (target != null && InspectTarget != target) return;
+        InspectTarget = null;
+        InspectVisible = false;
+        Refresh();
+    }
+
+    // The bar that fills while the drop key is held.
+    public static void StartDropUI(float duration)
+    {
+        _dropUIDuration = duration;
+        _dropUIStart = Time.time;
+    }
+
+    public static void StopDropUI() => _dropUIStart = -1f;
+
+    // The banner shown when a catch is reeled in.
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    public static void CaughtFishUI(Item item, Vector3 pos, bool isDrip)
+    {
+        if (item == null) return;
+        ShowMessage((isDrip ? "DRIP! " : "") + "Caught " + item.Name + " ($" + item.TotalWorth + ")");
+    }
+
+    public static void AddKillScore(int score, List<Bonus> bonuses)
+    {
+        var parts = new List<string>();
+        if (bonuses != null) foreach (Bonus b in bonuses) parts.Add(b.Name);
+        ShowMessage("+" + score + (parts.Count > 0 ? " (" + string.Join(", ", parts) + ")" : ""));
+    }
+}
+
+public class HitmarkerManager : MonoBehaviour
+{
+    public struct Hitmarker
+    {
+        public Vector3 Position;
+        public bool Killed;
+        public float Time;
+    }
+
+    private readonly List<Hitmarker> _markers = new List<Hitmarker>();
+    private float _lifetime = 0.4f;
+
+    public static HitmarkerManager Instance { get; private set; }
+    public IReadOnlyList<Hitmarker> Markers => _markers;
+
+    private void Awake() => Instance = this;
+
+    public void AddHitMarker(Vector3 position, bool killed)
+    {
+        _markers.Add(new Hitmarker { Position = position, Killed = killed, Time = Time.time });
+    }
+
+    private void Update() => _markers.RemoveAll(m => Time.time - m.Time > _lifetime);
+}
+
+// The health and fullness bars.
+public class VitalsUI : MonoBehaviour
+{
+    private Image _healthImage;
+    private Image _fullnessImage;
+
+    public void SetBars(Image health, Image fullness)
+    {
+        _healthImage = health;
+        _fullnessImage = fullness;
+    }
+
+    private void Update()
+    {
+        Player local = Player.LocalPlayer;
+        if (local == null || local.Vitals == null) return;
+        if (_healthImage != null) _healthImage.fillAmount = local.Vitals.HealthPercent;
+        if (_fullnessImage != null) _fullnessImage.fillAmount = Mathf.Clamp01(local.Vitals.Fullness / 100f);
+    }
+}
+
+// Marks items lying close to the player with dots.
+public class CloseItemsUI : MonoBehaviour
+{
+    private bool _dotsEnabled = true;
+    private Image _dotPrefab;
+    private float _range = 6f;
+    private readonly List<Item> _closeItems = new List<Item>();
+
+    public IReadOnlyList<Item> CloseItems => _closeItems;
+
+    private void Update()
+    {
+        _closeItems.Clear();
+        Player local = Player.LocalPlayer;
+        if (!_dotsEnabled || local == null) return;
+        foreach (Item item in ItemManager.Items)
+            if (item != null && item.Holder == null && Vector3.Distance(item.transform.position, local.transform.position) <= _range) _closeItems.Add(item);
+    }
+}
+
+// One entry of the fish journal.
+public class JournalSlot : MonoBehaviour
+{
+    public string FishName { get; set; } = "";
+    public int TimesCaught { get; set; }
+}
+
+public class CanvasManager : MonoBehaviour
+{
+    private static CanvasManager _instance;
+    private GameObject _underwaterImage;
+    private CanvasGroup _permaCanvas;
+    private TextMeshProUGUI _versionText;
+
+    public static bool UnderwaterImageShown => _instance != null && _instance._underwaterImage != null && _instance._underwaterImage.activeSelf;
+
+    private void Awake()
+    {
+        _instance = this;
+        _underwaterImage = new GameObject("UnderwaterImage", typeof(RectTransform));
+        _underwaterImage.transform.SetParent(transform, false);
+        _underwaterImage.AddComponent<Image>();
+        _underwaterImage.SetActive(false);
+        _permaCanvas = gameObject.AddComponent<CanvasGroup>();
+        var version = new GameObject("VersionText", typeof(RectTransform));
+        version.transform.SetParent(transform, false);
+        _versionText = version.AddComponent<TextMeshProUGUI>();
+        _versionText.text = "v" + Application.version;
+    }
+
+    public static void ToggleUnderwaterImage(bool show)
+    {
+        if (_instance != null && _instance._underwaterImage != null) _instance._underwaterImage.SetActive(show);
+    }
+}
+
+public class ChatManager : MonoBehaviour
+{
+    private TextMeshProUGUI _messageText;
+    private readonly List<string> _messages = new List<string>();
+    private int _maxMessages = 8;
+
+    public IReadOnlyList<string> Messages => _messages;
+
+    private void Awake()
+    {
+        var go = new GameObject("ChatText", typeof(RectTransform));
+        go.transform.SetParent(transform, false);
+        _messageText = go.AddComponent<TextMeshProUGUI>();
+    }
+
+    public void AddMessage(string message)
+    {
+        _messages.Add(message ?? "");
+        if (_messages.Count > _maxMessages) _messages.RemoveAt(0);
+        _messageText.text = string.Join("\n", _messages);
+    }
+}
+
+// The boss health bar and the countdown until the boss leaves.
+public class BossUI : MonoBehaviour
+{
+    private CanvasGroup _bossCanvasLerped;
+    private CanvasGroup _countdownGroup;
+    private Image _bossHealth;
+
+    private void Awake()
+    {
+        _bossCanvasLerped = Child("BossCanvas").AddComponent<CanvasGroup>();
+        _countdownGroup = Child("Countdown").AddComponent<CanvasGroup>();
+        _bossHealth = _bossCanvasLerped.gameObject.AddComponent<Image>();
+    }
+
+    private GameObject Child(string objectName)
+    {
+        var go = new GameObject(objectName, typeof(RectTransform));
+        go.transform.SetParent(transform, false);
+        return go;
+    }
+
+    private void Update()
+    {
+        Creature boss = BossManager.Boss;
+        float target = boss != null ? 1f : 0f;
+        _bossCanvasLerped.alpha = Mathf.MoveTowards(_bossCanvasLerped.alpha, target, Time.deltaTime * 2f);
+        _countdownGroup.alpha = target;
+        if (boss != null) _bossHealth.fillAmount = Mathf.Clamp01((float)boss.Hp / Mathf.Max(1, BossManager.BossMaxHp));
+    }
+}
