@@ -8,7 +8,6 @@ using System.Reflection;
 using TMPro;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.UI;
 using Random = System.Random;
 using UnityEngine.UI;
 using BepInEx.Bootstrap;

@@ -7,7 +7,6 @@ using UnityEngine.UI;
 using UnityEngine.Rendering;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.UI;
 using UnityEngine.EventSystems;
 using FishNet.Managing;
 using System.Collections.Concurrent;

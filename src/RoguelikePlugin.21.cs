@@ -9,7 +9,6 @@ using UnityEngine.UI;
 using TMPro;
 using System.Linq;
 using UnityEngine.AI;
-using UnityEngine.Networking;
 using UnityEngine.InputSystem;
 using System.Reflection.Emit;
 

@@ -8,7 +8,6 @@ using FishNet;
 using FishNet.Transporting;
 using FishNet.Connection;
 using FishNet.Object;
-using UnityEngine.InputSystem.UI;
 using UnityEngine.InputSystem;
 
 namespace HowToFishRoguelike

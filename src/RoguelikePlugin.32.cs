@@ -13,7 +13,6 @@ using FishNet.Transporting;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
-using UnityEngine.InputSystem.UI;
 using UnityEngine.UI;
 using TMPro;
 using System.Security.Authentication;

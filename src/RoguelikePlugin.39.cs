@@ -4,7 +4,6 @@ using FishNet.Object;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using UnityEngine.Audio;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.UI;

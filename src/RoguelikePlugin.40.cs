@@ -9,7 +9,6 @@ using TMPro;
 using BepInEx.Bootstrap;
 using UnityEngine.UI;
 using UnityEngine.Rendering;
-using UnityEngine.InputSystem.UI;
 using UnityEngine.InputSystem;
 using System.Net.Sockets;
 using UnityEngine.InputSystem.Controls;

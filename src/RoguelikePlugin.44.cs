@@ -3,7 +3,6 @@ using FishNet.Connection;
 using System;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Audio;
 using UnityEngine.SceneManagement;
 using TMPro;
 using UnityEngine.UI;

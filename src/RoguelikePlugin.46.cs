@@ -10,7 +10,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.AI;
-using UnityEngine.Audio;
 
 namespace HowToFishRoguelike
 {

@@ -17,8 +17,6 @@ using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.UI;
-using UnityEngine.Networking;
 using UnityEngine.UI;
 using TMPro;
 using Object = UnityEngine.Object;

@@ -3,7 +3,6 @@ using System;
 using System.Diagnostics;
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.InputSystem.UI;
 using FishNet;
 using FishNet.Object;
 using FishNet.Managing;

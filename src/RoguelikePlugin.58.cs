@@ -3,7 +3,6 @@ using System.Collections.Concurrent;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using UnityEngine.InputSystem.UI;
 using UnityEngine.AI;
 using BepInEx;
 using BepInEx.Configuration;

@@ -16,7 +16,6 @@ using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.AI;
 using UnityEngine.Rendering;
- using UnityEngine.Audio;
  using FishNet;
 namespace HowToFishRoguelike
 {

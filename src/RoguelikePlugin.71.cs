@@ -8,7 +8,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.AI;
-using UnityEngine.Playables;
 using UnityEngine.Rendering;
 using FishNet;
 using FishNet.Managing.Client;
