@@ -91,6 +91,9 @@ namespace HowToFishRoguelike
             if (IsVendingOpen || vendingSlideProgress > 0.01f)
                 DrawGunVendingMachineUI();
 
+            if (isGameplayScene) DrawKrakenHudAndEffects();
+            if (IsRadialMenuOpen || radialScaleProgress > 0.01f) DrawRadialWeaponWheelUI();
+
             DrawTutorialPromptBox();
 
             // ─── DEBUG SANDBOX CUSTOM MENU ─────────

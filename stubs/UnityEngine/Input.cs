@@ -207,6 +207,8 @@ namespace UnityEngine.InputSystem
 
         /// <summary>Wheel movement this frame, 120 per notch (positive up).</summary>
         public Vector2Control scroll { get; } = new Vector2Control(() => new Vector2(0f, Input.ScrollNotches * 120f));
+        public ButtonControl leftButton { get; } = new ButtonControl(KeyCode.Mouse0);
+        public ButtonControl rightButton { get; } = new ButtonControl(KeyCode.Mouse1);
     }
 }
 

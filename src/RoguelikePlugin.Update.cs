@@ -1,0 +1,419 @@
+using BepInEx;
+using System;
+using UnityEngine;
+using UnityEngine.InputSystem;
+
+namespace HowToFishRoguelike
+{
+    public partial class RoguelikePlugin : BaseUnityPlugin
+    {
+        // Full slide of a HUD panel in about a seventh of a second of real time.
+        private const float MenuSlideSpeed = 7f;
+
+        private void Update()
+        {
+            float dt = Time.deltaTime;
+            float udt = Time.unscaledDeltaTime;
+            bool inGameplay = IsInGameplayScene();
+
+            SyncPerSaveState(inGameplay);
+            UpdatePluginStateTimers(dt);
+            UpdateHudTimers(dt, udt);
+            UpdateModMenuCursor();
+            CheckPatchAutopilot();
+            UpdateTelemetryHeartbeat(udt);
+            UpdateTitleScreenDiorama(dt);
+
+            if (!inGameplay)
+            {
+                HideVanillaGameUI();
+                return;
+            }
+
+            Player lp = Player.LocalPlayer;
+            EnsureThirdPersonCameraHooks();
+            TrackFishingActivity();
+            ApplyRoguelikeModifiers();
+            UpdateWorldEvents(dt);
+            UpdateKrakenSystem(dt);
+            UpdateMultiplayerSync(lp, dt);
+            UpdateScubaKit(lp, dt);
+            UpdateFirstPersonKatanaRig(lp, dt);
+            SyncKatanaHotbarIcon(lp);
+            UpdatePraiseTheGodsFlameTrail(dt);
+            UpdateDragonScimitarMusic();
+            CheckBossHookAndDeath();
+            PatchChatTierColors();
+            UpdateVanillaDuplicateTwinBossBar(dt);
+            EnsureHoldingNotStuck(lp);
+            MaintainVanillaSeagulls(dt);
+            StabilizeDrivableBoat(dt);
+            UpdateCobblestoneGridPreview(IsUsingStandaloneCustomGun() && EquippedCustomGunId == "diamond_pickaxe"
+                && GetGunTier("diamond_pickaxe") >= 3 && !cobbleBuildHidden && !IsAnyReelboundMenuOpen(), GetPlayerCamera());
+
+            if (IsPlayerTypingInChat()) return;
+            HandleHudKeys();
+            HandleCustomGunInput(lp);
+        }
+
+        /// <summary>
+        /// Counts down the HUD's timers and cooldowns and slides each panel toward open or closed.
+        /// Panels use unscaled time so they still move while time is frozen or paused.
+        /// </summary>
+        private void UpdateHudTimers(float dt, float udt)
+        {
+            menuSlideProgress = Mathf.MoveTowards(menuSlideProgress, IsTopMenuOpen ? 1f : 0f, udt * MenuSlideSpeed);
+            buffsSlideProgress = Mathf.MoveTowards(buffsSlideProgress, IsBuffsOverlayOpen ? 1f : 0f, udt * MenuSlideSpeed);
+            deathsSlideProgress = Mathf.MoveTowards(deathsSlideProgress, IsDeathsOverlayOpen ? 1f : 0f, udt * MenuSlideSpeed);
+            killsSlideProgress = Mathf.MoveTowards(killsSlideProgress, IsKillsOverlayOpen ? 1f : 0f, udt * MenuSlideSpeed);
+            vendingSlideProgress = Mathf.MoveTowards(vendingSlideProgress, IsVendingOpen ? 1f : 0f, udt * MenuSlideSpeed);
+            debugSlideProgress = Mathf.MoveTowards(debugSlideProgress, IsDebugMenuOpen ? 1f : 0f, udt * MenuSlideSpeed);
+            radialScaleProgress = Mathf.MoveTowards(radialScaleProgress, IsRadialMenuOpen ? 1f : 0f, udt * MenuSlideSpeed);
+            customHotbarAnim = Mathf.MoveTowards(customHotbarAnim, customHotbarActive && customHotbarIdleTimer > 0f ? 1f : 0f, udt * MenuSlideSpeed);
+
+            if (notificationTimer > 0f)
+            {
+                notificationTimer -= udt;
+                if (notificationTimer <= 0f) notificationMessage = "";
+            }
+            sceneLoadGraceTimer = Mathf.Max(0f, sceneLoadGraceTimer - udt);
+            hotbarScrollCooldown = Mathf.Max(0f, hotbarScrollCooldown - udt);
+            customHotbarIdleTimer = Mathf.Max(0f, customHotbarIdleTimer - udt);
+            justSwitchedCustomGunTimer = Mathf.Max(0f, justSwitchedCustomGunTimer - dt);
+            hitmarkerTimer = Mathf.Max(0f, hitmarkerTimer - dt);
+            respawnProtectionTimer = Mathf.Max(0f, respawnProtectionTimer - dt);
+            standaloneFireCooldown = Mathf.Max(0f, standaloneFireCooldown - dt);
+            powerRingScatterCooldown = Mathf.Max(0f, powerRingScatterCooldown - dt);
+            playerMana = Mathf.Min(GetEffectiveMaxMana(), playerMana + GetEffectiveManaRegen() * dt);
+            // The special attack recharges to full in 20 s; a special spends 50.
+            dragonSpecEnergy = Mathf.Min(100f, dragonSpecEnergy + 5f * dt);
+
+            if (vendingSpinning)
+            {
+                vendingSpinTimer += udt;
+                if (vendingSpinTimer >= vendingSpinDuration) FinishVendingRoll();
+            }
+
+            if (customReloadTimer >= 0f)
+            {
+                customReloadTimer += dt * Mathf.Max(0.25f, 1f + TotalReloadSpeedDelta);
+                if (customReloadTimer >= CustomReloadDuration) FinishCustomReload();
+            }
+        }
+
+        /// <summary>
+        /// Frees the cursor while a mod menu is open, so its buttons can be clicked, and locks it
+        /// again once the last one closes.
+        /// </summary>
+        private static void UpdateModMenuCursor()
+        {
+            bool anyOpen = IsAnyReelboundMenuOpen();
+            if (anyOpen && !wasAnyModMenuOpen) Cursor.lockState = CursorLockMode.None;
+            else if (!anyOpen && wasAnyModMenuOpen && IsInGameplayScene()) Cursor.lockState = CursorLockMode.Locked;
+            wasAnyModMenuOpen = anyOpen;
+        }
+
+        /// <summary>
+        /// The keys the HUD's labels name. Each does what its HUD button does.
+        /// </summary>
+        private void HandleHudKeys()
+        {
+            if (CheckKeyDown(Key.Escape, KeyCode.Escape) && IsAnyReelboundMenuOpen())
+            {
+                CloseAllReelboundMenus();
+                return;
+            }
+            if (CheckKeyDown(Key.F5, KeyCode.F5))
+            {
+                // DECK / DRAFT
+                borderParticles.Clear();
+                IsBuffsOverlayOpen = false;
+                IsDeathsOverlayOpen = false;
+                IsKillsOverlayOpen = false;
+                IsVendingOpen = false;
+                IsRadialMenuOpen = false;
+                IsDebugMenuOpen = false;
+                isPrestigeModalOpen = false;
+                ToggleTopCardMenu();
+            }
+            if (CheckKeyDown(Key.F6, KeyCode.F6))
+            {
+                // BUFFS
+                borderParticles.Clear();
+                IsBuffsOverlayOpen = !IsBuffsOverlayOpen;
+                if (IsBuffsOverlayOpen) CloseAllMenusBut(ref IsBuffsOverlayOpen);
+            }
+            if (CheckKeyDown(Key.F7, KeyCode.F7))
+            {
+                // ARMORY
+                IsVendingOpen = !IsVendingOpen;
+                if (IsVendingOpen) CloseAllMenusBut(ref IsVendingOpen);
+            }
+            if (CheckKeyDown(Key.K, KeyCode.K))
+            {
+                IsKillsOverlayOpen = !IsKillsOverlayOpen;
+                if (IsKillsOverlayOpen) CloseAllMenusBut(ref IsKillsOverlayOpen);
+            }
+            if (CheckKeyDown(Key.L, KeyCode.L))
+            {
+                IsDeathsOverlayOpen = !IsDeathsOverlayOpen;
+                if (IsDeathsOverlayOpen) CloseAllMenusBut(ref IsDeathsOverlayOpen);
+            }
+            if (CheckKeyDown(Key.C, KeyCode.C) && UnlockedCustomGuns.Count > 0)
+            {
+                // WEAPON WHEEL [C] Close
+                IsRadialMenuOpen = !IsRadialMenuOpen;
+                if (IsRadialMenuOpen) CloseAllMenusBut(ref IsRadialMenuOpen);
+            }
+            if (CheckKeyDown(Key.X, KeyCode.X) && UnlockedCustomGuns.Count > 0 && !IsAnyReelboundMenuOpen())
+            {
+                // [X] STANDARD / [X] ARMORY
+                string gunId = "";
+                if (!customHotbarActive)
+                    gunId = UnlockedCustomGuns.Contains(lastSelectedCustomGunId) ? lastSelectedCustomGunId : UnlockedCustomGuns[0];
+                EnsurePlayerHasWeaponAndEquip(gunId);
+            }
+            if (CheckKeyDown(Key.P, KeyCode.P)) ToggleTimeFreeze();
+            if (CheckKeyDown(Key.H, KeyCode.H) && customHotbarActive)
+            {
+                if (EquippedCustomGunId == "diamond_pickaxe" && GetGunTier("diamond_pickaxe") >= 3) cobbleBuildHidden = !cobbleBuildHidden;
+                else if (EquippedCustomGunId == "portal_gun") PortalSurface.DespawnAllPortals();
+            }
+
+            // Developer-only, as their buttons are.
+            if (!IsDeveloperAccount()) return;
+            if (CheckKeyDown(Key.F9, KeyCode.F9))
+            {
+                TriggerDebugTierUnlock();
+                ShowNotification($"DEBUG: Unlocked Tier {CurrentUnlockTier}! (+1 Perk Point — {PerkPoints} Total Banked)");
+            }
+            if (CheckKeyDown(Key.F10, KeyCode.F10))
+            {
+                FullResetRunAndPrestige();
+                ShowNotification("Roguelike Run & Prestige Reset (All Cards Removed)!");
+            }
+            if (CheckKeyDown(Key.F11, KeyCode.F11))
+            {
+                IsTopMenuOpen = false;
+                IsDebugMenuOpen = true;
+            }
+        }
+
+        /// <summary>
+        /// Opening one overlay closes the others, as the HUD buttons do. The flag passed in stays
+        /// as it is.
+        /// </summary>
+        private static void CloseAllMenusBut(ref bool keep)
+        {
+            bool k = keep;
+            IsTopMenuOpen = false;
+            IsBuffsOverlayOpen = false;
+            IsDeathsOverlayOpen = false;
+            IsKillsOverlayOpen = false;
+            IsVendingOpen = false;
+            IsRadialMenuOpen = false;
+            IsDebugMenuOpen = false;
+            isPrestigeModalOpen = false;
+            keep = k;
+        }
+
+        private void FinishVendingRoll()
+        {
+            vendingSpinning = false;
+            CustomGunDef won = GetCustomGunDef(vendingWonGunId);
+            if (won == null) return;
+            UnlockCustomGunAndNotify(won.Id, $"ARMORY: {won.Name.ToUpper()} UNLOCKED!");
+        }
+
+        // Seconds a full reload takes at no reload-speed bonus.
+        private const float CustomReloadDuration = 1.4f;
+
+        private static void StartCustomReload()
+        {
+            string id = EquippedCustomGunId;
+            int mags = standaloneReserveMags.ContainsKey(id) ? standaloneReserveMags[id] : 0;
+            int curr = standaloneAmmo.ContainsKey(id) ? standaloneAmmo[id] : 0;
+            int max = standaloneMaxAmmo.ContainsKey(id) ? standaloneMaxAmmo[id] : GetDefaultMaxAmmo(id);
+            if (customReloadTimer >= 0f || mags <= 0 || curr >= max) return;
+            customReloadTimer = 0f;
+            adsProgress = 0f;
+            ProceduralGunAudio.PlayWeaponOneShot(GetGunReloadClip(id), 0.7f);
+        }
+
+        private static void FinishCustomReload()
+        {
+            customReloadTimer = -1f;
+            string id = EquippedCustomGunId;
+            if (string.IsNullOrEmpty(id) || !standaloneReserveMags.ContainsKey(id) || standaloneReserveMags[id] <= 0) return;
+            standaloneReserveMags[id]--;
+            standaloneAmmo[id] = standaloneMaxAmmo.ContainsKey(id) ? standaloneMaxAmmo[id] : GetDefaultMaxAmmo(id);
+            ProceduralGunAudio.PlayWeaponOneShot(ProceduralGunAudio.GetReloadFinishClip(), 0.6f);
+        }
+
+        /// <summary>
+        /// Fire, aim and reload for the equipped custom weapon: left mouse fires or swings, right
+        /// mouse aims down sights or does the weapon's own right-click action its HUD hint names,
+        /// and R reloads from the reserve mags.
+        /// </summary>
+        private void HandleCustomGunInput(Player lp)
+        {
+            isHylianShieldBlocking = false;
+            Mouse mouse = Mouse.current;
+            bool usable = mouse != null && IsUsingStandaloneCustomGun() && EquippedCustomGunId != "scuba_kit"
+                && Cursor.lockState == CursorLockMode.Locked && !IsAnyReelboundMenuOpen() && !IsCarryingCustomItem();
+            string id = EquippedCustomGunId;
+            bool ranged = usable && !IsMeleeOrToolCustomGun(id) && id != "portal_gun" && id != "hookshot";
+            adsProgress = Mathf.MoveTowards(adsProgress, ranged && mouse.rightButton.isPressed && customReloadTimer < 0f ? 1f : 0f, Time.deltaTime * 5f);
+            if (!usable) return;
+
+            if (ranged && CheckKeyDown(Key.R, KeyCode.R)) StartCustomReload();
+
+            CustomGunDef def = GetCustomGunDef(id);
+            bool fullAuto = def != null && (def.FullAuto || def.FireRate < 0.1f);
+            bool fire = fullAuto ? mouse.leftButton.isPressed : mouse.leftButton.wasPressedThisFrame;
+            if (fire && standaloneFireCooldown <= 0f)
+            {
+                if (ranged) FireCustomGun(lp, id, def);
+                else SwingCustomWeapon(id, def);
+            }
+            if (mouse.rightButton.wasPressedThisFrame) CustomWeaponRightClick(id);
+            if (id == "master_sword" && mouse.rightButton.isPressed) isHylianShieldBlocking = true;
+        }
+
+        private static void FireCustomGun(Player lp, string id, CustomGunDef def)
+        {
+            if (customReloadTimer >= 0f) return;
+            int curr = standaloneAmmo.ContainsKey(id) ? standaloneAmmo[id] : 0;
+            bool infinite = debugInfiniteAmmo && IsDeveloperAccount();
+            if (curr <= 0 && !infinite)
+            {
+                ProceduralGunAudio.PlayOneShot(ProceduralGunAudio.GetLowAmmoClickClip(), 0.6f);
+                standaloneFireCooldown = 0.25f;
+                StartCustomReload();
+                return;
+            }
+            if (!infinite) standaloneAmmo[id] = curr - 1;
+            standaloneFireCooldown = def != null ? Mathf.Max(0.04f, def.FireRate) : 0.25f;
+
+            // As for the melee weapons: +30% per tier above 1, +25% per bullet level, then the
+            // card delta.
+            float tierScale = 1f + 0.3f * (Mathf.Max(1, GetGunTier(id)) - 1);
+            float baseDmg = def != null ? def.Damage : 25f;
+            int dmg = Mathf.Max(1, Mathf.RoundToInt(baseDmg * tierScale * (1f + 0.25f * GetBulletLevel(id)) * (1f + TotalGunDamageDelta)));
+            Camera cam = GetPlayerCamera();
+            Vector3 muzzle = cam != null ? cam.transform.position + cam.transform.forward * 0.9f : Vector3.zero;
+            Vector3 dir = cam != null ? cam.transform.forward : Vector3.forward;
+            if (standaloneRig != null && standaloneRig.MuzzleFlash != null) muzzle = standaloneRig.MuzzleFlash.position;
+
+            if (id == "rpg") SpawnVisibleRpgRocket(lp);
+            else if (id == "raygun") RaygunPlasmaProjectile.Spawn(muzzle, dir, GetGunTier(id) >= 2, dmg);
+            else if (id == "needler") NeedlerNeedleProjectile.Spawn(muzzle, dir, GetGunTier(id) >= 2, dmg);
+            else
+            {
+                int pellets = def != null ? Mathf.Max(1, def.Pellets) : 1;
+                float spreadDeg = (def != null ? def.Spread : 0.01f) * Mathf.Rad2Deg * (1f - 0.6f * adsProgress);
+                for (int i = 0; i < pellets; i++) FireStandaloneHitscan(dmg, spreadDeg, 6f, true);
+                if (id == "golden_deagle" && dualDeagleLeftRig != null) FireStandaloneHitscan(dmg, spreadDeg, 6f, true, true);
+                if (id == "minigun")
+                {
+                    SpawnMinigunShellCasing();
+                    SpawnMinigunSmokeWisp(muzzle);
+                }
+            }
+            gunRecoilKick = 1f;
+            ProceduralGunAudio.PlayWeaponOneShot(GetCustomGunShotClip(id));
+        }
+
+        private static AudioClip GetCustomGunShotClip(string id)
+        {
+            switch (id)
+            {
+                case "raygun": return ProceduralGunAudio.GetRaygunShotClip();
+                case "needler": return ProceduralGunAudio.GetNeedlerShotClip();
+                case "minigun": return ProceduralGunAudio.GetMinigunShotClip();
+                case "awp_sniper": return ProceduralGunAudio.GetAwpShotClip();
+                case "handsome_jack": return ProceduralGunAudio.GetHandsomeJackShotClip();
+                case "lancer_ar": return ProceduralGunAudio.GetLancerShotClip();
+                case "rpg": return ProceduralGunAudio.GetRpgLaunchClip();
+                default: return ProceduralGunAudio.GetDeagleShotClip();
+            }
+        }
+
+        private static void SwingCustomWeapon(string id, CustomGunDef def)
+        {
+            standaloneFireCooldown = def != null ? Mathf.Max(0.12f, def.FireRate) : 0.35f;
+            if (id == "portal_gun") { PortalSurface.TryFirePortal(false); return; }
+            if (id == "hookshot")
+            {
+                Camera cam = GetPlayerCamera();
+                if (cam != null) HookshotClawProjectile.Spawn(cam.transform.position + cam.transform.forward * 0.9f, cam.transform.forward);
+                standaloneFireCooldown = 1.2f;
+                return;
+            }
+            if (id == "harpoon_fish") return;
+            if (id == "dragon_scimitar")
+            {
+                PerformDragonScimitarMeleeHit(false);
+                ProceduralGunAudio.PlayWeaponOneShot(ProceduralGunAudio.GetScimitarSlashClip());
+                return;
+            }
+            if (id == "master_sword" && Player.LocalPlayer != null && Player.LocalPlayer.Vitals != null && Player.LocalPlayer.Vitals.HealthPercent >= 0.99f)
+            {
+                TryFireMasterSwordBeam();
+                return;
+            }
+            PerformIconicMeleeHit(id, def != null && def.Damage > 0f ? def.Damage : 40f, 3.6f, 0.2f, false, false, false);
+            if (id == "keyblade") ProceduralGunAudio.PlayWeaponOneShot(ProceduralGunAudio.GetKeybladeSlashClip());
+            else if (id == "diamond_pickaxe") ProceduralGunAudio.PlayWeaponOneShot(ProceduralGunAudio.GetPickaxeChopClip());
+            else ProceduralGunAudio.PlayWeaponOneShot(ProceduralGunAudio.GetEnergySwordSlashClip());
+        }
+
+        /// <summary>
+        /// The right-click action each weapon's HUD hint or notice names; plain guns aim instead.
+        /// </summary>
+        private static void CustomWeaponRightClick(string id)
+        {
+            switch (id)
+            {
+                case "portal_gun":
+                    PortalSurface.TryFirePortal(true);
+                    break;
+                case "harpoon_fish":
+                    TryThrowHarpoonFish();
+                    break;
+                case "energy_sword":
+                    TryEnergySwordDashLunge();
+                    break;
+                case "diamond_pickaxe":
+                    if (GetGunTier("diamond_pickaxe") >= 3 && !cobbleBuildHidden) TryPlaceCobblestoneBlock();
+                    break;
+                case "dragon_scimitar":
+                    if (GetGunTier("dragon_scimitar") >= 4 && dragonSpecEnergy >= 50f)
+                    {
+                        dragonSpecEnergy -= 50f;
+                        PerformDragonScimitarMeleeHit(true);
+                        ProceduralGunAudio.PlayWeaponOneShot(ProceduralGunAudio.GetScimitarSpecClip());
+                    }
+                    break;
+                case "keyblade":
+                    float cost = GetSpellManaCost("keyblade");
+                    if (playerMana < cost && !(debugInfiniteAmmo && IsDeveloperAccount()))
+                    {
+                        ProceduralGunAudio.PlayOneShot(ProceduralGunAudio.GetLowAmmoClickClip(), 0.72f);
+                        ShowNotification("NOT ENOUGH MANA!");
+                        break;
+                    }
+                    playerMana = Mathf.Max(0f, playerMana - cost);
+                    Camera cam = GetPlayerCamera();
+                    if (cam != null)
+                        KeybladeMagicOrbProjectile.Spawn(cam.transform.position + cam.transform.forward * 0.9f, cam.transform.forward, keybladeNextBlizzaga, 60);
+                    ProceduralGunAudio.PlayWeaponOneShot(keybladeNextBlizzaga ? ProceduralGunAudio.GetKeybladeIceCastClip() : ProceduralGunAudio.GetKeybladeFireCastClip());
+                    keybladeNextBlizzaga = !keybladeNextBlizzaga;
+                    break;
+                case "awp_sniper":
+                    ProceduralGunAudio.PlayOneShot(ProceduralGunAudio.GetAwpScopeClip(), 0.6f);
+                    break;
+            }
+        }
+    }
+}
