@@ -14,11 +14,31 @@ namespace HowToFishRoguelike
         private void Awake()
         {
             mpInstance = this;
+            InitializeDraftSlots();
+            animStopwatch.Start();
             InitializeCardPool();
             InitializeReflection();
             EnsureMinimum60Fps();
             ApplyHarmonyPatches();
             Logger.LogInfo($"Roguelike mod {MOD_VERSION} loaded: {allCards.Count} cards, {CustomGuns.Length} custom guns.");
+        }
+
+        /// <summary>
+        /// The draft always has three slots; each card starts face down with its flip finished
+        /// and no charge-up running.
+        /// </summary>
+        private static void InitializeDraftSlots()
+        {
+            CurrentDraft = new CardDefinition[3];
+            cardSpinTimer = new float[] { 1f, 1f, 1f };
+            cardSpinDuration = new float[] { 0.52f, 0.52f, 0.52f };
+            cardStartDegrees = new float[] { 180f, 180f, 180f };
+            cardPreFlipTimer = new float[] { -1f, -1f, -1f };
+            cardPreFlipDuration = 0.6f;
+            cardHoverAnim = new float[3];
+            cardHoveredFlags = new bool[3];
+            cardEntryDuration = 0.35f;
+            cardEntryTimer = new float[] { cardEntryDuration, cardEntryDuration, cardEntryDuration };
         }
 
         /// <summary>

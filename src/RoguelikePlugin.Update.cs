@@ -88,6 +88,23 @@ namespace HowToFishRoguelike
             // The special attack recharges to full in 20 s; a special spends 50.
             dragonSpecEnergy = Mathf.Min(100f, dragonSpecEnergy + 5f * dt);
 
+            for (int i = 0; i < 3; i++)
+            {
+                cardSpinTimer[i] += udt;
+                cardEntryTimer[i] = Mathf.Min(cardEntryDuration, cardEntryTimer[i] + udt);
+                cardHoverAnim[i] = Mathf.MoveTowards(cardHoverAnim[i], cardHoveredFlags[i] ? 1f : 0f, udt * MenuSlideSpeed);
+                // A charge-up that has run its course flips the card.
+                if (cardPreFlipTimer[i] >= 0f)
+                {
+                    cardPreFlipTimer[i] += udt;
+                    if (cardPreFlipTimer[i] >= cardPreFlipDuration)
+                    {
+                        cardPreFlipTimer[i] = -1f;
+                        RevealCard(i);
+                    }
+                }
+            }
+
             if (vendingSpinning)
             {
                 vendingSpinTimer += udt;
@@ -135,6 +152,13 @@ namespace HowToFishRoguelike
                 IsDebugMenuOpen = false;
                 isPrestigeModalOpen = false;
                 ToggleTopCardMenu();
+            }
+            if (IsTopMenuOpen)
+            {
+                // Slot #1 [F1] .. Slot #3 [F3]: as a click on that card.
+                if (CheckKeyDown(Key.F1, KeyCode.F1)) HandleCardClick(0);
+                if (CheckKeyDown(Key.F2, KeyCode.F2)) HandleCardClick(1);
+                if (CheckKeyDown(Key.F3, KeyCode.F3)) HandleCardClick(2);
             }
             if (CheckKeyDown(Key.F6, KeyCode.F6))
             {

@@ -236,7 +236,6 @@ namespace UnityEngine
 
     public static class Time
     {
-        private static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
         private static float frameDelta, frameUnscaledDelta;
         internal static bool inFixedStep;
 
@@ -262,7 +261,8 @@ namespace UnityEngine
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
-        public static float realtimeSinceStartup => (float)clock.Elapsed.TotalSeconds;
+        // Real time here is the host's simulated time, so scripted frames behave as real frames would.
+        public static float realtimeSinceStartup => unscaledTime;
         public static double timeAsDouble => time;
     }
 

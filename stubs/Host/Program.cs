@@ -1,0 +1,158 @@
+// Stand-in for the game executable and the mod loader: starts FishNet as host, loads the plug-in through the chainloader and runs a script of commands.
+using System;
+using System.Globalization;
+using System.IO;
+using BepInEx.Bootstrap;
+using FishNet.Managing;
+using TMPro;
+using UnityEngine;
+
+namespace Host
+{
+    internal static class Program
+    {
+        private const float FrameTime = 1f / 60f;
+
+        private static int Main(string[] args)
+        {
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable("HOST_DATA_DIR")))
+            {
+                string dir = Path.Combine(Path.GetTempPath(), "host-" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(dir);
+                Environment.SetEnvironmentVariable("HOST_DATA_DIR", dir);
+            }
+            Application.logMessageReceived += (text, stackTrace, type) => Console.WriteLine("[" + type + ":Unity] " + text);
+
+            var network = new GameObject("NetworkManager");
+            UnityEngine.Object.DontDestroyOnLoad(network);
+            network.AddComponent<NetworkManager>().StartHost();
+
+            Chainloader.Initialize();
+            Chainloader.LoadPlugins(Path.Combine(AppContext.BaseDirectory, "RoguelikePlugin.dll"));
+
+            TextReader script = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+            string line;
+            while ((line = script.ReadLine()) != null)
+            {
+                int hash = line.IndexOf('#');
+                string command = (hash >= 0 ? line.Substring(0, hash) : line).Trim();
+                if (command.Length == 0) continue;
+                Console.WriteLine("> " + command);
+                try
+                {
+                    if (!Run(command.Split((char[])null, StringSplitOptions.RemoveEmptyEntries))) break;
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("  ! " + e.GetType().Name + ": " + e.Message);
+                }
+            }
+            Application.Quit();
+            return 0;
+        }
+
+        // Runs one command; false for quit.
+        private static bool Run(string[] a)
+        {
+            switch (a[0])
+            {
+                case "scene" when a.Length == 2 && a[1] == "menu":
+                    PlayerLoop.LoadScene("MainMenu", World.BuildMenu);
+                    break;
+                case "scene" when a.Length == 2 && a[1] == "game":
+                    PlayerLoop.LoadScene("Game", World.BuildGame);
+                    break;
+                case "frames" when a.Length == 2:
+                    Frames(int.Parse(a[1], CultureInfo.InvariantCulture));
+                    break;
+                case "wait" when a.Length == 2:
+                    Frames(Math.Max(1, (int)Math.Round(float.Parse(a[1], CultureInfo.InvariantCulture) / FrameTime)));
+                    break;
+                case "key" when a.Length == 2:
+                    InputSimulator.Press(a[1]);
+                    break;
+                case "hold" when a.Length == 2:
+                    InputSimulator.Hold(a[1]);
+                    break;
+                case "release" when a.Length == 2:
+                    InputSimulator.Release(a[1]);
+                    break;
+                case "mouse" when a.Length == 3 && (a[1] == "left" || a[1] == "right") && (a[2] == "down" || a[2] == "up"):
+                    InputSimulator.MouseButton(a[1] == "left" ? 0 : 1, a[2] == "down");
+                    break;
+                case "click" when a.Length == 3:
+                    GUIRecorder.QueueClick(float.Parse(a[1], CultureInfo.InvariantCulture), float.Parse(a[2], CultureInfo.InvariantCulture));
+                    break;
+                case "screen" when a.Length == 1:
+                    PrintScreen();
+                    break;
+                case "catch" when a.Length == 2:
+                    Catch(a[1]);
+                    break;
+                case "spawn" when a.Length == 3:
+                    World.SpawnCreature(LocalPlayer(), a[1], float.Parse(a[2], CultureInfo.InvariantCulture));
+                    break;
+                case "hurt" when a.Length == 2:
+                    Hurt(int.Parse(a[1], CultureInfo.InvariantCulture));
+                    break;
+                case "money" when a.Length == 2:
+                    MoneyManager.AddMoney(int.Parse(a[1], CultureInfo.InvariantCulture), Player.LocalPlayer);
+                    Console.WriteLine("  money " + MoneyManager.Money);
+                    break;
+                case "quit" when a.Length == 1:
+                    return false;
+                default:
+                    Console.WriteLine("? unknown command: " + string.Join(" ", a));
+                    break;
+            }
+            return true;
+        }
+
+        private static void Frames(int n)
+        {
+            for (int i = 0; i < n; i++) PlayerLoop.Frame(FrameTime);
+        }
+
+        private static Player LocalPlayer()
+        {
+            Player player = Player.LocalPlayer;
+            if (player == null) throw new InvalidOperationException("no local player (load a scene with 'scene game')");
+            return player;
+        }
+
+        // The fish bites the local player's rod and hangs on the line for a frame, then it is reeled in and landed.
+        private static void Catch(string name)
+        {
+            FishingRod rod = LocalPlayer().GetComponentInChildren<FishingRod>(true);
+            if (rod == null || rod.Bait == null) throw new InvalidOperationException("the local player has no fishing rod");
+            World.HookFish(rod, name);
+            Frames(1);
+            rod.ReelIn();
+            Frames(1);
+        }
+
+        private static void Hurt(int amount)
+        {
+            Player player = LocalPlayer();
+            player.Vitals.TakeDamage(amount, player.transform.position, Vector3.zero, false);
+            Console.WriteLine("  health " + player.Vitals.Health + "/" + player.Vitals.MaxHealth);
+        }
+
+        private static void PrintScreen()
+        {
+            foreach (GUIDrawItem item in GUIRecorder.Items)
+            {
+                if (string.IsNullOrEmpty(item.Text) || item.Kind == "Texture") continue;
+                Rect r = item.Rect;
+                Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "  [{0}] {1:0},{2:0} {3:0}x{4:0}  {5}",
+                    item.Kind, r.x, r.y, r.width, r.height, OneLine(item.Text)));
+            }
+            foreach (TMP_Text t in UnityEngine.Object.FindObjectsOfType<TMP_Text>())
+                if (t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text)) Console.WriteLine("  [ui] " + OneLine(t.text));
+            foreach (UnityEngine.UI.Text t in UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Text>())
+                if (t.isActiveAndEnabled && !string.IsNullOrEmpty(t.text)) Console.WriteLine("  [ui] " + OneLine(t.text));
+        }
+
+        private static string OneLine(string text) => text.Replace("\r", "").Replace("\n", " / ");
+    }
+}
