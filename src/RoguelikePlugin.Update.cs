@@ -31,6 +31,9 @@ namespace HowToFishRoguelike
             }
 
             Player lp = Player.LocalPlayer;
+            bool deadNow = lp != null && IsPlayerDead(lp);
+            if (deadNow && !localPlayerWasDead) RecordLocalDeath();
+            localPlayerWasDead = deadNow;
             EnsureThirdPersonCameraHooks();
             TrackFishingActivity();
             ApplyRoguelikeModifiers();
@@ -54,6 +57,27 @@ namespace HowToFishRoguelike
             if (IsPlayerTypingInChat()) return;
             HandleHudKeys();
             HandleCustomGunInput(lp);
+        }
+
+        private static bool localPlayerWasDead;
+
+        /// <summary>
+        /// Adds the local player's death to the death log, with the cause a damage hook set (or
+        /// the one inferred from the surroundings), and pulses the HUD's death counter.
+        /// </summary>
+        private static void RecordLocalDeath()
+        {
+            InferVanillaDeathCauseIfStale();
+            DeathCount++;
+            DeathHistory.Add(new DeathRecord
+            {
+                Number = DeathCount,
+                Cause = string.IsNullOrEmpty(pendingDeathCause) ? "Unknown Cause" : pendingDeathCause,
+                Detail = pendingDeathDetail ?? "",
+                Timestamp = DateTime.Now.ToString("HH:mm:ss")
+            });
+            pendingDeathCause = null;
+            deathCounterAnimTimer = 1.4f;
         }
 
         /// <summary>
