@@ -62,6 +62,15 @@ namespace RoguelikePlugin.Tests
         }
 
         [Fact]
+        public void AWorldEventStartsWhenTheEventTimerRunsOut()
+        {
+            List<string> screens = Screens(HostRun.Script("scene game\nframes 5\nscreen\nwait 182\nscreen\n"));
+            Assert.Contains("NEXT EVENT 02:59", screens[0]);
+            Assert.DoesNotContain("NEXT EVENT", screens[1]);
+            Assert.Contains("TIME 03:0", screens[1]);
+        }
+
+        [Fact]
         public void DyingIsRecordedInTheDeathLog_WhichLOpens()
         {
             string screen = Screens(HostRun.Script("scene game\nframes 5\nhurt 30\nwait 1\nhurt 200\nframes 5\nkey L\nframes 12\nscreen\n")).Single();
