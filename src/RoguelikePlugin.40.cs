@@ -312,7 +312,7 @@ namespace HowToFishRoguelike
         /// side, fill, a 3-px gold top strip, then a faint highlight. This leaves GUI.color white
         /// rather than the caller's colour.
         /// </summary>
-        private void DrawCartoonWoodPanel(Rect r, float outlinePx)
+        private void DrawCartoonWoodPanel(Rect r, float outlinePx = 4f)
         {
             GUI.color = new Color(0f, 0f, 0f, 0.4f);
             GUI.DrawTexture(new Rect(r.x - outlinePx + 3f, r.y - outlinePx + 4f, r.width + outlinePx * 2f, r.height + outlinePx * 2f), Texture2D.whiteTexture);
@@ -337,7 +337,7 @@ namespace HowToFishRoguelike
         /// <summary>
         /// A null fillColor falls back to the default navy. The border adds 1.5 px on every side.
         /// </summary>
-        private void DrawCartoonInsetBox(Rect r, Color? fillColor)
+        private void DrawCartoonInsetBox(Rect r, Color? fillColor = null)
         {
             GUI.color = new Color(0.2f, 0.56f, 0.88f, 0.72f);
             GUI.DrawTexture(new Rect(r.x - 1.5f, r.y - 1.5f, r.width + 3f, r.height + 3f), Texture2D.whiteTexture);
@@ -446,7 +446,7 @@ namespace HowToFishRoguelike
         /// Built only from rectangles of the white texture, so the corners are square. The shadow
         /// is offset by (1.5, 2.5), and the method ends with GUI.color white.
         /// </summary>
-        private void DrawCartoonPill(Rect r, Color fillCol, float outlinePx)
+        private void DrawCartoonPill(Rect r, Color fillCol, float outlinePx = 2f)
         {
             // drop shadow
             GUI.color = new Color(0f, 0f, 0f, 0.36f);

@@ -243,14 +243,6 @@ namespace HowToFishRoguelike
         }
 
         /// <summary>
-        /// The four-argument form picks the target closest to the aim direction (angle mode).
-        /// </summary>
-        public static Transform FindBestHomingTarget(Vector3 origin, Vector3 forward, float maxRange, float maxAngle)
-        {
-            return FindBestHomingTarget(origin, forward, maxRange, maxAngle, false);
-        }
-
-        /// <summary>
         /// Counts one kill by the local player. A nonzero id is counted once only, so several hooks
         /// reporting the same death add a single kill; id 0 always counts.
         /// </summary>

@@ -813,7 +813,7 @@ namespace HowToFishRoguelike
         }
 
         // ── HOMING TARGETING ──
-        public static Transform FindBestHomingTarget(Vector3 origin, Vector3 forward, float maxRange, float maxAngle, bool scoreByDistance)
+        public static Transform FindBestHomingTarget(Vector3 origin, Vector3 forward, float maxRange, float maxAngle, bool scoreByDistance = false)
         {
             Transform bestTarg = null;
             // In angle mode the starting best is maxAngle. In distance mode 99999 acts as "none
