@@ -167,14 +167,7 @@ namespace HowToFishRoguelike
             if (CheckKeyDown(Key.F5, KeyCode.F5))
             {
                 // DECK / DRAFT
-                borderParticles.Clear();
-                IsBuffsOverlayOpen = false;
-                IsDeathsOverlayOpen = false;
-                IsKillsOverlayOpen = false;
-                IsVendingOpen = false;
-                IsRadialMenuOpen = false;
-                IsDebugMenuOpen = false;
-                isPrestigeModalOpen = false;
+                CloseAllMenusBut(ref IsTopMenuOpen);
                 ToggleTopCardMenu();
             }
             if (IsTopMenuOpen)
@@ -254,14 +247,7 @@ namespace HowToFishRoguelike
         private static void CloseAllMenusBut(ref bool keep)
         {
             bool k = keep;
-            IsTopMenuOpen = false;
-            IsBuffsOverlayOpen = false;
-            IsDeathsOverlayOpen = false;
-            IsKillsOverlayOpen = false;
-            IsVendingOpen = false;
-            IsRadialMenuOpen = false;
-            IsDebugMenuOpen = false;
-            isPrestigeModalOpen = false;
+            CloseAllReelboundMenus();
             keep = k;
         }
 

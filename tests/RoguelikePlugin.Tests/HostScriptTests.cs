@@ -28,11 +28,13 @@ namespace RoguelikePlugin.Tests
         }
 
         [Fact]
-        public void MainMenu_ShowsTheModsOverlayAndVersion()
+        public void MainMenu_ShowsTheModsOverlayAndVersion_AndItsChangelogFromTheEmbeddedFile()
         {
-            string screen = Screens(HostRun.Script("scene menu\nframes 60\nscreen\n")).Single();
-            Assert.Contains("CHANGELOG", screen);
-            Assert.Contains("[ui] Mod Version 0.9.52", screen);
+            List<string> screens = Screens(HostRun.Script("scene menu\nframes 60\nscreen\nclick 1835 37\nframes 30\nscreen\n"));
+            Assert.Contains("CHANGELOG", screens[0]);
+            Assert.Contains("[ui] Mod Version 0.9.52", screens[0]);
+            Assert.Contains("  0.9.52", screens[1]);
+            Assert.Contains("Armory: unlock, upgrade and equip custom weapons with gun tokens.", screens[1]);
         }
 
         [Fact]
