@@ -16,7 +16,6 @@ using FishNet.Object.Synchronizing;
 using System.Runtime.CompilerServices;
 using FishNet.Connection;
 using System.Security.Cryptography;
-using BepInEx.Configuration;
 
 namespace HowToFishRoguelike
 {

@@ -10,7 +10,6 @@ using UnityEngine.SceneManagement;
 using UnityEngine.AI;
 using UnityEngine.InputSystem;
 using BepInEx;
-using BepInEx.Configuration;
 using BepInEx.Logging;
 using TMPro;
 using FishNet.Managing;

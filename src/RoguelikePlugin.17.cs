@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using BepInEx;
-using BepInEx.Configuration;
 using FishNet;
 using FishNet.Connection;
 using FishNet.Managing;

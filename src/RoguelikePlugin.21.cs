@@ -2,7 +2,6 @@ using System;
 using System.Reflection;
 using System.Collections.Generic;
 using BepInEx;
-using BepInEx.Configuration;
 using UnityEngine;
 using FishNet.Object;
 using UnityEngine.UI;

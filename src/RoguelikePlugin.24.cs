@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Reflection;
 using BepInEx;
-using BepInEx.Configuration;
 using UnityEngine;
 using UnityEngine.UI;
 using FishNet;

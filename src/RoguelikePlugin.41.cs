@@ -1,5 +1,4 @@
 using BepInEx;
-using BepInEx.Configuration;
 using FishNet;
 using FishNet.Object;
 using FishNet.Transporting;

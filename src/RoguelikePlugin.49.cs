@@ -1,5 +1,4 @@
 using BepInEx;
-using BepInEx.Configuration;
 using FishNet;
 using FishNet.Connection;
 using FishNet.Managing;

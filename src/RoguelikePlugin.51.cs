@@ -1,5 +1,4 @@
 using BepInEx;
-using BepInEx.Configuration;
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;

@@ -14,7 +14,6 @@ using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using TMPro;
-using BepInEx.Configuration;
 
 namespace HowToFishRoguelike
 {

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine.AI;
 using BepInEx;
-using BepInEx.Configuration;
 
 namespace HowToFishRoguelike
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BepInEx;
-using BepInEx.Configuration;
 using FishNet;
 using FishNet.Managing;
 using FishNet.Transporting;

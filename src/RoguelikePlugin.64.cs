@@ -15,7 +15,6 @@ using Color = UnityEngine.Color;
 using Input = UnityEngine.Input;
 using KeyCode = UnityEngine.KeyCode;
 using Time = UnityEngine.Time;
-using BepInEx.Configuration;
 
 namespace HowToFishRoguelike
 {

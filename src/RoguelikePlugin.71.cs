@@ -1,5 +1,4 @@
 using BepInEx;
-using BepInEx.Configuration;
 using FishNet.Object;
 using FishNet.Connection;
 using System;

@@ -4,7 +4,6 @@ using TMPro;
 using UnityEngine.InputSystem;
 using System.Reflection;
 using BepInEx;
-using BepInEx.Configuration;
 using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;

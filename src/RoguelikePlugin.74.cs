@@ -1,5 +1,4 @@
 using BepInEx;
-using BepInEx.Configuration;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Rendering;

@@ -8,7 +8,6 @@ using FishNet.Managing;
 using FishNet.Connection;
 using FishNet;
 using BepInEx;
-using BepInEx.Configuration;
 using BepInEx.Bootstrap;
 namespace HowToFishRoguelike
 {

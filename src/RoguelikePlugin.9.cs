@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using BepInEx;
-using BepInEx.Configuration;
 using FishNet;
 using TMPro;
 using UnityEngine;

@@ -14,7 +14,7 @@ using UnityEngine;
 
 namespace FishNet.Transporting
 {
-    public enum Channel { Reliable, Unreliable }
+    public enum Channel { Reliable }
 }
 namespace FishNet.Broadcast
 {
@@ -52,14 +52,6 @@ namespace FishNet.Connection
             if (!IsActive) throw new InvalidOperationException("Connection " + ClientId + " is not active.");
             byte[] data = Serialize(message);
             server.NetworkManager.Deliver(() => server.Receive<T>(this, data, channel));
-        }
-
-        public void Disconnect(bool immediately)
-        {
-            if (!IsActive) return;
-            IsActive = false;
-            IsAuthenticated = false;
-            server.RemoveConnection(this);
         }
 
         internal void Receive<T>(byte[] data, Channel channel) where T : struct, IBroadcast
@@ -194,12 +186,6 @@ namespace FishNet.Managing.Server
             return conn;
         }
 
-        internal void RemoveConnection(NetworkConnection conn)
-        {
-            Clients.Remove(conn.ClientId);
-            if (conn.IsLocalClient) NetworkManager.ClientManager.Disconnected();
-        }
-
         public void RegisterBroadcast<T>(Action<NetworkConnection, T, Channel> handler, bool requireAuthentication = true) where T : struct, IBroadcast
         {
             if (!handlers.TryGetValue(typeof(T), out var list)) handlers[typeof(T)] = list = new List<(Delegate, bool)>();
@@ -274,12 +260,6 @@ namespace FishNet.Managing.Client
             return true;
         }
 
-        internal void Disconnected()
-        {
-            Started = false;
-            Connection = NetworkConnection.Empty;
-        }
-
         public void RegisterBroadcast<T>(Action<T, Channel> handler) where T : struct, IBroadcast
         {
             if (!handlers.TryGetValue(typeof(T), out var list)) handlers[typeof(T)] = list = new List<Delegate>();
@@ -337,11 +317,6 @@ namespace FishNet.Managing.Object
         {
             if (id < 0 || id >= prefabs.Count) throw new ArgumentOutOfRangeException(nameof(id), "No spawnable prefab has id " + id + ".");
             return prefabs[id];
-        }
-
-        public void AddObject(FishNet.Object.NetworkObject networkObject)
-        {
-            if (networkObject != null && !prefabs.Contains(networkObject)) prefabs.Add(networkObject);
         }
     }
 }

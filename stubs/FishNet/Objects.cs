@@ -138,30 +138,12 @@ namespace FishNet.Object
             }
         }
 
-        public bool IsClientInitialized
-        {
-            get
-            {
-                NetworkObject nob = NetworkObject;
-                return nob != null && nob.IsClientInitialized;
-            }
-        }
-
         public bool IsHostInitialized
         {
             get
             {
                 NetworkObject nob = NetworkObject;
                 return nob != null && nob.IsHostInitialized;
-            }
-        }
-
-        public NetworkConnection Owner
-        {
-            get
-            {
-                NetworkObject nob = NetworkObject;
-                return nob == null ? NetworkConnection.Empty : nob.Owner;
             }
         }
 

@@ -28,11 +28,8 @@ public class Creature : Item
     public int Hp { get => _hp; private set => _hp = value; }
     public int MaxHp { get => _maxHp; set => SetMaxHp(value); }
     public bool IsDead => _isDead;
-    public float Weight { get => _weight; set => _weight = Mathf.Max(0.01f, value); }
     public BossType BossType { get => _bossType; set => _bossType = value; }
     public BaitInfo BaitForCreature => _baitForCreature;
-    public bool IsImmortal { get => _isImmortal; set => _isImmortal = value; }
-    public bool IsChangingPhase => _isChangingPhase;
     private bool Invulnerable => _isImmortal || _isChangingPhase || (_bossType != BossType.None && BossManager.BossImmortal);
     public Player LastAttacker { get; private set; }
     public override int TotalWorth => Mathf.Max(1, Mathf.RoundToInt(DefaultWorth * _weight));
@@ -135,7 +132,6 @@ public class CreatureManager : NetworkBehaviour
     private readonly List<Creature> _aliveCreatures = new List<Creature>();
 
     public static CreatureManager Instance { get; private set; }
-    public IReadOnlyList<Creature> AliveCreatures => _aliveCreatures;
 
     private void Awake() => Instance = this;
 
@@ -175,8 +171,6 @@ public class AttackingFish : Fish
     private int _biteDamage = 10;
     private float _timeOfLastBite = -999f;
     private Player _target;
-
-    public Player Target { get => _target; set => _target = value; }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void FixedUpdate()
@@ -244,20 +238,6 @@ public class Bird : Creature
 {
     private Item _carriedItem;
 
-    public Item CarriedItem => _carriedItem;
-
-    public bool PickUpItem(Item item)
-    {
-        if (IsDead || _carriedItem != null || item == null || !item.CanPickUp()) return false;
-        _carriedItem = item;
-        item.SetBirdHolder(this);
-        item.transform.SetParent(transform, true);
-        item.transform.localPosition = Vector3.down * 0.3f;
-        Rigidbody rb = item.GetComponent<Rigidbody>();
-        if (rb != null) rb.isKinematic = true;
-        return true;
-    }
-
     public void DropItem()
     {
         Item item = _carriedItem;
@@ -281,9 +261,6 @@ public class Fishable : MonoBehaviour
 {
     private Item _itemToSpawn;
     private float _radius = 20f;
-
-    public Item ItemToSpawn { get => _itemToSpawn; set => _itemToSpawn = value; }
-    public float Radius { get => _radius; set => _radius = value; }
 
     public static Fishable Nearest(Vector3 position)
     {
@@ -333,8 +310,6 @@ public class BossManager : NetworkBehaviour
         _bossImmortal = true;
         _introEnd = Time.time + _introTime;
     }
-
-    public void StartBossFight(Creature boss) => InitializeBossFight(boss);
 
     private static uint CurrentTick() => InstanceFinder.TimeManager != null ? InstanceFinder.TimeManager.Tick : (uint)Mathf.FloorToInt(Time.time * 30f);
 

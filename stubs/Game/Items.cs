@@ -37,7 +37,6 @@ public class Item : NetworkBehaviour
 
     public ItemInfo Info { get => _info ?? (_info = new ItemInfo(name)); set => _info = value; }
     public string Name => Info.Name;
-    public string HoverString { get => _hoverString; set => _hoverString = value ?? ""; }
     public int DefaultWorth { get => _defaultWorth; set => _defaultWorth = value; }
     public int Cost { get => _cost; set => _cost = value; }
     public virtual int TotalWorth => _defaultWorth;
@@ -46,7 +45,6 @@ public class Item : NetworkBehaviour
     public Bird BirdHolder { get; private set; }
     public Fish Fish => GetComponent<Fish>();
     public Tool Tool => GetComponent<Tool>();
-    public bool IsInteractable { get => _isInteractable.Value; set => _isInteractable.Value = value; }
 
     protected virtual void Awake()
     {
@@ -201,8 +199,6 @@ public class Bait : NetworkBehaviour
     public Item ServerItemOnBait { get; private set; }
     public float TimeUnderWater { get; private set; }
     public float RandomizedCatchTime { get; private set; }
-    public BaitInfo BaitInfo { get => _baitInfo; set => _baitInfo = value; }
-    public FishingRod Rod => _rod;
 
     public void Init(FishingRod rod)
     {
@@ -505,9 +501,6 @@ public class Weapon : Item
 
     public int Ammo { get; private set; }
     public int ReserveAmmo { get; private set; }
-    public bool FullAuto => _fullAuto;
-    public bool IsReloading => _isReloading;
-    public WeaponInfo WeaponInfo { get => _weaponInfo; set => _weaponInfo = value ?? new WeaponInfo(); }
     public Attachments Attachments => GetComponent<Attachments>();
     public int AmmoPerMag => Attachments != null ? Attachments.AmmoPerMag : 12;
 
@@ -586,8 +579,6 @@ public class Explosive : Item
     private bool _hasExploded;
     private float _fuseTimer = -1f;
     private Player _thrower;
-
-    public bool HasExploded => _hasExploded;
 
     // Lights the fuse and throws the explosive.
     public override void Use(Player user)

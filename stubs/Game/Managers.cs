@@ -78,7 +78,7 @@ public class MoneyManager : NetworkBehaviour
     }
 }
 
-public enum BetColor { Red, Black, Green }
+public enum BetColor { Green }
 
 // The roulette: items on the table are the stake; a win pays their worth times the colour's odds.
 public class CasinoManager : NetworkBehaviour
@@ -89,8 +89,6 @@ public class CasinoManager : NetworkBehaviour
 
     public static CasinoManager Instance { get; private set; }
     public static bool IsBetting { get; private set; }
-    public static IReadOnlyList<Item> ItemsToBet => _itemsToBet;
-    public int TotalWorth => _totalWorth.Value;
     public BetColor LastResult { get; private set; }
 
     private void Awake() => Instance = this;
@@ -106,16 +104,6 @@ public class CasinoManager : NetworkBehaviour
         if (IsBetting) return;
         _itemsToBet = new List<Item>(items ?? new List<Item>());
         CalculateWorth(false);
-    }
-
-    // Places the bet on a colour and spins.
-    public void StartBet(BetColor color)
-    {
-        if (IsBetting || _itemsToBet.Count == 0) return;
-        IsBetting = true;
-        _curBetColor = color;
-        int roll = Random.Range(0, 37);
-        ServerRouletteResult(roll == 0 ? BetColor.Green : roll % 2 == 0 ? BetColor.Black : BetColor.Red);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -243,8 +231,6 @@ public class ParticleManager : MonoBehaviour
 
     public static string LastPlayed { get; private set; }
 
-    public static void Register(string effectName, ParticleSystem prefab) => _effects[effectName] = prefab;
-
     public static void Play(string effectName, Vector3 position, Vector3 direction = default)
     {
         LastPlayed = effectName;
@@ -278,20 +264,6 @@ public class ShaderManager : MonoBehaviour
 public class DecalManager : MonoBehaviour
 {
     private static readonly List<GameObject> _decals = new List<GameObject>();
-    private static int _maxDecals = 100;
-
-    public static int Count => _decals.Count;
-
-    public static void AddDecal(Vector3 position, Vector3 normal)
-    {
-        var decal = new GameObject("Decal");
-        decal.transform.position = position;
-        if (normal.sqrMagnitude > 1e-6f) decal.transform.rotation = Quaternion.LookRotation(-normal);
-        _decals.Add(decal);
-        if (_decals.Count <= _maxDecals) return;
-        Destroy(_decals[0]);
-        _decals.RemoveAt(0);
-    }
 
     public static void ClearDecals()
     {
@@ -312,8 +284,6 @@ public class Server : NetworkBehaviour
     {
         if (Instance == this) Instance = null;
     }
-
-    public void RecordGunBought() => GunsBought++;
 
     public void SendChatMessage(string message, NetworkConnection sender)
     {

@@ -180,14 +180,6 @@ public class PlayerVitals : NetworkBehaviour
         if (player.Holding != null) player.Holding.Drop();
         Debug.Log(player.SteamName + " died");
     }
-
-    // Brings a dead player back with full health and fullness.
-    public void Respawn()
-    {
-        _isDead = false;
-        SetHealth(_maxHealth);
-        _fullness = _maxFullness;
-    }
 }
 
 public class PlayerMovement : NetworkBehaviour
@@ -218,7 +210,6 @@ public class PlayerMovement : NetworkBehaviour
     public Vector2 MoveInput { get; set; }
     public bool SprintInput { get; set; }
     public bool OnBoat => CurGroundTransform != null && CurGroundTransform.GetComponentInParent<Boat>() != null;
-    public bool IsHeadUnderwater => _isHeadUnderwater;
     public Vector3 HeadPosition => transform.position + Vector3.up * _headHeight;
 
     private void Awake()
@@ -351,9 +342,7 @@ public class PlayerHolding : NetworkBehaviour
     private Interactable _hovered;
 
     public Item HeldItem => _heldItem;
-    public float DrawProgress => _drawProgress;
     public Player OwningPlayer => GetComponentInParent<Player>();
-    public Interactable Hovered => _hovered;
     public Item LookedAtItem { get; private set; }
 
     private void Update()
@@ -482,9 +471,6 @@ public class PlayerInventory : NetworkBehaviour
     private int _totalSlots = 8;
     private List<InventorySlot> _itemSlots = new List<InventorySlot>();
     private int _selectedSlot = -1;
-
-    public int SelectedSlot => _selectedSlot;
-    public IReadOnlyList<InventorySlot> Slots => _itemSlots;
 
     private void Awake()
     {
@@ -657,16 +643,6 @@ public class PlayerEating : NetworkBehaviour
     private Creature _curFood;
     private float _eatProgress;
 
-    public bool IsEating => _curFood != null;
-
-    public void StartEating(Creature food)
-    {
-        if (food == null) return;
-        _player = GetComponentInParent<Player>();
-        _curFood = food;
-        _eatProgress = 0f;
-    }
-
     private void Update()
     {
         if (_curFood == null) return;
@@ -694,8 +670,6 @@ public class PlayerSkills : MonoBehaviour
     private bool _isAiming;
     private float _timeOfStopAds;
 
-    public bool IsAiming => _isAiming;
-
     private void Awake() => _instance = this;
 
     // Aiming down sights starts or stops.
@@ -703,11 +677,6 @@ public class PlayerSkills : MonoBehaviour
     {
         _isAiming = isAiming;
         if (!isAiming) _timeOfStopAds = Time.time;
-    }
-
-    public void SetAiming(bool isAiming)
-    {
-        if (isAiming != _isAiming) OnADSChange(isAiming);
     }
 }
 
@@ -718,24 +687,6 @@ public class PlayerSkin : MonoBehaviour
     private Renderer _leftHand;
     private Renderer _rightHand;
     private Material _skinMaterial;
-
-    public Material SkinMaterial { get => _skinMaterial; set { _skinMaterial = value; ApplyToHands(); } }
-
-    public void SetHands(Renderer localLeft, Renderer localRight, Renderer left, Renderer right)
-    {
-        _localLeftHand = localLeft;
-        _localRightHand = localRight;
-        _leftHand = left;
-        _rightHand = right;
-        ApplyToHands();
-    }
-
-    private void ApplyToHands()
-    {
-        if (_skinMaterial == null) return;
-        foreach (Renderer r in new[] { _localLeftHand, _localRightHand, _leftHand, _rightHand })
-            if (r != null) r.sharedMaterial = _skinMaterial;
-    }
 
     // Dresses a corpse in this player's skin.
     public void SendSkinToDeadPlayer(DeadPlayer deadPlayer)
@@ -766,13 +717,6 @@ public class LocalSkin : MonoBehaviour
 
     private void Awake() => _instance = this;
 
-    public void SetPreviews(GameObject beanGuy, GameObject previewHolder)
-    {
-        _beanGuy = beanGuy;
-        _previewHolder = previewHolder;
-        UpdatePreview();
-    }
-
     // Shows the bean character or the regular one, whichever is chosen.
     private void UpdatePreview()
     {
@@ -785,9 +729,6 @@ public class LocalSkin : MonoBehaviour
 public class PlayerThinking : MonoBehaviour
 {
     public static bool IsThinking { get; private set; }
-
-    public void StartThinking() => IsThinking = true;
-    public void StopThinking() => IsThinking = false;
 
     private void OnDisable() => IsThinking = false;
 }
@@ -802,17 +743,7 @@ public class PlayerHands : NetworkBehaviour
     private Transform _handBoneRight;
     private Transform _handBoneLeft;
 
-    public void SetHands(Renderer right, Transform boneRight, Renderer left, Transform boneLeft)
-    {
-        _handModelRight = right;
-        _handBoneRight = boneRight;
-        _handModelLeft = left;
-        _handBoneLeft = boneLeft;
-    }
-
     private void Awake() => _player = GetComponentInParent<Player>();
-
-    public Player Player => _player;
 
     // The hand models follow their bones.
     [MethodImpl(MethodImplOptions.NoInlining)]

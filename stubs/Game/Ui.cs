@@ -35,9 +35,6 @@ public class PlayerUI : MonoBehaviour
     public static bool InspectVisible { get; private set; }
     public static string MoneyText { get; private set; } = "$0";
     public static string LastMessage { get; private set; } = "";
-    public static IReadOnlyList<DamageNumber> DamageNumbers => _damageNumbers;
-    public static bool DropUIActive => _dropUIStart >= 0f;
-    public static float DropUIProgress => _dropUIStart < 0f ? 0f : Mathf.Clamp01((Time.time - _dropUIStart) / Mathf.Max(0.01f, _dropUIDuration));
 
     private void Awake()
     {
@@ -173,7 +170,6 @@ public class HitmarkerManager : MonoBehaviour
     private float _lifetime = 0.4f;
 
     public static HitmarkerManager Instance { get; private set; }
-    public IReadOnlyList<Hitmarker> Markers => _markers;
 
     private void Awake() => Instance = this;
 
@@ -214,8 +210,6 @@ public class CloseItemsUI : MonoBehaviour
     private float _range = 6f;
     private readonly List<Item> _closeItems = new List<Item>();
 
-    public IReadOnlyList<Item> CloseItems => _closeItems;
-
     private void Update()
     {
         _closeItems.Clear();
@@ -229,8 +223,6 @@ public class CloseItemsUI : MonoBehaviour
 // One entry of the fish journal.
 public class JournalSlot : MonoBehaviour
 {
-    public string FishName { get; set; } = "";
-    public int TimesCaught { get; set; }
 }
 
 public class CanvasManager : MonoBehaviour
@@ -239,8 +231,6 @@ public class CanvasManager : MonoBehaviour
     private GameObject _underwaterImage;
     private CanvasGroup _permaCanvas;
     private TextMeshProUGUI _versionText;
-
-    public static bool UnderwaterImageShown => _instance != null && _instance._underwaterImage != null && _instance._underwaterImage.activeSelf;
 
     private void Awake()
     {
@@ -267,8 +257,6 @@ public class ChatManager : MonoBehaviour
     private TextMeshProUGUI _messageText;
     private readonly List<string> _messages = new List<string>();
     private int _maxMessages = 8;
-
-    public IReadOnlyList<string> Messages => _messages;
 
     private void Awake()
     {

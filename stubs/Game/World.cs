@@ -20,7 +20,6 @@ public class WaterManager : NetworkBehaviour
     private bool _playerUnderwater;
 
     public static float WaterHeight => _instance != null ? _instance._waterLevel : 0f;
-    public static bool PlayerUnderwater => _instance != null && _instance._playerUnderwater;
     public float WaterLevel { get => _waterLevel; set => _waterLevel = value; }
 
     private void Awake()
@@ -70,18 +69,8 @@ public class IslandInfo
 {
     private GameObject _spawnPosition;
 
-    public IslandInfo(string name, Vector3 position, bool isMini, GameObject spawnPosition = null)
-    {
-        Name = name;
-        IslandPosition = position;
-        IsMini = isMini;
-        _spawnPosition = spawnPosition;
-    }
-
-    public string Name { get; }
     public Vector3 IslandPosition { get; }
     public bool IsMini { get; }
-    public Vector3 SpawnPosition => _spawnPosition != null ? _spawnPosition.transform.position : IslandPosition + Vector3.up * 2f;
 }
 
 public class IslandManager : MonoBehaviour
@@ -95,12 +84,6 @@ public class IslandManager : MonoBehaviour
     public static int CurrentIslandIndex { get; private set; } = -1;
 
     private void Awake() => _instance = this;
-
-    public void AddIsland(IslandInfo info, string sceneName)
-    {
-        _islands.Add(info);
-        _scenes.Add(sceneName ?? "");
-    }
 
     public static IslandInfo GetIslandInfo(int index)
     {
@@ -251,8 +234,6 @@ public class SelfDrivingBoat : MonoBehaviour
     private float _speed = 4f;
     private int _next;
 
-    public void SetRoute(Transform[] waypoints) => _waypoints = waypoints ?? new Transform[0];
-
     private void FixedUpdate()
     {
         if (_waypoints.Length == 0 || _waypoints[_next] == null) return;
@@ -377,7 +358,6 @@ public class Purchasable : Interactable
     public int Cost => _customCost > 0 ? _customCost : _cost;
     public bool CanBuy => _customCanBuy && MoneyManager.Money >= Cost;
     public string HoverString { get => _hoverString; set => _hoverString = value ?? ""; }
-    public string FinalHoverString => _finalHoverString;
 
     public void SetCost(int cost) => _cost = Mathf.Max(0, cost);
 

@@ -17,12 +17,6 @@ namespace UnityEngine
     {
         private List<AnimationState> states = new List<AnimationState>();
 
-        public void AddClip(AnimationClip clip, string newName)
-        {
-            states.RemoveAll(s => s.name == newName);
-            states.Add(new AnimationState { clip = clip, name = newName });
-        }
-
         public IEnumerator GetEnumerator() => states.ToArray().GetEnumerator();
 
         internal override void OnCloned()

@@ -10,7 +10,6 @@ namespace UnityEngine
 
         public int samples => frames;
         public int channels => channelCount;
-        public int frequency => rate;
         public float length => rate > 0 ? (float)frames / rate : 0f;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)

@@ -32,7 +32,6 @@ namespace UnityEngine
 
         /// <summary>Queues a left click at (x, y) in GUI coordinates (pixels, y down); one queued click is delivered per frame.</summary>
         public static void QueueClick(float x, float y) => clicks.Enqueue(new Vector2(x, y));
-        public static int PendingClicks => clicks.Count;
 
         internal static bool TryTakeClick(out Vector2 point)
         {
@@ -379,12 +378,6 @@ namespace UnityEngine
     {
         public static int width { get; private set; } = 1920;
         public static int height { get; private set; } = 1080;
-
-        public static void SetResolution(int width, int height, bool fullscreen)
-        {
-            Screen.width = Math.Max(1, width);
-            Screen.height = Math.Max(1, height);
-        }
     }
 
     public static class Cursor

@@ -52,8 +52,6 @@ namespace UnityEngine
         internal static KeyCode MouseKey(int button) => button == 0 ? KeyCode.Mouse0 : button == 1 ? KeyCode.Mouse1 : KeyCode.Mouse2;
         internal static bool IsMouseKey(KeyCode k) => k == KeyCode.Mouse0 || k == KeyCode.Mouse1 || k == KeyCode.Mouse2;
 
-        /// <summary>Mouse in screen pixels, y up from the bottom.</summary>
-        internal static Vector2 MousePixels => mousePixels;
         internal static Vector2 MouseDelta => frameDelta;
         internal static float ScrollNotches => frameScroll;
         internal static IReadOnlyList<KeyCode> KeysDown => down;
@@ -63,7 +61,6 @@ namespace UnityEngine
         internal static void QueueDown(KeyCode key) => pending.Add((key, Op.Down));
         internal static void QueueUp(KeyCode key) => pending.Add((key, Op.Up));
         internal static void QueuePress(KeyCode key) => pending.Add((key, Op.Press));
-        internal static void QueueScroll(float notches) => pendingScroll += notches;
 
         internal static char CharacterOf(KeyCode k)
         {
@@ -124,13 +121,6 @@ namespace UnityEngine
             if (down) Input.QueueDown(Input.MouseKey(button));
             else Input.QueueUp(Input.MouseKey(button));
         }
-
-        /// <summary>Mouse position in GUI coordinates (pixels from the top-left, y down).</summary>
-        public static void SetMousePosition(float x, float y) => Input.SetMouseGuiPosition(new Vector2(x, y));
-        public static Vector2 MousePosition => Input.MouseGuiPosition;
-
-        /// <summary>Wheel notches for the next frame; positive scrolls up.</summary>
-        public static void Scroll(float notches) => Input.QueueScroll(notches);
 
         public static KeyCode ParseKey(string name)
         {

@@ -58,7 +58,6 @@ namespace UnityEngine
         public RotationOverLifetimeModule rotationOverLifetime => new RotationOverLifetimeModule(this);
 
         public bool isPlaying { get { Sync(); return playing && !paused; } }
-        public int particleCount { get { Sync(); return deathTimes.Count; } }
 
         public void Play() => Play(true);
 
@@ -75,21 +74,6 @@ namespace UnityEngine
             Sync();
             if (playing) paused = true;
             if (withChildren) foreach (ParticleSystem ps in Children()) ps.Pause(false);
-        }
-
-        public void Stop()
-        {
-            Sync();
-            playing = false;
-            emitting = false;
-            paused = false;
-            foreach (ParticleSystem ps in Children()) ps.Stop();
-        }
-
-        public void Emit(int count)
-        {
-            Sync();
-            Spawn(count, 0f, 0f);
         }
 
         private IEnumerable<ParticleSystem> Children()
@@ -187,8 +171,6 @@ namespace UnityEngine
 
             public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
             public static implicit operator MinMaxGradient(Gradient gradient) => new MinMaxGradient(gradient);
-
-            internal Color Sample(float t) => mode == 1 ? Color.Lerp(min, max, Random.value) : mode == 2 && gradient != null ? gradient.Evaluate(t) : max;
         }
 
         public struct MainModule
@@ -198,7 +180,6 @@ namespace UnityEngine
 
             public float duration { get => ps.duration; set => ps.duration = Mathf.Max(0.05f, value); }
             public bool loop { get => ps.looping; set => ps.looping = value; }
-            public bool playOnAwake { get => ps.playOnAwake; set => ps.playOnAwake = value; }
             public MinMaxCurve startLifetime { get => ps.startLifetime; set => ps.startLifetime = value; }
             public MinMaxCurve startSpeed { get => ps.startSpeed; set => ps.startSpeed = value; }
             public MinMaxCurve startSize { get => ps.startSize; set => ps.startSize = value; }
@@ -217,7 +198,6 @@ namespace UnityEngine
             private readonly ParticleSystem ps;
             internal EmissionModule(ParticleSystem ps) { this.ps = ps; }
 
-            public bool enabled { get => ps.emissionEnabled; set => ps.emissionEnabled = value; }
             public MinMaxCurve rateOverTime { get => ps.rateOverTime; set => ps.rateOverTime = value; }
             public void SetBursts(Burst[] bursts) => ps.bursts = bursts == null ? new Burst[0] : (Burst[])bursts.Clone();
         }
@@ -292,33 +272,6 @@ namespace UnityEngine
             this.alphaKeys = (GradientAlphaKey[])alphaKeys.Clone();
             Array.Sort(this.colorKeys, (a, b) => a.time.CompareTo(b.time));
             Array.Sort(this.alphaKeys, (a, b) => a.time.CompareTo(b.time));
-        }
-
-        public Color Evaluate(float time)
-        {
-            Color c = Color.white;
-            float a = 1f;
-            for (int i = 0; i < colorKeys.Length; i++)
-            {
-                if (i == 0 && time <= colorKeys[0].time || i == colorKeys.Length - 1) { c = colorKeys[i].color; break; }
-                if (time < colorKeys[i + 1].time)
-                {
-                    float span = colorKeys[i + 1].time - colorKeys[i].time;
-                    c = Color.Lerp(colorKeys[i].color, colorKeys[i + 1].color, span > 0f ? (time - colorKeys[i].time) / span : 0f);
-                    break;
-                }
-            }
-            for (int i = 0; i < alphaKeys.Length; i++)
-            {
-                if (i == 0 && time <= alphaKeys[0].time || i == alphaKeys.Length - 1) { a = alphaKeys[i].alpha; break; }
-                if (time < alphaKeys[i + 1].time)
-                {
-                    float span = alphaKeys[i + 1].time - alphaKeys[i].time;
-                    a = Mathf.Lerp(alphaKeys[i].alpha, alphaKeys[i + 1].alpha, span > 0f ? (time - alphaKeys[i].time) / span : 0f);
-                    break;
-                }
-            }
-            return new Color(c.r, c.g, c.b, a);
         }
     }
 

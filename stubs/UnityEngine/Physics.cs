@@ -7,7 +7,7 @@ namespace UnityEngine
 {
     public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
     public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-    public enum CollisionDetectionMode { Discrete, ContinuousDynamic }
+    public enum CollisionDetectionMode { ContinuousDynamic }
 
     public struct RaycastHit
     {
@@ -26,15 +26,6 @@ namespace UnityEngine
         public float distance { get; set; }
         public Collider collider => hitCollider;
         public Rigidbody rigidbody => hitCollider != null ? hitCollider.attachedRigidbody : null;
-        public Transform transform
-        {
-            get
-            {
-                if (hitCollider == null) return null;
-                Rigidbody rb = hitCollider.attachedRigidbody;
-                return rb != null ? rb.transform : hitCollider.transform;
-            }
-        }
     }
 
     public class Collision

@@ -1,6 +1,5 @@
 // Stand-in for Unity's terrain: Terrain components and TerrainData with its size and detail (foliage) layers.
 using System;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -28,12 +27,6 @@ namespace UnityEngine
                 for (int i = 0; i < kept.Length; i++) kept[i] = i < layers.Length ? layers[i] : new int[detailSide, detailSide];
                 layers = kept;
             }
-        }
-
-        public void SetDetailResolution(int detailResolution, int resolutionPerPatch)
-        {
-            detailSide = Math.Max(0, detailResolution);
-            layers = prototypes.Select(p => new int[detailSide, detailSide]).ToArray();
         }
 
         public int[,] GetDetailLayer(int xBase, int yBase, int width, int height, int layer)

@@ -14,23 +14,14 @@ namespace UnityEngine
         private static readonly HashSet<Behaviour> awoken = new HashSet<Behaviour>();
         private static readonly HashSet<Behaviour> started = new HashSet<Behaviour>();
         private static readonly List<(Object obj, float due)> destroyQueue = new List<(Object, float)>();
-        private static readonly List<Invocation> invocations = new List<Invocation>();
         private static readonly Dictionary<(Type, string), MethodInfo> messageCache = new Dictionary<(Type, string), MethodInfo>();
         private static float fixedAccumulator;
-
-        private sealed class Invocation
-        {
-            public MonoBehaviour Target;
-            public string Method;
-            public float Due;
-            public float Repeat;
-        }
 
         internal static void Register(GameObject go) { if (!gameObjects.Contains(go)) gameObjects.Add(go); }
         internal static void Unregister(GameObject go) => gameObjects.RemoveAll(g => ReferenceEquals(g, go));
         internal static List<GameObject> LiveGameObjects() => gameObjects.Where(g => !g.destroyed).ToList();
 
-        /// <summary>Runs one frame of dt seconds: Start, FixedUpdate and physics, Update, invokes, LateUpdate, OnGUI, then destruction.</summary>
+        /// <summary>Runs one frame of dt seconds: Start, FixedUpdate and physics, Update, LateUpdate, OnGUI, then destruction.</summary>
         public static void Frame(float dt)
         {
             Time.BeginFrame(dt);
@@ -49,7 +40,6 @@ namespace UnityEngine
                 Time.inFixedStep = false;
             }
             Broadcast("Update");
-            RunInvocations();
             Broadcast("LateUpdate");
             GUIFrame.Run(LiveBehaviours().OfType<MonoBehaviour>().Where(b => HasMessage(b.GetType(), "OnGUI")).ToList(),
                 b => Call(b, "OnGUI"));
@@ -210,27 +200,9 @@ namespace UnityEngine
                 if (awoken.Contains(b)) Call(b, "OnDestroy");
                 awoken.Remove(b);
                 started.Remove(b);
-                CancelInvoke((MonoBehaviour)b, null);
             }
             c.OnDestroyedByEngine();
             if (!(c is Transform)) c.gameObject?.RemoveComponent(c);
-        }
-
-        internal static void ScheduleInvoke(MonoBehaviour target, string method, float time, float repeat) =>
-            invocations.Add(new Invocation { Target = target, Method = method, Due = Time.time + time, Repeat = repeat });
-
-        internal static void CancelInvoke(MonoBehaviour target, string method) =>
-            invocations.RemoveAll(i => ReferenceEquals(i.Target, target) && (method == null || i.Method == method));
-
-        private static void RunInvocations()
-        {
-            foreach (Invocation inv in invocations.ToArray())
-            {
-                if (inv.Due > Time.time) continue;
-                if (inv.Target == null) { invocations.Remove(inv); continue; }
-                if (inv.Repeat > 0f) inv.Due += inv.Repeat; else invocations.Remove(inv);
-                Call(inv.Target, inv.Method);
-            }
         }
     }
 
@@ -255,38 +227,22 @@ namespace UnityEngine
         public static float timeSinceLevelLoad { get; internal set; }
         public static float deltaTime => inFixedStep ? fixedDeltaTime : frameDelta;
         public static float unscaledDeltaTime => frameUnscaledDelta;
-        public static float smoothDeltaTime => frameDelta;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedUnscaledDeltaTime => fixedDeltaTime;
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
         // Real time here is the host's simulated time, so scripted frames behave as real frames would.
         public static float realtimeSinceStartup => unscaledTime;
-        public static double timeAsDouble => time;
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
+    public enum LogType { Error, Warning, Log, Exception }
 
     public static class Debug
     {
         public static void Log(object message) => Application.Emit(message?.ToString() ?? "Null", LogType.Log);
-        public static void Log(object message, Object context) => Log(message);
         public static void LogWarning(object message) => Application.Emit(message?.ToString() ?? "Null", LogType.Warning);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Application.Emit(message?.ToString() ?? "Null", LogType.Error);
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception e) => Application.Emit(e.GetType().Name + ": " + e.Message + "\n" + e.StackTrace, LogType.Exception);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-        public static void DrawLine(Vector3 a, Vector3 b) { }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c) { }
-        public static void DrawLine(Vector3 a, Vector3 b, Color c, float duration) { }
-        public static void DrawRay(Vector3 a, Vector3 d) { }
-        public static void DrawRay(Vector3 a, Vector3 d, Color c) { }
-        public static void DrawRay(Vector3 a, Vector3 d, Color c, float duration) { }
     }
-
-    public enum RuntimePlatform { WindowsPlayer = 2, LinuxPlayer = 13 }
 
     public static class Application
     {
@@ -317,17 +273,8 @@ namespace UnityEngine
             }
         }
 
-        public static string dataPath => Path.Combine(persistentDataPath, "Game_Data");
-        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
         public static int targetFrameRate { get; set; } = -1;
-        public static bool isPlaying => true;
-        public static bool isFocused => true;
-        public static bool runInBackground { get; set; }
-        public static bool isBatchMode => true;
         public static string version => "1.0";
-        public static string productName => "Game";
-        public static string unityVersion => "2022.3";
-        public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
 
         /// <summary>URLs are not opened here; the request is logged.</summary>
         public static void OpenURL(string url) => Emit("[Application] OpenURL " + url, LogType.Log);
@@ -342,13 +289,6 @@ namespace UnityEngine
     public static class Resources
     {
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.AllLiveObjects(typeof(T)).Cast<T>().ToArray();
-        public static Object[] FindObjectsOfTypeAll(Type type) => Object.AllLiveObjects(type).ToArray();
-        /// <summary>The stand-in ships no resources: every load misses, as a missing asset does.</summary>
-        public static T Load<T>(string path) where T : Object => null;
-        public static Object Load(string path) => null;
-        public static T[] LoadAll<T>(string path) where T : Object => new T[0];
-        public static T GetBuiltinResource<T>(string path) where T : Object => null;
-        public static void UnloadUnusedAssets() { }
     }
 }
 
@@ -366,27 +306,16 @@ namespace UnityEngine.SceneManagement
         public static bool operator !=(SceneHandle a, SceneHandle b) => a.Id != b.Id;
     }
 
-    public enum LoadSceneMode { Single, Additive }
+    public enum LoadSceneMode { Single }
 
     public struct Scene
     {
         internal SceneHandle Handle;
         internal Scene(SceneHandle h) { Handle = h; }
         public string name => SceneManager.NameOf(Handle);
-        public int handle => Handle.Id;
-        public int buildIndex => Handle.Id > 0 ? Handle.Id : -1;
         public bool isLoaded => SceneManager.IsOpen(Handle);
         public bool IsValid() => Handle.Id != 0;
-        public int rootCount => GetRootGameObjects().Length;
 
-        public GameObject[] GetRootGameObjects()
-        {
-            SceneHandle h = Handle;
-            return PlayerLoop.LiveGameObjects().Where(g => g.transform.parent == null && g.sceneHandle == h).ToArray();
-        }
-
-        public static bool operator ==(Scene a, Scene b) => a.Handle == b.Handle;
-        public static bool operator !=(Scene a, Scene b) => a.Handle != b.Handle;
         public override bool Equals(object o) => o is Scene s && s.Handle == Handle;
         public override int GetHashCode() => Handle.Id;
     }
@@ -423,6 +352,5 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() => new Scene(ActiveHandle);
         public static int sceneCount => open.Count;
         public static Scene GetSceneAt(int index) => new Scene(new SceneHandle(open.Keys.ElementAt(index)));
-        public static Scene GetSceneByName(string name) => new Scene(new SceneHandle(open.FirstOrDefault(p => p.Value == name).Key));
     }
 }

@@ -82,7 +82,6 @@ namespace UnityEngine
         }
 
         public void SetPixel(int x, int y, Color color) => Writable()[Index(x, y)] = color;
-        public Color GetPixel(int x, int y) => pixels[Index(x, y)];
 
         public void SetPixels(Color[] colors)
         {
@@ -95,13 +94,6 @@ namespace UnityEngine
         {
             if (colors == null || colors.Length < pixels.Length) throw new ArgumentException("SetPixels32: the array is smaller than the texture.");
             Array.Copy(colors, Writable(), pixels.Length);
-        }
-
-        public Color[] GetPixels()
-        {
-            var result = new Color[pixels.Length];
-            for (int i = 0; i < result.Length; i++) result[i] = pixels[i];
-            return result;
         }
 
         public void Apply() { }
@@ -122,7 +114,6 @@ namespace UnityEngine
         public int antiAliasing { get; set; } = 1;
         public bool Create() { created = true; return true; }
         public void Release() { created = false; }
-        public bool IsCreated() => created;
     }
 
     // Reached by reflection (LoadImage); reads PNGs whose image data is stored without compression.
@@ -326,7 +317,6 @@ namespace UnityEngine
         public void SetColor(string name, Color value) { OwnTables(); colors[name] = value; }
         public Color GetColor(string name) => colors.TryGetValue(name, out Color c) ? c : name == "_Color" || name == "_BaseColor" ? Color.white : Color.clear;
         public void SetFloat(string name, float value) { OwnTables(); floats[name] = value; }
-        public float GetFloat(string name) => floats.TryGetValue(name, out float f) ? f : 0f;
         public void SetInt(string name, int value) => SetFloat(name, value);
         public void SetTexture(string name, Texture value) { OwnTables(); textures[name] = value; }
         public Texture GetTexture(string name) => textures.TryGetValue(name, out Texture t) ? t : null;

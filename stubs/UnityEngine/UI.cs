@@ -161,20 +161,10 @@ namespace UnityEngine
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 
     public class UnityEvent
     {
-        private readonly List<UnityAction> listeners = new List<UnityAction>();
-
-        public void AddListener(UnityAction call) => listeners.Add(call);
-        public void RemoveAllListeners() => listeners.Clear();
-
-        public void Invoke()
-        {
-            foreach (UnityAction call in listeners.ToArray()) call();
-        }
     }
 }
 
@@ -236,7 +226,5 @@ namespace UnityEngine.UI
         private bool focused;
 
         public bool isFocused => focused && isActiveAndEnabled;
-        public void ActivateInputField() => focused = true;
-        public void DeactivateInputField() => focused = false;
     }
 }
