@@ -49,7 +49,7 @@ namespace HowToFishRoguelike
         private static bool tutStep2StartHotbarState = false;
         private static float meteorAmmoGuideTimer = 0f;
 
-        // ---- HUD animation timers (seconds left, counted down by UpdatePluginStateTimers) ----
+        // ---- HUD animation timers (seconds left, counted down by UpdateHudTimers) ----
         private static float killCounterAnimTimer = 0f;
         private static float deathCounterAnimTimer = 0f;
         private static float starPulseTimer = 0f;
@@ -188,58 +188,6 @@ namespace HowToFishRoguelike
         public partial class HookshotClawProjectile
         {
             private static HookshotClawProjectile activeHookshotClaw = null;
-        }
-
-        /// <summary>
-        /// Advances the timers above that no system of their own advances: the HUD pulses count
-        /// down, the tutorial and meteor-guide steps count up, the recoil kick settles, the Kill
-        /// All reward suppression lapses, and the 15 s Bloodlust window ends. A rise in perk points
-        /// over the profile's baseline pulses and spins the star. Call once per frame.
-        /// </summary>
-        private static void UpdatePluginStateTimers(float dt)
-        {
-            killCounterAnimTimer = Mathf.Max(0f, killCounterAnimTimer - dt);
-            deathCounterAnimTimer = Mathf.Max(0f, deathCounterAnimTimer - dt);
-            starPulseTimer = Mathf.Max(0f, starPulseTimer - dt);
-            starSpinTimer = Mathf.Max(0f, starSpinTimer - dt);
-            bulletJumpTimer = Mathf.Max(0f, bulletJumpTimer - dt);
-            hookshotPullTimer = Mathf.Max(0f, hookshotPullTimer - dt);
-            gunRecoilKick = Mathf.MoveTowards(gunRecoilKick, 0f, dt * 3f);
-
-            if (suppressKillRewardsTimer > 0f)
-            {
-                suppressKillRewardsTimer -= dt;
-                if (suppressKillRewardsTimer <= 0f)
-                {
-                    suppressKillRewardsTimer = 0f;
-                    suppressKillRewards = false;
-                }
-            }
-
-            if (isTutorialActive && !IsDebugMenuOpen) tutorialStepTimer += dt;
-            if (meteorAmmoGuideStep > 0 && !IsDebugMenuOpen) meteorAmmoGuideTimer += dt;
-
-            if (isBloodlustActive)
-            {
-                bloodlustActiveTimer += dt;
-                if (bloodlustActiveTimer >= 15f)
-                {
-                    isBloodlustActive = false;
-                    debugBloodlustOverride = false;
-                    bloodlustActiveTimer = 0f;
-                }
-            }
-
-            if (!string.IsNullOrEmpty(activeSaveKey))
-            {
-                if (PerkPoints > lastKnownPerkPoints)
-                {
-                    starPulseTimer = 1f;
-                    starSpinTimer = 1.15f;
-                }
-                lastKnownPerkPoints = PerkPoints;
-                lastKnownTier = CurrentUnlockTier;
-            }
         }
 
         /// <summary>

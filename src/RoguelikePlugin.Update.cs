@@ -17,7 +17,6 @@ namespace HowToFishRoguelike
             bool inGameplay = IsInGameplayScene();
 
             SyncPerSaveState(inGameplay);
-            UpdatePluginStateTimers(dt);
             UpdateHudTimers(dt, udt);
             UpdateModMenuCursor();
             CheckPatchAutopilot();
@@ -81,11 +80,55 @@ namespace HowToFishRoguelike
         }
 
         /// <summary>
-        /// Counts down the HUD's timers and cooldowns and slides each panel toward open or closed.
-        /// Panels use unscaled time so they still move while time is frozen or paused.
+        /// Counts down the HUD's timers, pulses and cooldowns, counts up the tutorial and Bloodlust
+        /// clocks, and slides each panel toward open or closed. Panels use unscaled time so they
+        /// still move while time is frozen or paused.
         /// </summary>
         private void UpdateHudTimers(float dt, float udt)
         {
+            killCounterAnimTimer = Mathf.Max(0f, killCounterAnimTimer - dt);
+            deathCounterAnimTimer = Mathf.Max(0f, deathCounterAnimTimer - dt);
+            starPulseTimer = Mathf.Max(0f, starPulseTimer - dt);
+            starSpinTimer = Mathf.Max(0f, starSpinTimer - dt);
+            bulletJumpTimer = Mathf.Max(0f, bulletJumpTimer - dt);
+            hookshotPullTimer = Mathf.Max(0f, hookshotPullTimer - dt);
+            gunRecoilKick = Mathf.MoveTowards(gunRecoilKick, 0f, dt * 3f);
+
+            if (suppressKillRewardsTimer > 0f)
+            {
+                suppressKillRewardsTimer -= dt;
+                if (suppressKillRewardsTimer <= 0f)
+                {
+                    suppressKillRewardsTimer = 0f;
+                    suppressKillRewards = false;
+                }
+            }
+
+            if (isTutorialActive && !IsDebugMenuOpen) tutorialStepTimer += dt;
+            if (meteorAmmoGuideStep > 0 && !IsDebugMenuOpen) meteorAmmoGuideTimer += dt;
+
+            if (isBloodlustActive)
+            {
+                bloodlustActiveTimer += dt;
+                if (bloodlustActiveTimer >= 15f)
+                {
+                    isBloodlustActive = false;
+                    debugBloodlustOverride = false;
+                    bloodlustActiveTimer = 0f;
+                }
+            }
+
+            if (!string.IsNullOrEmpty(activeSaveKey))
+            {
+                if (PerkPoints > lastKnownPerkPoints)
+                {
+                    starPulseTimer = 1f;
+                    starSpinTimer = 1.15f;
+                }
+                lastKnownPerkPoints = PerkPoints;
+                lastKnownTier = CurrentUnlockTier;
+            }
+
             menuSlideProgress = Mathf.MoveTowards(menuSlideProgress, IsTopMenuOpen ? 1f : 0f, udt * MenuSlideSpeed);
             buffsSlideProgress = Mathf.MoveTowards(buffsSlideProgress, IsBuffsOverlayOpen ? 1f : 0f, udt * MenuSlideSpeed);
             deathsSlideProgress = Mathf.MoveTowards(deathsSlideProgress, IsDeathsOverlayOpen ? 1f : 0f, udt * MenuSlideSpeed);

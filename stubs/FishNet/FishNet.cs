@@ -326,49 +326,14 @@ namespace FishNet
     {
         public static NetworkManager NetworkManager => NetworkManager.Current;
 
-        public static ServerManager ServerManager
-        {
-            get
-            {
-                NetworkManager nm = NetworkManager;
-                return nm == null ? null : nm.ServerManager;
-            }
-        }
+        public static ServerManager ServerManager => NetworkManager == null ? null : NetworkManager.ServerManager;
 
-        public static ClientManager ClientManager
-        {
-            get
-            {
-                NetworkManager nm = NetworkManager;
-                return nm == null ? null : nm.ClientManager;
-            }
-        }
+        public static ClientManager ClientManager => NetworkManager == null ? null : NetworkManager.ClientManager;
 
-        public static TimeManager TimeManager
-        {
-            get
-            {
-                NetworkManager nm = NetworkManager;
-                return nm == null ? null : nm.TimeManager;
-            }
-        }
+        public static TimeManager TimeManager => NetworkManager == null ? null : NetworkManager.TimeManager;
 
-        public static bool IsServerStarted
-        {
-            get
-            {
-                NetworkManager nm = NetworkManager;
-                return nm != null && nm.IsServerStarted;
-            }
-        }
+        public static bool IsServerStarted => NetworkManager != null && NetworkManager.IsServerStarted;
 
-        public static bool IsClientStarted
-        {
-            get
-            {
-                NetworkManager nm = NetworkManager;
-                return nm != null && nm.IsClientStarted;
-            }
-        }
+        public static bool IsClientStarted => NetworkManager != null && NetworkManager.IsClientStarted;
     }
 }

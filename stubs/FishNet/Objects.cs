@@ -111,50 +111,15 @@ namespace FishNet.Object
             }
         }
 
-        public int ObjectId
-        {
-            get
-            {
-                NetworkObject nob = NetworkObject;
-                return nob == null ? -1 : nob.ObjectId;
-            }
-        }
+        public int ObjectId => NetworkObject == null ? -1 : NetworkObject.ObjectId;
 
-        public bool IsSpawned
-        {
-            get
-            {
-                NetworkObject nob = NetworkObject;
-                return nob != null && nob.IsSpawned;
-            }
-        }
+        public bool IsSpawned => NetworkObject != null && NetworkObject.IsSpawned;
 
-        public bool IsServerInitialized
-        {
-            get
-            {
-                NetworkObject nob = NetworkObject;
-                return nob != null && nob.IsServerInitialized;
-            }
-        }
+        public bool IsServerInitialized => NetworkObject != null && NetworkObject.IsServerInitialized;
 
-        public bool IsHostInitialized
-        {
-            get
-            {
-                NetworkObject nob = NetworkObject;
-                return nob != null && nob.IsHostInitialized;
-            }
-        }
+        public bool IsHostInitialized => NetworkObject != null && NetworkObject.IsHostInitialized;
 
-        public bool IsOwner
-        {
-            get
-            {
-                NetworkObject nob = NetworkObject;
-                return nob != null && nob.IsOwner;
-            }
-        }
+        public bool IsOwner => NetworkObject != null && NetworkObject.IsOwner;
 
         public virtual void OnStartServer() { }
         public virtual void OnStartClient() { }
