@@ -285,7 +285,7 @@ namespace HowToFishRoguelike
             }
             string dir = Paths.ConfigPath;
             if (!System.IO.Directory.Exists(dir)) System.IO.Directory.CreateDirectory(dir);
-            return System.IO.Path.Combine(dir, "Reelbound.Profile." + sb + ".txt");
+            return System.IO.Path.Combine(dir, "Roguelike.Profile." + sb + ".txt");
         }
 
         /// <summary>
