@@ -159,11 +159,12 @@ namespace HowToFishRoguelike
 
         public static void ExecuteReroll()
         {
-            // The reroll is spent before rolling. RollDraftCards then tops the count back up to
-            // the per-draft floor.
+            // The reroll is spent from this draft's count, which is put back after RollDraftCards
+            // so its top-up to the per-draft floor applies only to a new draft.
             if (RerollsRemaining <= 0) return;
-            RerollsRemaining--;
+            int rerollsLeft = RerollsRemaining - 1;
             RollDraftCards();
+            RerollsRemaining = rerollsLeft;
         }
 
         /// <summary>
@@ -243,8 +244,8 @@ namespace HowToFishRoguelike
         public static void RollDraftCards()
         {
             if (allCards.Count == 0) InitializeCardPool();
-            // This only raises the count to the per-draft floor and never lowers it. Extra rerolls
-            // granted by cards therefore carry over into the next draft.
+            // A new draft starts with at least the per-draft floor and the count is never lowered,
+            // so extra rerolls granted by cards carry over. ExecuteReroll puts its count back after.
             if (RerollsRemaining < (1 + BonusRerollsPerDraft)) { RerollsRemaining = 1 + BonusRerollsPerDraft; }
 
             bool weaponUnlocked = IsWeaponUnlockedForPlayer();
@@ -444,9 +445,10 @@ namespace HowToFishRoguelike
             catch { }
 
             // Closing leaves CurrentDraft filled, so reopening shows the same cards rather than a
-            // fresh roll.
+            // fresh roll. The next point's draft still starts with the per-draft floor of rerolls.
             if (PerkPoints > 0) RollDraftCards();
             else IsTopMenuOpen = false;
+            if (RerollsRemaining < (1 + BonusRerollsPerDraft)) { RerollsRemaining = 1 + BonusRerollsPerDraft; }
         }
 
         // --- FISHING TRACKING ---
