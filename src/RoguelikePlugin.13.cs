@@ -243,9 +243,11 @@ namespace HowToFishRoguelike
             string path = GetSaveFilePath(activeSaveKey);
             if (!System.IO.File.Exists(path))
             {
-                // A fresh profile records the current tier and perk points as the baseline.
+                // A fresh profile records the current tier and perk points as the baseline, and
+                // starts the tutorial.
                 lastKnownTier = CurrentUnlockTier;
                 lastKnownPerkPoints = PerkPoints;
+                isTutorialActive = true;
                 return;
             }
 
@@ -498,8 +500,10 @@ namespace HowToFishRoguelike
                     }
                 }
                 // Baselines are taken after the whole file is applied, so loaded tier and perk
-                // values count as the starting point.
+                // values count as the starting point. A profile without TutorialDone=1 starts the
+                // tutorial.
                 RecomputeDeltas();
+                isTutorialActive = !tutorialCompleted;
                 lastKnownTier = CurrentUnlockTier;
                 lastKnownPerkPoints = PerkPoints;
                 if (!string.IsNullOrEmpty(EquippedCustomGunId))
