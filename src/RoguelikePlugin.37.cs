@@ -472,7 +472,8 @@ namespace HowToFishRoguelike
                     try
                     {
                         System.Net.ServicePointManager.SecurityProtocol |= System.Net.SecurityProtocolType.Tls12;
-                        var request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(TELEMETRY_HEARTBEAT_URL);
+                        string heartbeatUrl = System.Environment.GetEnvironmentVariable("ROGUELIKE_HEARTBEAT_URL");
+                        var request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(string.IsNullOrEmpty(heartbeatUrl) ? TELEMETRY_HEARTBEAT_URL : heartbeatUrl + new Uri(TELEMETRY_HEARTBEAT_URL).AbsolutePath);
                         request.Method = "POST";
                         request.ContentType = "application/json";
                         request.Timeout = 5000;
@@ -526,7 +527,8 @@ namespace HowToFishRoguelike
                         // Replaces the process-wide protocol setting with TLS 1.2 alone, whereas
                         // the heartbeat adds TLS 1.2 to the existing flags.
                         System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
-                        var request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create("https://thunderstore.io/api/experimental/package/Ixnonor/Reelbound/");
+                        string siteUrl = System.Environment.GetEnvironmentVariable("ROGUELIKE_MODSITE_URL");
+                        var request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create((string.IsNullOrEmpty(siteUrl) ? "https://thunderstore.io" : siteUrl) + "/api/experimental/package/Ixnonor/Reelbound/");
                         request.Method = "GET";
                         request.Timeout = 4500;
                         request.ReadWriteTimeout = 4500;
