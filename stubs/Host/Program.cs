@@ -1,9 +1,11 @@
-// Stand-in for the game executable and the mod loader: starts FishNet as host, loads the plug-in through the chainloader and runs a script of commands.
+// Stand-in for the game executable and the mod loader: starts FishNet as host and the local mod site, loads the plug-in through the chainloader and runs a script of commands.
 using System;
 using System.Globalization;
 using System.IO;
 using BepInEx.Bootstrap;
 using FishNet.Managing;
+using HowToFishRoguelike;
+using ModSite;
 using TMPro;
 using UnityEngine;
 
@@ -26,6 +28,11 @@ namespace Host
             var network = new GameObject("NetworkManager");
             UnityEngine.Object.DontDestroyOnLoad(network);
             network.AddComponent<NetworkManager>().StartHost();
+
+            // The plug-in's update check and heartbeat go to the local mod site stand-in.
+            string modSite = ModSiteServer.Start(RoguelikePlugin.MOD_VERSION);
+            Environment.SetEnvironmentVariable("ROGUELIKE_MODSITE_URL", modSite);
+            Environment.SetEnvironmentVariable("ROGUELIKE_HEARTBEAT_URL", modSite);
 
             Chainloader.Initialize();
             Chainloader.LoadPlugins(Path.Combine(AppContext.BaseDirectory, "RoguelikePlugin.dll"));
