@@ -7,7 +7,7 @@ using FishNet.Object;
 using FishNet.Object.Synchronizing;
 using UnityEngine;
 
-public enum BossType { None }
+public enum BossType { None, Giant }
 
 public class Creature : Item
 {
@@ -46,6 +46,7 @@ public class Creature : Item
     {
         base.Start();
         if (!_isDead && CreatureManager.Instance != null) CreatureManager.Instance.AddAliveCreature(this);
+        if (!_isDead && _bossType != BossType.None) BossManager.BossSpawned(this);
     }
 
     public void SetBaitUsed(BaitInfo bait) => _baitForCreature = bait;
@@ -284,6 +285,7 @@ public class Fishable : MonoBehaviour
 
 public class BossManager : NetworkBehaviour
 {
+    private static BossManager _instance;
     private static bool _bossImmortal;
     private uint _bossFightTicks = 9000;
     private float _introTime = 3f;
@@ -298,6 +300,20 @@ public class BossManager : NetworkBehaviour
 
     public static event Action OnGlobalBossDeath;
     public static event Action OnGlobalBossDespawn;
+
+    private void Awake() => _instance = this;
+
+    private void OnDestroy()
+    {
+        if (_instance == this) _instance = null;
+    }
+
+    // A boss creature came into the world: the fight against it starts, unless one is already on.
+    public static void BossSpawned(Creature boss)
+    {
+        if (_instance == null || boss == null || (Boss != null && !Boss.IsDead)) return;
+        _instance.InitializeBossFight(boss);
+    }
 
     // Starts a boss fight against the given creature.
     private void InitializeBossFight(Creature boss)

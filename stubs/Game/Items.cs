@@ -385,6 +385,7 @@ public class Melee : Item
     };
     private Transform[] _hands = new Transform[0];
     private Transform[] _curTarget = new Transform[2];
+    // Where each side's swing lands, in its target's local space.
     private Vector3[] _targetHitPoint = new Vector3[2];
     private int _side;
     private float _swingProgress = -1f;
@@ -418,7 +419,7 @@ public class Melee : Item
             if (hit.collider.transform.IsChildOf(transform) || hit.distance >= best) continue;
             best = hit.distance;
             _curTarget[_side] = hit.collider.transform;
-            _targetHitPoint[_side] = hit.distance > 0f ? hit.point : hit.collider.transform.position;
+            _targetHitPoint[_side] = hit.collider.transform.InverseTransformPoint(hit.distance > 0f ? hit.point : hit.collider.transform.position);
         }
     }
 
@@ -442,7 +443,7 @@ public class Melee : Item
     {
         Transform target = _curTarget[side];
         if (target == null) return;
-        Vector3 point = _targetHitPoint[side];
+        Vector3 point = target.TransformPoint(_targetHitPoint[side]);
         Vector3 dir = (point - transform.position).normalized;
         Creature creature = target.GetComponentInParent<Creature>();
         Player victim = target.GetComponentInParent<Player>();
@@ -458,7 +459,6 @@ public class Melee : Item
             Rigidbody body = Holder.Movement.GetComponent<Rigidbody>();
             if (body != null) body.AddForce(Holder.Movement.transform.forward * _moveForwardSpeed, ForceMode.VelocityChange);
         }
-        _curTarget[side] = null;
     }
 }
 

@@ -78,7 +78,7 @@ public class MoneyManager : NetworkBehaviour
     }
 }
 
-public enum BetColor { Green }
+public enum BetColor { Red, Black, Green }
 
 // The roulette: items on the table are the stake; a win pays their worth times the colour's odds.
 public class CasinoManager : NetworkBehaviour
@@ -86,16 +86,47 @@ public class CasinoManager : NetworkBehaviour
     private static List<Item> _itemsToBet = new List<Item>();
     private static BetColor _curBetColor;
     private readonly SyncVar<int> _totalWorth = new SyncVar<int>();
+    private float _spinTime = 5f;
+    private float _spinEnd = -1f;
 
     public static CasinoManager Instance { get; private set; }
     public static bool IsBetting { get; private set; }
     public BetColor LastResult { get; private set; }
+    public bool IsSpinning => _spinEnd >= 0f;
 
     private void Awake() => Instance = this;
 
     private void OnDestroy()
     {
         if (Instance == this) Instance = null;
+    }
+
+    // Bets what lies on the table on a colour; the table stays locked until the wheel settles the bet.
+    public void Bet(BetColor color)
+    {
+        if (IsBetting || _totalWorth.Value <= 0) return;
+        _curBetColor = color;
+        IsBetting = true;
+    }
+
+    // Starts the wheel on the open bet; it stops after _spinTime.
+    public void Spin()
+    {
+        if (IsBetting && !IsSpinning) _spinEnd = Time.time + _spinTime;
+    }
+
+    private void Update()
+    {
+        if (!IsSpinning || Time.time < _spinEnd) return;
+        _spinEnd = -1f;
+        ServerRouletteResult(DrawPocket());
+    }
+
+    // Fifteen pockets: one green, seven red and seven black.
+    private static BetColor DrawPocket()
+    {
+        int pocket = Random.Range(0, 15);
+        return pocket == 0 ? BetColor.Green : pocket % 2 == 1 ? BetColor.Red : BetColor.Black;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

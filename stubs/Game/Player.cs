@@ -410,6 +410,8 @@ public class PlayerHolding : NetworkBehaviour
         item.transform.SetParent(transform, false);
         item.transform.localPosition = Vector3.forward * 0.5f;
         item.transform.localRotation = Quaternion.identity;
+        Player player = OwningPlayer;
+        item.ApplySkin(player != null && player.Skin != null ? player.Skin.SkinMaterial : null);
     }
 
     // Puts the held item away (it stays in its inventory slot, hidden).
@@ -687,6 +689,8 @@ public class PlayerSkin : MonoBehaviour
     private Renderer _leftHand;
     private Renderer _rightHand;
     private Material _skinMaterial;
+
+    public Material SkinMaterial => _skinMaterial;
 
     // Dresses a corpse in this player's skin.
     public void SendSkinToDeadPlayer(DeadPlayer deadPlayer)

@@ -366,10 +366,12 @@ public class Purchasable : Interactable
 
     protected virtual string Description => "";
 
+    // The station keeps its price and offer up to date every frame, so a hover starts from the current ones.
+    private void Update() => UpdateCustomCost();
+
     public override void OnStartHover()
     {
         base.OnStartHover();
-        UpdateCustomCost();
         PlayerUI.ShowInspectInfo(this, _hoverString, Description);
         Hover();
     }

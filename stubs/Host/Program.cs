@@ -2,6 +2,8 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using BepInEx.Bootstrap;
 using FishNet.Managing;
 using HowToFishRoguelike;
@@ -14,6 +16,8 @@ namespace Host
     internal static class Program
     {
         private const float FrameTime = 1f / 60f;
+        private static int tableCount;
+        private static BetColor betColor;
 
         private static int Main(string[] args)
         {
@@ -106,6 +110,30 @@ namespace Host
                     MoneyManager.AddMoney(int.Parse(a[1], CultureInfo.InvariantCulture), Player.LocalPlayer);
                     Console.WriteLine("  money " + MoneyManager.Money);
                     break;
+                case "boss" when a.Length == 3:
+                    Boss(a[1], float.Parse(a[2], CultureInfo.InvariantCulture));
+                    break;
+                case "table" when a.Length == 1:
+                    OnTable(LocalPlayer().Holding.HeldItem);
+                    break;
+                case "chest" when a.Length == 1:
+                    Chest();
+                    break;
+                case "bet" when a.Length == 2:
+                    Bet((BetColor)Enum.Parse(typeof(BetColor), a[1], true));
+                    break;
+                case "spin" when a.Length == 1:
+                    Spin();
+                    break;
+                case "remote" when (a.Length == 2 || a.Length == 3) && a[1] == "connect":
+                    Remote.Connect(a.Length == 3 ? a[2] : "Remote");
+                    break;
+                case "remote" when a.Length >= 3 && a[1] == "send":
+                    Remote.Send(a[2], a.Skip(3));
+                    break;
+                case "remote" when a.Length == 2 && a[1] == "recv":
+                    Remote.Received();
+                    break;
                 case "quit" when a.Length == 1:
                     return false;
                 default:
@@ -143,6 +171,54 @@ namespace Host
             Player player = LocalPlayer();
             player.Vitals.TakeDamage(amount, player.transform.position, Vector3.zero, false);
             Console.WriteLine("  health " + player.Vitals.Health + "/" + player.Vitals.MaxHealth);
+        }
+
+        // A boss fish appears ahead; a frame later its fight has started (or not).
+        private static void Boss(string name, float dist)
+        {
+            World.SpawnBoss(LocalPlayer(), name, dist);
+            Frames(1);
+            Creature boss = BossManager.Boss;
+            Console.WriteLine(boss != null ? "  boss fight: " + boss.name + " hp " + boss.Hp + "/" + boss.MaxHp : "  no boss fight");
+        }
+
+        // The player lays the item in hand on the casino table.
+        private static void OnTable(Item item)
+        {
+            if (item == null) throw new InvalidOperationException("nothing in hand");
+            LocalPlayer().Holding.Drop();
+            item.transform.position = World.TableSpot(tableCount++);
+            Console.WriteLine("  " + item.Name + " ($" + item.TotalWorth + ") on the table");
+        }
+
+        // The plug-in's treasure chest, built by its own builder (as a raid drops it), on the casino table.
+        private static void Chest()
+        {
+            MethodInfo build = typeof(HowToFishRoguelike.RoguelikePlugin).GetMethod("BuildPirateRupeeChest", BindingFlags.NonPublic | BindingFlags.Static);
+            var chest = (GameObject)build.Invoke(null, new object[] { World.TableSpot(tableCount++) });
+            chest.GetComponent<Rigidbody>().linearVelocity = Vector3.zero;
+            Console.WriteLine("  " + chest.name + " on the table");
+        }
+
+        private static void Bet(BetColor color)
+        {
+            CasinoManager casino = CasinoManager.Instance;
+            if (casino == null) throw new InvalidOperationException("no casino (load a scene with 'scene game')");
+            if (CasinoManager.IsBetting) throw new InvalidOperationException("a bet is already open (use 'spin')");
+            casino.Bet(color);
+            if (CasinoManager.IsBetting) betColor = color;
+            Console.WriteLine(CasinoManager.IsBetting ? "  bet " + color + " on " + LocalCasino.Instance.TotalWorthText : "  no bet (nothing on the table)");
+        }
+
+        // Spins the wheel on the open bet and runs frames until it stops.
+        private static void Spin()
+        {
+            CasinoManager casino = CasinoManager.Instance;
+            if (casino == null || !CasinoManager.IsBetting) throw new InvalidOperationException("no bet to spin for (use 'bet COLOR')");
+            casino.Spin();
+            while (casino.IsSpinning) Frames(1);
+            Console.WriteLine("  roulette " + casino.LastResult + ": bet " + betColor + (casino.LastResult == betColor ? " won" : " lost") +
+                "; money " + MoneyManager.Money + "; table " + LocalCasino.Instance.TotalWorthText);
         }
 
         private static void PrintScreen()

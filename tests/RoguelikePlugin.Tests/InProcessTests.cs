@@ -3,10 +3,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using BepInEx.Bootstrap;
-using FishNet;
 using FishNet.Connection;
 using FishNet.Managing;
-using FishNet.Object;
 using HarmonyLib;
 using UnityEngine;
 using Xunit;
@@ -63,12 +61,7 @@ namespace RoguelikePlugin.Tests
             {
                 Assert.True(Loaded.Value);
                 PlayerLoop.LoadScene("Game", Host.World.BuildGame);
-                NetworkConnection remote = InstanceFinder.ServerManager.ConnectRemoteClient();
-                var remoteGo = new GameObject("RemotePlayer");
-                NetworkObject nob = remoteGo.AddComponent<NetworkObject>();
-                Player remotePlayer = remoteGo.AddComponent<Player>();
-                remotePlayer.SteamName = "Remote";
-                nob.Spawn(remote);
+                Player remotePlayer = Host.World.ConnectRemotePlayer("Remote", out NetworkConnection remote);
                 PlayerLoop.Run(3f);
 
                 remote.SendToServer(new Plugin.ReelboundPlayerStatsSync { PlayerObjectId = remotePlayer.ObjectId, PlayerName = "Remote", Kills = 7, Deaths = 2 });
