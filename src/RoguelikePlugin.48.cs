@@ -831,6 +831,110 @@ namespace HowToFishRoguelike
                 DamageGrowthFactor = 1.25f,
                 CooldownBase = 0.15f,
                 AsigyPartStringOverride = "gun_needler"
+            },
+            new CustomGunDef
+            {
+                Id = "scuba_kit",
+                Name = "Scuba Diving Kit",
+                Description = "Air tanks, dive helmet and headlamp. Breathe under water for 45s with no drowning while the air lasts. Upgrade: 60s Air + Flippers.",
+                MuzzleColor = new Color(0.24f, 0.88f, 0.98f)
+            },
+            new CustomGunDef
+            {
+                Id = "hookshot",
+                Name = "Hookshot",
+                Description = "Chained grappling claw with a 48m reach. Latch onto a wall to pull yourself across, or hook a creature for 45 damage and yank it in.",
+                Damage = 45f,
+                FireRate = 1.2f,
+                MuzzleColor = new Color(0.38f, 0.48f, 0.88f)
+            },
+            new CustomGunDef
+            {
+                Id = "portal_gun",
+                Name = "Portal Gun",
+                Description = "Places a blue portal (LMB) and an orange portal (RMB) on flat surfaces, 10 mana each. Kills shot through a portal earn an Interdimensional Bonus.",
+                FireRate = 0.35f,
+                MuzzleColor = new Color(0.14f, 0.72f, 1f)
+            },
+            new CustomGunDef
+            {
+                Id = "diamond_pickaxe",
+                Name = "Diamond Pickaxe",
+                IsMelee = true,
+                Description = "The Bedrock-Biter. Mines Hardened Meteor Cores for double pay and safely disarms sea mines. Upgrade: +65% Damage + Cobblestone Building.",
+                Damage = 40f,
+                FireRate = 0.30f,
+                MuzzleColor = new Color(0.22f, 0.95f, 0.90f)
+            },
+            new CustomGunDef
+            {
+                Id = "keyblade",
+                Name = "Keyblade",
+                IsMelee = true,
+                Description = "Royal key-shaped blade. Slash up close, or cast fire and frost orbs with RMB for 25 mana. Opens kingdom chests faster.",
+                Damage = 60f,
+                FireRate = 0.25f,
+                MuzzleColor = new Color(0.98f, 0.78f, 0.16f)
+            },
+            new CustomGunDef
+            {
+                Id = "awp_sniper",
+                Name = "AWP Sniper Rifle",
+                Description = "Bolt-action sniper rifle with a zoom scope and a 10-round magazine. Headshots deal 2.5x damage.",
+                Damage = 165f,
+                FireRate = 1.0f,
+                Spread = 0.0004f,
+                MuzzleColor = new Color(0.92f, 0.24f, 0.44f)
+            },
+            new CustomGunDef
+            {
+                Id = "minigun",
+                Name = "M134 Minigun",
+                Description = "Rotary machine gun with a 200-round drum. Hold to fire. Upgrade: +100 Clip + Laser Sight.",
+                Damage = 12f,
+                FireRate = 0.055f,
+                Spread = 0.016f,
+                MuzzleColor = new Color(0.96f, 0.78f, 0.22f)
+            },
+            new CustomGunDef
+            {
+                Id = "golden_deagle",
+                Name = "Golden Deagle",
+                Description = "Gold-plated Desert Eagle with a 7-round magazine. Upgrade: Dual Wield + Laser Sight.",
+                Damage = 24f,
+                FireRate = 0.42f,
+                Spread = 0.002f,
+                MuzzleColor = new Color(1f, 0.82f, 0.18f)
+            },
+            new CustomGunDef
+            {
+                Id = "handsome_jack",
+                Name = "The Handsome Jack",
+                Description = "Walnut and brass lever-action rifle with an 8-round tube. Headshots deal 2.5x damage. Upgrade: Quick-Lever + 10-Round Tube.",
+                Damage = 60f,
+                FireRate = 0.55f,
+                Spread = 0.002f,
+                MuzzleColor = new Color(0.94f, 0.72f, 0.22f)
+            },
+            new CustomGunDef
+            {
+                Id = "handgun",
+                Name = "The Handgun",
+                Description = "Plain silver pistol with a 10-round magazine. A dependable sidearm. Upgrade: Double Bang + Laser Sight.",
+                Damage = 25f,
+                FireRate = 0.25f,
+                Spread = 0.01f,
+                MuzzleColor = new Color(0.94f, 0.95f, 0.98f)
+            },
+            new CustomGunDef
+            {
+                Id = "dragon_scimitar",
+                Name = "Dragon Scimitar",
+                IsMelee = true,
+                Description = "Curved dragon-metal blade with quick slashes. Upgrade: 2x Damage + Dragon Defender + Special Attack.",
+                Damage = 38f,
+                FireRate = 0.28f,
+                MuzzleColor = new Color(0.76f, 0.11f, 0.09f)
             }
         };
 

@@ -726,7 +726,7 @@ namespace HowToFishRoguelike
             if (hitAnything) ProceduralGunAudio.PlayOneShot(ProceduralGunAudio.GetScimitarHitClip(), 0.88f);
         }
 
-        private static bool IsMeleeOrToolCustomGun(string gId) { return gId == "dragon_scimitar" || gId == "energy_sword" || gId == "keyblade" || gId == "diamond_pickaxe" || gId == "master_sword" || gId == "harpoon_fish"; }
+        private static bool IsMeleeOrToolCustomGun(string gId) { return gId == "dragon_scimitar" || gId == "energy_sword" || gId == "keyblade" || gId == "diamond_pickaxe" || gId == "master_sword" || gId == "harpoon_fish" || GetCustomGunDef(gId)?.IsMelee == true; }
         private static bool IsSniperCustomGun(string gId) { return gId == "awp_sniper"; }
     }
 }

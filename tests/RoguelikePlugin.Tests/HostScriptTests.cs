@@ -88,7 +88,7 @@ namespace RoguelikePlugin.Tests
                 "click 959 625\nframes 3\nclick 647 625\nwait 2\nclick 1271 625\nframes 3\nkey F7\nframes 12\n" +
                 "key X\nframes 5\nmouse left down\nframes 1\nmouse left up\nframes 30\nscreen\n" +
                 "key R\nwait 2\nscreen\n"));
-            Assert.Contains("GUNS: 1/25 [X]", screens[0]);
+            Assert.Contains("GUNS: 1/36 [X]", screens[0]);
             string ammo = screens[0].Split('\n').First(l => l.Contains(" / ") && !l.Contains("FISH")).Trim();
             int[] counts = ammo.Substring(ammo.LastIndexOf("  ", StringComparison.Ordinal) + 2).Split(" / ").Select(int.Parse).ToArray();
             Assert.Equal(counts[1] - 1, counts[0]);
