@@ -12,13 +12,13 @@ namespace HowToFishRoguelike
         /// <summary>
         /// Wire codes of ReelboundWorldEventSync.EventType that the code sends by name. They match
         /// the numbers OnClientWorldEventSync tests: 0 ends the event, 4 starts the stormy night
-        /// and 10 restarts the storm's no-damage timer on the other peers.
+        /// and 25 restarts the storm's no-damage timer on the other peers.
         /// </summary>
         public enum WorldEventType
         {
             WORLD_EVENT_NONE = 0,
             StormyNight = 4,
-            WORLD_EVENT_ATMOSPHERIC_RESET = 10
+            WORLD_EVENT_ATMOSPHERIC_RESET = 25
         }
 
         private static void BroadcastWorldEventState(WorldEventType eventType, Vector3 pos, int sharedCount = 0)
