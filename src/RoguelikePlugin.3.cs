@@ -257,6 +257,26 @@ namespace HowToFishRoguelike
                         stormSafeTimer = 30f;
                     }
                 }
+                else if (msg.EventType == 26)
+                {
+                    int myId = (Player.LocalPlayer != null) ? Player.LocalPlayer.ObjectId : -1;
+                    if (msg.SenderObjectId != myId) EnterKrakenArena(false);
+                }
+                else if (msg.EventType == 28)
+                {
+                    int myId = (Player.LocalPlayer != null) ? Player.LocalPlayer.ObjectId : -1;
+                    if (msg.SenderObjectId != myId && isKrakenArenaActive) SeverKrakenTentacle(msg.SharedCount, true);
+                }
+                else if (msg.EventType == 29)
+                {
+                    int myId = (Player.LocalPlayer != null) ? Player.LocalPlayer.ObjectId : -1;
+                    if (msg.SenderObjectId != myId) RegisterKrakenHarpoonHit(new Vector3(msg.PosX, msg.PosY, msg.PosZ), true);
+                }
+                else if (msg.EventType == 30)
+                {
+                    int myId = (Player.LocalPlayer != null) ? Player.LocalPlayer.ObjectId : -1;
+                    if (msg.SenderObjectId != myId && isKrakenArenaActive) ExitKrakenArena(true);
+                }
                 else if (msg.EventType == 5)
                 {
                     if (!isBioluminescentBloomActive) return;
