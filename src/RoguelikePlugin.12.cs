@@ -717,5 +717,21 @@ namespace HowToFishRoguelike
             }
             catch { }
         }
+
+        /// <summary>
+        /// Settles the plug-in's items on the table as the game settles its own bet items: won
+        /// (__state) or lost, they are taken, on every peer. A win has already paid their worth
+        /// with the table's, since CalculateWorth counted them into _totalWorth.
+        /// </summary>
+        public static void CasinoManagerServerRouletteResultPostfix(bool __state)
+        {
+            List<MeteorLootItem> loots;
+            List<PirateRupeeChest> chests;
+            int customWorth;
+            GetCustomItemsOnCasinoTable(out loots, out chests, out customWorth);
+            int actorId = Player.LocalPlayer != null ? Player.LocalPlayer.ObjectId & 0x7FFF : 0;
+            for (int l = 0; l < loots.Count; l++) { BroadcastWorldEventState(15, loots[l].transform.position, (loots[l].LootKind & 0xFFFF) | (actorId << 16)); Destroy(loots[l].gameObject); }
+            for (int c = 0; c < chests.Count; c++) { BroadcastWorldEventState(15, chests[c].transform.position, 99 | (actorId << 16)); Destroy(chests[c].gameObject); }
+        }
     }
 }

@@ -63,7 +63,7 @@ namespace HowToFishRoguelike
             Patch(typeof(PlayerVitals), "ObserversHit", new[] { typeof(int), typeof(Vector3), typeof(Vector3) }, "BlockObserverHitWhenProtected", null);
             Patch(typeof(CasinoBox), "FixedUpdate", Type.EmptyTypes, null, "CasinoBoxFixedUpdatePostfix");
             Patch(typeof(CasinoManager), "SetBetItems", new[] { typeof(List<Item>) }, null, "CasinoManagerSetBetItemsPostfix");
-            Patch(typeof(CasinoManager), "ServerRouletteResult", new[] { typeof(BetColor) }, "CasinoManagerServerRouletteResultPrefix", null);
+            Patch(typeof(CasinoManager), "ServerRouletteResult", new[] { typeof(BetColor) }, "CasinoManagerServerRouletteResultPrefix", "CasinoManagerServerRouletteResultPostfix");
             Patch(typeof(CasinoManager), "CalculateWorth", new[] { typeof(bool) }, "CasinoManagerCalculateWorthPrefix", null);
             Patch(typeof(KillScoreCalculator), "Bonuses", new[] { typeof(Creature), typeof(Player), typeof(bool) }, null, "KillScoreCalculatorBonusesPostfix");
             Patch(typeof(BulletPurchasable), "OnStartHover", Type.EmptyTypes, "BulletPurchasableOnStartHoverPrefix", null);
