@@ -90,12 +90,18 @@ namespace HowToFishRoguelike
             platform.transform.localPosition = new Vector3(0f, -0.4f, 0f);
             platform.transform.localScale = new Vector3(44f, 1.1f, 44f);
             platform.GetComponent<Renderer>().material = greyGround;
+            // The primitive's capsule collider would round this flat disc into a ball of radius
+            // 22; a mesh collider keeps the disc's shape. The slab below gets the same.
+            DestroyImmediate(platform.GetComponent<Collider>());
+            platform.AddComponent<MeshCollider>().sharedMesh = platform.GetComponent<MeshFilter>().sharedMesh;
 
             GameObject slab = GameObject.CreatePrimitive(PrimitiveType.Cylinder);
             slab.transform.SetParent(krakenArenaRoot.transform, false);
             slab.transform.localPosition = new Vector3(-4f, 0.7f, -4f);
             slab.transform.localScale = new Vector3(24f, 0.8f, 22f);
             slab.GetComponent<Renderer>().material = greyGround;
+            DestroyImmediate(slab.GetComponent<Collider>());
+            slab.AddComponent<MeshCollider>().sharedMesh = slab.GetComponent<MeshFilter>().sharedMesh;
 
             Vector3[] rockPos = {
                 new Vector3(-11f, 1.1f, -9f), new Vector3( 10f, 0.8f, -12f),
