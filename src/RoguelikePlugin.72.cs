@@ -620,7 +620,8 @@ namespace HowToFishRoguelike
             private float sellCheckTimer;
             private float fxTimer;
 
-            private void Awake() {
+            // Start, not Awake: BuildMeteorLootItem adds the Rigidbody and BoxCollider after this component.
+            private void Start() {
                 this.rb = base.GetComponent<UnityEngine.Rigidbody>();
                 this.boxCol = base.GetComponent<UnityEngine.BoxCollider>();
                 // A random starting phase in about 0..2π keeps several items from bobbing in step.
