@@ -162,11 +162,12 @@ public class Fish : Creature
     public void SetDrip() => _isDrip.Value = true;
 }
 
-// A fish that hunts the nearest player in range and bites.
+// A fish that hunts the nearest player in range and bites; it swims under the surface and not through the ground.
 public class AttackingFish : Fish
 {
     private float _aggroRange = 15f;
     private float _swimSpeed = 5f;
+    private float _depth = 0.3f;
     private float _biteRange = 1.5f;
     private float _biteCooldown = 1.5f;
     private int _biteDamage = 10;
@@ -182,13 +183,23 @@ public class AttackingFish : Fish
         Vector3 to = _target.transform.position - transform.position;
         if (to.magnitude > _biteRange)
         {
-            transform.position += to.normalized * Mathf.Min(_swimSpeed * Time.fixedDeltaTime, to.magnitude);
+            Vector3 next = transform.position + to.normalized * Mathf.Min(_swimSpeed * Time.fixedDeltaTime, to.magnitude);
+            next.y = Mathf.Min(next.y, WaterManager.GetWaterHeight(next) - _depth);
+            if (!IsGround(next)) transform.position = next;
             if (to.sqrMagnitude > 1e-6f) transform.rotation = Quaternion.LookRotation(to);
             return;
         }
         if (Time.time - _timeOfLastBite < _biteCooldown) return;
         _timeOfLastBite = Time.time;
         _target.Vitals.TakeDamage(_biteDamage, transform.position, to.normalized, true);
+    }
+
+    // Solid ground (not an item, a creature or a player) at a point.
+    private static bool IsGround(Vector3 point)
+    {
+        foreach (Collider c in Physics.OverlapSphere(point, 0.1f, Physics.AllLayers, QueryTriggerInteraction.Ignore))
+            if (c.GetComponentInParent<Item>() == null && c.GetComponentInParent<Player>() == null) return true;
+        return false;
     }
 
     private Player FindTarget()
@@ -262,6 +273,9 @@ public class Fishable : MonoBehaviour
 {
     private Item _itemToSpawn;
     private float _radius = 20f;
+
+    // What a bite here hooks: a copy of this item (an inactive one kept as the template).
+    public Item ItemToSpawn { get => _itemToSpawn; set => _itemToSpawn = value; }
 
     public static Fishable Nearest(Vector3 position)
     {

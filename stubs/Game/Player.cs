@@ -93,12 +93,15 @@ public class PlayerVitals : NetworkBehaviour
     private int _maxFullness = 100;
     private uint _loseFullnessTickInterval = 600;
     private float _invulnerabilityTime = 0.25f;
+    private float _respawnTime = 5f;
     private readonly SyncVar<int> _syncedHealth = new SyncVar<int>();
     private int _localHp;
     private int _prevHealth;
     private int _fullness;
     private float _invulnerableUntil;
     private float _fullnessTimer;
+    private float _timeOfDeath;
+    private Vector3 _firstPosition;
     private bool _isDead;
 
     public int Health => _localHp;
@@ -118,10 +121,12 @@ public class PlayerVitals : NetworkBehaviour
         _prevHealth = _startHealth;
         _syncedHealth.Value = _startHealth;
         _fullness = _startFullness;
+        _firstPosition = transform.position;
     }
 
     private void Update()
     {
+        if (_isDead && Time.time - _timeOfDeath >= _respawnTime) Respawn();
         if (_isDead || _loseFullnessTickInterval == 0) return;
         _fullnessTimer += Time.deltaTime;
         float interval = _loseFullnessTickInterval / 60f;
@@ -175,10 +180,26 @@ public class PlayerVitals : NetworkBehaviour
     private void Die()
     {
         _isDead = true;
+        _timeOfDeath = Time.time;
         Player player = GetComponentInParent<Player>();
         if (player == null) return;
         if (player.Holding != null) player.Holding.Drop();
         Debug.Log(player.SteamName + " died");
+    }
+
+    // Back to life at the current island's spawn point (or where the player first stood), with full health and fullness.
+    private void Respawn()
+    {
+        _isDead = false;
+        SetHealth(_maxHealth);
+        _fullness = _maxFullness;
+        _fullnessTimer = 0f;
+        IslandInfo island = IslandManager.GetIslandInfo(Mathf.Max(0, IslandManager.CurrentIslandIndex));
+        Vector3 spawn = island != null ? island.SpawnPosition : _firstPosition;
+        Player player = GetComponentInParent<Player>();
+        if (player != null && player.Movement != null) player.Movement.Teleport(spawn, true);
+        else transform.position = spawn;
+        if (player != null) Debug.Log(player.SteamName + " respawned");
     }
 }
 
@@ -625,16 +646,16 @@ public class PlayerCamera : MonoBehaviour
         SetCamPosRot();
     }
 
-    // Places the camera at head height above the player's body, looking along _rot.
+    // Turns the player's body to the view's yaw, then places the camera at head height above it, looking along _rot.
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SetCamPosRot()
     {
         Player player = GetComponentInParent<Player>();
         Transform body = player != null && player.Movement != null ? player.Movement.transform : transform.parent;
         Transform cam = CamTransform;
+        if (body != null) body.rotation = Quaternion.Euler(0f, _rot.y, 0f);
         if (body != null) cam.position = body.position + Vector3.up * _camHeight;
         cam.rotation = Quaternion.Euler(_rot);
-        if (body != null) body.rotation = Quaternion.Euler(0f, _rot.y, 0f);
     }
 }
 
@@ -644,6 +665,18 @@ public class PlayerEating : NetworkBehaviour
     private Player _player;
     private Creature _curFood;
     private float _eatProgress;
+
+    public bool IsEating => _curFood != null;
+
+    private void Awake() => _player = GetComponentInParent<Player>();
+
+    // Starts eating a creature (a caught fish); the meal is done after _eatDuration.
+    public void StartEating(Creature food)
+    {
+        if (food == null || _curFood != null) return;
+        _curFood = food;
+        _eatProgress = 0f;
+    }
 
     private void Update()
     {
@@ -662,6 +695,7 @@ public class PlayerEating : NetworkBehaviour
         _player.Vitals.RestoreFullness(Mathf.Max(10, food.TotalWorth));
         _player.Vitals.Heal(Mathf.Max(1, food.MaxHp / 10));
         if (_player.Holding != null && _player.Holding.HeldItem == food) _player.Holding.Drop();
+        else if (_player.Inventory != null) _player.Inventory.RemoveItem(food);
         ItemManager.DespawnItem(food);
     }
 }

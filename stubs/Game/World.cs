@@ -22,11 +22,14 @@ public class WaterManager : NetworkBehaviour
     public static float WaterHeight => _instance != null ? _instance._waterLevel : 0f;
     public float WaterLevel { get => _waterLevel; set => _waterLevel = value; }
 
+    // The surface tiles are the renderers under the water object.
     private void Awake()
     {
         _instance = this;
         _waterHolder = transform;
         _mainWater = transform;
+        _waterTiles = GetComponentsInChildren<Renderer>(true);
+        if (_waterTiles.Length > 0) _waterMat = _waterTiles[0].sharedMaterial;
     }
 
     private void OnDestroy()
@@ -69,8 +72,16 @@ public class IslandInfo
 {
     private GameObject _spawnPosition;
 
+    public IslandInfo(Vector3 islandPosition, GameObject spawnPosition, bool isMini)
+    {
+        IslandPosition = islandPosition;
+        _spawnPosition = spawnPosition;
+        IsMini = isMini;
+    }
+
     public Vector3 IslandPosition { get; }
     public bool IsMini { get; }
+    public Vector3 SpawnPosition => _spawnPosition != null ? _spawnPosition.transform.position : IslandPosition;
 }
 
 public class IslandManager : MonoBehaviour
@@ -83,7 +94,17 @@ public class IslandManager : MonoBehaviour
     public static int TotalIslands => _instance != null ? _instance._islands.Count : 0;
     public static int CurrentIslandIndex { get; private set; } = -1;
 
-    private void Awake() => _instance = this;
+    // Takes the islands placed in the scene: each one's position, its "SpawnPosition" child, and whether it is a small one.
+    private void Awake()
+    {
+        _instance = this;
+        foreach (Island island in FindObjectsOfType<Island>())
+        {
+            Transform spawn = island.transform.Find("SpawnPosition");
+            _islands.Add(new IslandInfo(island.transform.position, spawn != null ? spawn.gameObject : null, island.Radius < 30f));
+            _scenes.Add(island.name);
+        }
+    }
 
     public static IslandInfo GetIslandInfo(int index)
     {

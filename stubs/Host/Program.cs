@@ -106,6 +106,30 @@ namespace Host
                 case "hurt" when a.Length == 2:
                     Hurt(int.Parse(a[1], CultureInfo.InvariantCulture));
                     break;
+                case "look" when a.Length == 3:
+                    LocalPlayer().Camera.Look(Number(a[1]), Number(a[2]));
+                    LocalPlayer().Camera.SetCamPosRot();
+                    PrintPosition();
+                    break;
+                case "tp" when a.Length == 4:
+                    LocalPlayer().Movement.Teleport(new Vector3(Number(a[1]), Number(a[2]), Number(a[3])), true);
+                    PrintPosition();
+                    break;
+                case "pos" when a.Length == 1:
+                    PrintPosition();
+                    break;
+                case "stats" when a.Length == 1:
+                    PrintStats();
+                    break;
+                case "scroll" when a.Length == 2:
+                    InputSimulator.Scroll(Number(a[1]));
+                    break;
+                case "eat" when a.Length == 1:
+                    Eat();
+                    break;
+                case "item" when a.Length == 3:
+                    World.SpawnItem(LocalPlayer(), a[1], int.Parse(a[2], CultureInfo.InvariantCulture));
+                    break;
                 case "money" when a.Length == 2:
                     MoneyManager.AddMoney(int.Parse(a[1], CultureInfo.InvariantCulture), Player.LocalPlayer);
                     Console.WriteLine("  money " + MoneyManager.Money);
@@ -219,6 +243,50 @@ namespace Host
             while (casino.IsSpinning) Frames(1);
             Console.WriteLine("  roulette " + casino.LastResult + ": bet " + betColor + (casino.LastResult == betColor ? " won" : " lost") +
                 "; money " + MoneyManager.Money + "; table " + LocalCasino.Instance.TotalWorthText);
+        }
+
+        private static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
+
+        private static float Signed(float degrees) => degrees > 180f ? degrees - 360f : degrees;
+
+        // Where the player stands and looks (pitch positive down, yaw clockwise from +z), its health and the money.
+        private static void PrintPosition()
+        {
+            Player player = LocalPlayer();
+            Vector3 at = player.transform.position, view = player.Camera.CamTransform.eulerAngles;
+            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "  at {0:0.00} {1:0.00} {2:0.00}  facing pitch {3:0} yaw {4:0}  health {5}/{6}  money {7}",
+                at.x, at.y, at.z, Signed(view.x), Signed(view.y), player.Vitals.Health, player.Vitals.MaxHealth, MoneyManager.Money));
+        }
+
+        // The player's numbers that perks change, read from the game's own fields.
+        private static void PrintStats()
+        {
+            Player player = LocalPlayer();
+            FishingRod rod = player.GetComponentInChildren<FishingRod>(true);
+            uint fullnessTicks = (uint)Field(player.Vitals, "_loseFullnessTickInterval");
+            Console.WriteLine(string.Format(CultureInfo.InvariantCulture,
+                "  health {0}/{1}  fullness {2}/{3} (-1 every {4} ticks, {5:0.0} s)\n  walk {6:0.##}  sprint {7:0.##}  jump {8:0.##}\n  reel speed {9:0.##}  bite time {10:0.0} s  money {11}",
+                player.Vitals.Health, player.Vitals.MaxHealth, player.Vitals.Fullness, Field(player.Vitals, "_maxFullness"), fullnessTicks, fullnessTicks / 60f,
+                Field(player.Movement, "_walkSpeed"), Field(player.Movement, "_sprintSpeed"), Field(player.Movement, "_jumpForce"),
+                rod != null ? Field(rod, "_holdReelSpeed") : "-", rod != null && rod.Bait != null ? rod.Bait.RandomizedCatchTime : (object)"-", MoneyManager.Money));
+        }
+
+        private static object Field(object owner, string name) =>
+            owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+
+        // The player eats the fish in hand, or else one from the inventory, and the meal runs to its end.
+        private static void Eat()
+        {
+            Player player = LocalPlayer();
+            Creature food = player.Holding.HeldItem as Creature;
+            foreach (Item item in ItemManager.Items)
+                if (food == null && item is Creature c && item.Holder == player) food = c;
+            if (food == null) throw new InvalidOperationException("the player has no fish or food to eat");
+            string name = food.name;
+            PlayerEating eating = player.GetComponent<PlayerEating>();
+            eating.StartEating(food);
+            for (int i = 0; i < 600 && eating.IsEating; i++) Frames(1);
+            Console.WriteLine("  ate " + name + ": fullness " + player.Vitals.Fullness + ", health " + player.Vitals.Health + "/" + player.Vitals.MaxHealth);
         }
 
         private static void PrintScreen()

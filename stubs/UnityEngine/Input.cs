@@ -61,6 +61,7 @@ namespace UnityEngine
         internal static void QueueDown(KeyCode key) => pending.Add((key, Op.Down));
         internal static void QueueUp(KeyCode key) => pending.Add((key, Op.Up));
         internal static void QueuePress(KeyCode key) => pending.Add((key, Op.Press));
+        internal static void QueueScroll(float notches) => pendingScroll += notches;
 
         internal static char CharacterOf(KeyCode k)
         {
@@ -121,6 +122,9 @@ namespace UnityEngine
             if (down) Input.QueueDown(Input.MouseKey(button));
             else Input.QueueUp(Input.MouseKey(button));
         }
+
+        /// <summary>Turns the mouse wheel by that many notches (positive up) on the next frame.</summary>
+        public static void Scroll(float notches) => Input.QueueScroll(notches);
 
         public static KeyCode ParseKey(string name)
         {
