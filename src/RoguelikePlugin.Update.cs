@@ -40,6 +40,7 @@ namespace HowToFishRoguelike
             UpdateKrakenSystem(dt);
             UpdateMultiplayerSync(lp, dt);
             UpdateScubaKit(lp, dt);
+            MovePlayerByWeapon(lp, dt);
             UpdateFirstPersonKatanaRig(lp, dt);
             SyncKatanaHotbarIcon(lp);
             UpdatePraiseTheGodsFlameTrail(dt);
@@ -59,6 +60,22 @@ namespace HowToFishRoguelike
         }
 
         private static bool localPlayerWasDead;
+
+        // The latched hookshot's pull: about 1.6 s across its 48 m reach, inside the pull's 1.85 s.
+        private const float HookshotPullSpeed = 30f;
+
+        /// <summary>
+        /// While their timers run, a latched hookshot pulls the local player toward its target and
+        /// the energy sword's lunge carries the player by its velocity.
+        /// </summary>
+        private static void MovePlayerByWeapon(Player lp, float dt)
+        {
+            if (lp == null || lp.Movement == null || (hookshotPullTimer <= 0f && energySwordLungeTimer <= 0f)) return;
+            Vector3 pos = lp.Movement.transform.position;
+            if (hookshotPullTimer > 0f) pos = Vector3.MoveTowards(pos, hookshotPullTarget, HookshotPullSpeed * dt);
+            if (energySwordLungeTimer > 0f) pos += energySwordLungeVel * dt;
+            lp.Movement.Teleport(pos, true);
+        }
 
         /// <summary>
         /// Adds the local player's death to the death log, with the cause a damage hook set (or
@@ -92,6 +109,7 @@ namespace HowToFishRoguelike
             starSpinTimer = Mathf.Max(0f, starSpinTimer - dt);
             bulletJumpTimer = Mathf.Max(0f, bulletJumpTimer - dt);
             hookshotPullTimer = Mathf.Max(0f, hookshotPullTimer - dt);
+            energySwordLungeTimer = Mathf.Max(0f, energySwordLungeTimer - dt);
             gunRecoilKick = Mathf.MoveTowards(gunRecoilKick, 0f, dt * 3f);
 
             if (suppressKillRewardsTimer > 0f)
