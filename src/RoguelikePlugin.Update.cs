@@ -391,10 +391,12 @@ namespace HowToFishRoguelike
             standaloneFireCooldown = def != null ? Mathf.Max(0.04f, def.FireRate) : 0.25f;
 
             // As for the melee weapons: +30% per tier above 1, +25% per bullet level, then the
-            // card delta.
+            // card delta. FireStandaloneHitscan adds the bullet level and the delta itself, so a
+            // hitscan shot carries the tiered base only.
             float tierScale = 1f + 0.3f * (Mathf.Max(1, GetGunTier(id)) - 1);
             float baseDmg = def != null ? def.Damage : 25f;
             int dmg = Mathf.Max(1, Mathf.RoundToInt(baseDmg * tierScale * (1f + 0.25f * GetBulletLevel(id)) * (1f + TotalGunDamageDelta)));
+            int hitscanDmg = Mathf.Max(1, Mathf.RoundToInt(baseDmg * tierScale));
             Camera cam = GetPlayerCamera();
             Vector3 muzzle = cam != null ? cam.transform.position + cam.transform.forward * 0.9f : Vector3.zero;
             Vector3 dir = cam != null ? cam.transform.forward : Vector3.forward;
@@ -407,8 +409,8 @@ namespace HowToFishRoguelike
             {
                 int pellets = def != null ? Mathf.Max(1, def.Pellets) : 1;
                 float spreadDeg = (def != null ? def.Spread : 0.01f) * Mathf.Rad2Deg * (1f - 0.6f * adsProgress);
-                for (int i = 0; i < pellets; i++) FireStandaloneHitscan(dmg, spreadDeg, 6f, true);
-                if (id == "golden_deagle" && dualDeagleLeftRig != null) FireStandaloneHitscan(dmg, spreadDeg, 6f, true, true);
+                for (int i = 0; i < pellets; i++) FireStandaloneHitscan(hitscanDmg, spreadDeg, 6f, true);
+                if (id == "golden_deagle" && dualDeagleLeftRig != null) FireStandaloneHitscan(hitscanDmg, spreadDeg, 6f, true, true);
                 if (id == "minigun")
                 {
                     SpawnMinigunShellCasing();
