@@ -321,6 +321,12 @@ namespace HowToFishRoguelike
             catch { }
         }
 
+        /// <summary>
+        /// Whether the held custom gun may aim down sights, set each LateUpdate while one is held;
+        /// HandleCustomGunInput moves adsProgress by it.
+        /// </summary>
+        private static bool canAds;
+
         private void LateUpdate()
         {
             // IsInGameplayScene is evaluated twice per frame here.
@@ -340,11 +346,11 @@ namespace HowToFishRoguelike
                 bool menuOpen = IsTopMenuOpen || IsBuffsOverlayOpen || IsVendingOpen || IsRadialMenuOpen || IsDebugMenuOpen || thinking;
                 // Aiming down sights needs all of these: a live player, a ranged gun of tier 3 or
                 // higher that is not on the excluded list, no menu open, and no reload running. A
-                // reload timer below zero counts as idle. The rpg and awp_sniper are also held to
-                // adsProgress ≤ 0.25.
-                bool canAds = playerAlive && !IsMeleeOrToolCustomGun(EquippedCustomGunId) && EquippedCustomGunId != "scuba_kit" && EquippedCustomGunId != "needler" && EquippedCustomGunId != "dragon_scimitar" && EquippedCustomGunId != "diamond_pickaxe" && GetGunTier(EquippedCustomGunId) >= 3 && !menuOpen && customReloadTimer < 0f && (!(EquippedCustomGunId == "rpg" || EquippedCustomGunId == "awp_sniper") || adsProgress <= 0.25f);
+                // reload timer below zero counts as idle. The laser of the rpg and awp_sniper is
+                // also held to adsProgress ≤ 0.25.
+                canAds = playerAlive && !IsMeleeOrToolCustomGun(EquippedCustomGunId) && EquippedCustomGunId != "scuba_kit" && EquippedCustomGunId != "needler" && EquippedCustomGunId != "dragon_scimitar" && EquippedCustomGunId != "diamond_pickaxe" && GetGunTier(EquippedCustomGunId) >= 3 && !menuOpen && customReloadTimer < 0f;
 
-                UpdateLaserSight(canAds);
+                UpdateLaserSight(canAds && (!(EquippedCustomGunId == "rpg" || EquippedCustomGunId == "awp_sniper") || adsProgress <= 0.25f));
             }
             else
             {

@@ -358,7 +358,7 @@ namespace HowToFishRoguelike
                 && Cursor.lockState == CursorLockMode.Locked && !IsAnyReelboundMenuOpen() && !IsCarryingCustomItem();
             string id = EquippedCustomGunId;
             bool ranged = usable && !IsMeleeOrToolCustomGun(id) && id != "portal_gun" && id != "hookshot";
-            adsProgress = Mathf.MoveTowards(adsProgress, ranged && mouse.rightButton.isPressed && customReloadTimer < 0f ? 1f : 0f, Time.deltaTime * 5f);
+            adsProgress = Mathf.MoveTowards(adsProgress, usable && canAds && mouse.rightButton.isPressed ? 1f : 0f, Time.deltaTime * 5f);
             if (!usable) return;
 
             if (ranged && CheckKeyDown(Key.R, KeyCode.R)) StartCustomReload();
