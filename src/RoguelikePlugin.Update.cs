@@ -454,11 +454,8 @@ namespace HowToFishRoguelike
                 ProceduralGunAudio.PlayWeaponOneShot(ProceduralGunAudio.GetScimitarSlashClip());
                 return;
             }
-            if (id == "master_sword" && Player.LocalPlayer != null && Player.LocalPlayer.Vitals != null && Player.LocalPlayer.Vitals.HealthPercent >= 0.99f)
-            {
-                TryFireMasterSwordBeam();
-                return;
-            }
+            // The beam decides on full HP itself; the sword swings either way.
+            if (id == "master_sword") TryFireMasterSwordBeam();
             PerformIconicMeleeHit(id, def != null && def.Damage > 0f ? def.Damage : 40f, 3.6f, 0.2f, false, false, false);
             if (id == "keyblade") ProceduralGunAudio.PlayWeaponOneShot(ProceduralGunAudio.GetKeybladeSlashClip());
             else if (id == "diamond_pickaxe") ProceduralGunAudio.PlayWeaponOneShot(ProceduralGunAudio.GetPickaxeChopClip());
