@@ -32,7 +32,7 @@ namespace HowToFishRoguelike
         /// time scaling doesn't stretch the window. It is added at most once per list. Exceptions
         /// are swallowed so score calculation still returns.
         /// </summary>
-        private static bool IsNonBulletToolOrGear(string gId) => IsMeleeOrToolCustomGun(gId) || gId == "scuba_kit" || gId == "portal_gun" || gId == "hookshot"; public static void KillScoreCalculatorBonusesPostfix(ref List<Bonus> __result) { try { if (__result == null) return; if (Time.unscaledTime - PortalSurface.lastPortalShotHitTime <= 0.45f) { bool hasPortalBonus = false; for (int i = 0; i < __result.Count; i++) { if (__result[i].Name == "Interdimensional Bonus") { hasPortalBonus = true; break; } } if (!hasPortalBonus)__result.Add(new Bonus("Interdimensional Bonus", 3f)); } } catch { } }
+        private static bool IsNonBulletToolOrGear(string gId) => IsMeleeOrToolCustomGun(gId) || gId == "scuba_kit" || gId == "portal_gun" || gId == "hookshot"; public static void KillScoreCalculatorBonusesPostfix(ref List<Bonus> __result, Creature __0, Player __1) { try { if (__0 != null && __1 != null && __1 == Player.LocalPlayer) RegisterLocalKill(__0.GetInstanceID(), __0.transform.position, CleanKillTargetName(__0.name)); if (__result == null) return; if (Time.unscaledTime - PortalSurface.lastPortalShotHitTime <= 0.45f) { bool hasPortalBonus = false; for (int i = 0; i < __result.Count; i++) { if (__result[i].Name == "Interdimensional Bonus") { hasPortalBonus = true; break; } } if (!hasPortalBonus)__result.Add(new Bonus("Interdimensional Bonus", 3f)); } } catch { } }
 
         /// <summary>
         /// Only the description is swapped, and true is returned so the game's own hover setup

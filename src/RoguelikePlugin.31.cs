@@ -245,6 +245,7 @@ namespace HowToFishRoguelike
                         finalDmg, true,
                         dirFromPlayer * (isFinisher ? 11.0f : 5.5f) + Vector3.up * 2.5f,
                         false, false, false);
+                    if (enemy.IsDead) RegisterLocalKill(enemy.GetInstanceID(), closest, CleanKillTargetName(enemy.name));
 
                     if (HasDragonsBreathFire)
                     {

@@ -308,7 +308,9 @@ namespace HowToFishRoguelike
                                 PortalSurface.lastPortalShotHitTime = Time.unscaledTime;
                             }
 
+                            bool wasAlive = !hitCreature.IsDead;
                             hitCreature.LocalHit(closestHit.collider.transform, closestHit.point, baseDir, Player.LocalPlayer, dmgCreature, true, baseDir * forceAmount, false, false, false);
+                            if (wasAlive && hitCreature.IsDead) RegisterLocalKill(hitCreature.GetInstanceID(), closestHit.point, CleanKillTargetName(hitCreature.name));
                             // The portal bonus notice shows only when a shot that passed through a
                             // portal kills the creature.
                             if (hasHitType && hitCreature.IsDead)

@@ -714,6 +714,7 @@ namespace HowToFishRoguelike
                         int exactDmg = (isSpecial && curHp > 0) ? Math.Max(1, (int)Math.Round(curHp * 0.90f)) : hitDmg;
                         Vector3 dirToCreature = (creature.transform.position - origin).normalized;
                         creature.LocalHit(col.transform, closest, dirToCreature, Player.LocalPlayer, exactDmg, true, dirToCreature * (isSpecial ? 9.5f : 5f) + Vector3.up * 2.5f, false, false, false);
+                        if (creature.IsDead) RegisterLocalKill(creature.GetInstanceID(), closest, CleanKillTargetName(creature.name));
                         SpawnOsrsHitsplat(closest + Vector3.up * 0.35f, exactDmg, isSpecial);
                         if (HasDragonsBreathFire) IgniteTargetWithDragonsBreath(creature, closest, exactDmg);
                         hitAnything = true;
