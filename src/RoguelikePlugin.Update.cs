@@ -1,5 +1,6 @@
 using BepInEx;
 using System;
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.InputSystem;
 
@@ -94,6 +95,15 @@ namespace HowToFishRoguelike
             });
             pendingDeathCause = null;
             deathCounterAnimTimer = 1.4f;
+            if (HasSoulboundAegis) return;
+            // Without the Aegis of the Soulbound a death impounds the guns, to be bought back in the
+            // armory. Kept: the two the armory never lists, and the sword a prestige keeps.
+            List<string> taken = UnlockedCustomGuns.FindAll(g => g != "harpoon_fish" && g != "master_sword" && !(g == "energy_sword" && PrestigeCount > 0));
+            if (taken.Count == 0) return;
+            UnlockedCustomGuns.RemoveAll(taken.Contains);
+            DeathLockedCustomGuns.AddRange(taken.FindAll(g => !DeathLockedCustomGuns.Contains(g)));
+            if (taken.Contains(EquippedCustomGunId)) EnsurePlayerHasWeaponAndEquip("");
+            SaveCurrentProfile();
         }
 
         /// <summary>
