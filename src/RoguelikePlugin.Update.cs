@@ -177,6 +177,14 @@ namespace HowToFishRoguelike
             justSwitchedCustomGunTimer = Mathf.Max(0f, justSwitchedCustomGunTimer - dt);
             hitmarkerTimer = Mathf.Max(0f, hitmarkerTimer - dt);
             respawnProtectionTimer = Mathf.Max(0f, respawnProtectionTimer - dt);
+            // A barrel cools only while no shot is pending; the overheat lock runs out either way.
+            if (standaloneFireCooldown <= 0f)
+            {
+                minigunHeat = Mathf.Max(0f, minigunHeat - GunHeatCoolRate * dt);
+                lancerChainsawHeat = Mathf.Max(0f, lancerChainsawHeat - GunHeatCoolRate * dt);
+            }
+            minigunOverheatTimer = Mathf.Max(0f, minigunOverheatTimer - dt);
+            lancerOverheatTimer = Mathf.Max(0f, lancerOverheatTimer - dt);
             standaloneFireCooldown = Mathf.Max(0f, standaloneFireCooldown - dt);
             powerRingScatterCooldown = Mathf.Max(0f, powerRingScatterCooldown - dt);
             playerMana = Mathf.Min(GetEffectiveMaxMana(), playerMana + GetEffectiveManaRegen() * dt);
@@ -385,9 +393,16 @@ namespace HowToFishRoguelike
             if (id == "master_sword" && mouse.rightButton.isPressed) isHylianShieldBlocking = true;
         }
 
+        // Heat: a minigun or lancer shot adds 1/40, so 40 shots (2.2 s held at 0.055 s a shot, within
+        // the minigun's 200 drum and the lancer's 50 magazine) fill it; an idle barrel cools from
+        // full in 2.5 s; full heat stops the gun for 2.5 s.
+        private const float GunHeatPerShot = 0.025f;
+        private const float GunHeatCoolRate = 0.4f;
+        private const float GunOverheatDuration = 2.5f;
+
         private static void FireCustomGun(Player lp, string id, CustomGunDef def)
         {
-            if (customReloadTimer >= 0f) return;
+            if (customReloadTimer >= 0f || (id == "minigun" && minigunOverheatTimer > 0f) || (id == "lancer_ar" && lancerOverheatTimer > 0f)) return;
             int curr = standaloneAmmo.ContainsKey(id) ? standaloneAmmo[id] : 0;
             bool infinite = debugInfiniteAmmo && IsDeveloperAccount();
             if (curr <= 0 && !infinite)
@@ -429,6 +444,19 @@ namespace HowToFishRoguelike
             }
             gunRecoilKick = 1f;
             ProceduralGunAudio.PlayWeaponOneShot(GetCustomGunShotClip(id));
+            if (id == "minigun") AddGunHeat(ref minigunHeat, ref minigunOverheatTimer);
+            else if (id == "lancer_ar") AddGunHeat(ref lancerChainsawHeat, ref lancerOverheatTimer);
+        }
+
+        /// <summary>
+        /// One shot's heat; at full heat the gun overheats and vents.
+        /// </summary>
+        private static void AddGunHeat(ref float heat, ref float overheatTimer)
+        {
+            heat = Mathf.Min(1f, heat + GunHeatPerShot);
+            if (heat < 0.999f) return;
+            overheatTimer = GunOverheatDuration;
+            ProceduralGunAudio.PlayWeaponOneShot(ProceduralGunAudio.GetLancerOverheatClip());
         }
 
         private static AudioClip GetCustomGunShotClip(string id)
