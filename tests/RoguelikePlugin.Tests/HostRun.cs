@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 
 namespace RoguelikePlugin.Tests
 {
@@ -10,6 +12,7 @@ namespace RoguelikePlugin.Tests
     /// </summary>
     internal static class HostRun
     {
+        /// <summary>Runs the script with a fresh data folder, unless env names HOST_DATA_DIR.</summary>
         public static string Script(string script, params (string name, string value)[] env)
         {
             string dir = Path.Combine(Path.GetTempPath(), "roguelike-test-" + Guid.NewGuid().ToString("N"));
@@ -34,6 +37,27 @@ namespace RoguelikePlugin.Tests
                 if (!p.WaitForExit(120000)) { p.Kill(true); throw new TimeoutException("host did not finish:\n" + output); }
                 return output + stderr.Result;
             }
+        }
+
+        /// <summary>A fresh data folder for HOST_DATA_DIR, with the given files in its BepInEx/config folder.</summary>
+        public static string DataDir(params (string name, string text)[] configFiles)
+        {
+            string config = Path.Combine(Path.GetTempPath(), "roguelike-data-" + Guid.NewGuid().ToString("N"), "BepInEx", "config");
+            Directory.CreateDirectory(config);
+            foreach (var (name, text) in configFiles) File.WriteAllText(Path.Combine(config, name), text);
+            return Path.GetFullPath(Path.Combine(config, "..", ".."));
+        }
+
+        /// <summary>What each "screen" command printed, in order.</summary>
+        public static List<string> Screens(string output)
+        {
+            var screens = new List<string>();
+            foreach (string part in output.Split("> screen\n").Skip(1))
+            {
+                int next = part.IndexOf("\n> ", StringComparison.Ordinal);
+                screens.Add(next >= 0 ? part.Substring(0, next) : part);
+            }
+            return screens;
         }
     }
 }
