@@ -242,10 +242,11 @@ namespace HowToFishRoguelike
                     // Knockback is 11 along the hit direction for a finisher and 5.5 otherwise,
                     // plus 2.5 upward.
                     enemy.LocalHit(col.transform, closest, dirFromPlayer, Player.LocalPlayer,
-                        finalDmg, true,
+                        finalDmg + GetCardBonusDamage(enemy, finalDmg, 0f), true,
                         dirFromPlayer * (isFinisher ? 11.0f : 5.5f) + Vector3.up * 2.5f,
                         false, false, false);
                     if (enemy.IsDead) RegisterLocalKill(enemy.GetInstanceID(), closest, CleanKillTargetName(enemy.name));
+                    ApplyCardHitEffects(enemy, closest, finalDmg, false);
 
                     if (HasDragonsBreathFire)
                     {
@@ -255,6 +256,8 @@ namespace HowToFishRoguelike
                     anyHit = true;
                 }
             }
+
+            if (HasTidalVortex && hitCreatures.Count > 0) PullWithAbyssalVortex(hitCreatures, finalDmg);
 
             // Mana and effects apply only when at least one thing was hit. A swing that hits
             // nothing is free.

@@ -291,6 +291,8 @@ namespace HowToFishRoguelike
                             if (isHeadshot) headshotBase = (EquippedCustomGunId == "awp_sniper" || EquippedCustomGunId == "handsome_jack") ? 2.5f : 2.0f;
                             float lvlMult2 = 1.0f + (0.25f * GetBulletLevel(EquippedCustomGunId));
                             int dmgCreature = Mathf.RoundToInt(damage * headshotBase * lvlMult2 * Mathf.Max(0.25f, 1f + TotalGunDamageDelta));
+                            dmgCreature += GetCardBonusDamage(hitCreature, dmgCreature, closestDist);
+                            if (firingPhantomBonusShot && !hitCreature.IsDead) PhantomMagBonusDmgTotal += dmgCreature;
                             // closestDist is the length of the final segment only, measured from
                             // the last portal exit. Distance before a portal does not count toward
                             // the 50m longshot.
@@ -311,6 +313,7 @@ namespace HowToFishRoguelike
                             bool wasAlive = !hitCreature.IsDead;
                             hitCreature.LocalHit(closestHit.collider.transform, closestHit.point, baseDir, Player.LocalPlayer, dmgCreature, true, baseDir * forceAmount, false, false, false);
                             if (wasAlive && hitCreature.IsDead) RegisterLocalKill(hitCreature.GetInstanceID(), closestHit.point, CleanKillTargetName(hitCreature.name));
+                            if (wasAlive) ApplyCardHitEffects(hitCreature, closestHit.point, dmgCreature, true);
                             // The portal bonus notice shows only when a shot that passed through a
                             // portal kills the creature.
                             if (hasHitType && hitCreature.IsDead)
@@ -332,6 +335,12 @@ namespace HowToFishRoguelike
                         {
                             IgniteTargetWithDragonsBreath(null, closestHit.point, damage * GetCardEffectMult("dragons_breath_shotgun"));
                         }
+                    }
+
+                    if (volatileShotPending)
+                    {
+                        volatileShotPending = false;
+                        TriggerVolatileExplosion(closestHit.point, Player.LocalPlayer);
                     }
                 }
                 else

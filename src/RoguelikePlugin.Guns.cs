@@ -712,9 +712,11 @@ namespace HowToFishRoguelike
                         // The 90% special applies only when HP could be read as positive.
                         // Otherwise hitDmg is used.
                         int exactDmg = (isSpecial && curHp > 0) ? Math.Max(1, (int)Math.Round(curHp * 0.90f)) : hitDmg;
+                        exactDmg += GetCardBonusDamage(creature, exactDmg, 0f);
                         Vector3 dirToCreature = (creature.transform.position - origin).normalized;
                         creature.LocalHit(col.transform, closest, dirToCreature, Player.LocalPlayer, exactDmg, true, dirToCreature * (isSpecial ? 9.5f : 5f) + Vector3.up * 2.5f, false, false, false);
                         if (creature.IsDead) RegisterLocalKill(creature.GetInstanceID(), closest, CleanKillTargetName(creature.name));
+                        ApplyCardHitEffects(creature, closest, exactDmg, false);
                         SpawnOsrsHitsplat(closest + Vector3.up * 0.35f, exactDmg, isSpecial);
                         if (HasDragonsBreathFire) IgniteTargetWithDragonsBreath(creature, closest, exactDmg);
                         hitAnything = true;
@@ -722,6 +724,7 @@ namespace HowToFishRoguelike
                 }
             }
             finally { SuppressNormalHitsplats = false; }
+            if (HasTidalVortex && creatureHits.Count > 0) PullWithAbyssalVortex(creatureHits, hitDmg);
 
             // The hit sound plays once per swing, and only if something was hit.
             if (hitAnything) ProceduralGunAudio.PlayOneShot(ProceduralGunAudio.GetScimitarHitClip(), 0.88f);

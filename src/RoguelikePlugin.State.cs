@@ -212,6 +212,7 @@ namespace HowToFishRoguelike
                 Timestamp = DateTime.Now.ToString("HH:mm:ss")
             });
             killCounterAnimTimer = 1.25f;
+            PayMidasKill(pos);
         }
 
         /// <summary>

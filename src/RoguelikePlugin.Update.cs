@@ -32,6 +32,8 @@ namespace HowToFishRoguelike
 
             Player lp = Player.LocalPlayer;
             bool deadNow = lp != null && IsPlayerDead(lp);
+            // The Aegis of the Soulbound's one revive a run takes the place of the death.
+            if (deadNow && !localPlayerWasDead && HasSoulboundAegis && !HasUsedSoulboundRevive) deadNow = !ReviveWithSoulboundAegis(lp);
             if (deadNow && !localPlayerWasDead) RecordLocalDeath();
             localPlayerWasDead = deadNow;
             EnsureThirdPersonCameraHooks();
@@ -41,6 +43,7 @@ namespace HowToFishRoguelike
             UpdateKrakenSystem(dt);
             UpdateMultiplayerSync(lp, dt);
             UpdateScubaKit(lp, dt);
+            UpdateCardVitals(lp, dt);
             MovePlayerByWeapon(lp, dt);
             UpdateFirstPersonKatanaRig(lp, dt);
             SyncKatanaHotbarIcon(lp);
@@ -57,6 +60,7 @@ namespace HowToFishRoguelike
 
             if (IsPlayerTypingInChat()) return;
             HandleHudKeys();
+            HandleSkyhopperDoubleJump(lp);
             HandleCustomGunInput(lp);
         }
 
@@ -143,6 +147,7 @@ namespace HowToFishRoguelike
                     isBloodlustActive = false;
                     debugBloodlustOverride = false;
                     bloodlustActiveTimer = 0f;
+                    HealAfterBloodlust();
                 }
             }
 
@@ -412,7 +417,8 @@ namespace HowToFishRoguelike
                 StartCustomReload();
                 return;
             }
-            if (!infinite) standaloneAmmo[id] = curr - 1;
+            // Phantom Magazine saves the round 35% of the time.
+            if (!infinite && !(HasPhantomMag && UnityEngine.Random.value < 0.35f)) standaloneAmmo[id] = curr - 1;
             standaloneFireCooldown = def != null ? Mathf.Max(0.04f, def.FireRate) : 0.25f;
 
             // As for the melee weapons: +30% per tier above 1, +25% per bullet level, then the
@@ -434,8 +440,18 @@ namespace HowToFishRoguelike
             {
                 int pellets = def != null ? Mathf.Max(1, def.Pellets) : 1;
                 float spreadDeg = (def != null ? def.Spread : 0.01f) * Mathf.Rad2Deg * (1f - 0.6f * adsProgress);
+                // Volatile Powder: every 5th shot explodes where it lands. Phantom Magazine: 25% of
+                // shots fire once more for free.
+                volatileShotPending = HasDetonatorCrits && ++volatileShotCount % 5 == 0;
                 for (int i = 0; i < pellets; i++) FireStandaloneHitscan(hitscanDmg, spreadDeg, 6f, true);
                 if (id == "golden_deagle" && dualDeagleLeftRig != null) FireStandaloneHitscan(hitscanDmg, spreadDeg, 6f, true, true);
+                volatileShotPending = false;
+                if (HasPhantomMag && UnityEngine.Random.value < 0.25f)
+                {
+                    firingPhantomBonusShot = true;
+                    for (int i = 0; i < pellets; i++) FireStandaloneHitscan(hitscanDmg, spreadDeg, 6f, true);
+                    firingPhantomBonusShot = false;
+                }
                 if (id == "minigun")
                 {
                     SpawnMinigunShellCasing();
