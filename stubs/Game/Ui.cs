@@ -24,6 +24,7 @@ public class PlayerUI : MonoBehaviour
     private TextMeshProUGUI _moneyText;
     private TextMeshProUGUI _inspectText;
     private TextMeshProUGUI _messageText;
+    private TextMeshProUGUI _damageText;
     private float _messageUntil;
 
     public static string LookAtText { get; private set; } = "";
@@ -43,6 +44,7 @@ public class PlayerUI : MonoBehaviour
         _moneyText = MakeText("MoneyText");
         _inspectText = MakeText("InspectText");
         _messageText = MakeText("MessageText");
+        _damageText = MakeText("DamageNumbers");
         Refresh();
     }
 
@@ -60,11 +62,12 @@ public class PlayerUI : MonoBehaviour
         _instance._lookAtText.color = LookAtColor;
         _instance._moneyText.text = MoneyText;
         _instance._inspectText.text = InspectVisible ? InspectTitle + "\n" + InspectDescription : "";
+        _instance._damageText.text = string.Join(" ", _damageNumbers.ConvertAll(d => d.Damage.ToString()));
     }
 
     private void Update()
     {
-        _damageNumbers.RemoveAll(d => Time.time - d.Time > 1.5f);
+        if (_damageNumbers.RemoveAll(d => Time.time - d.Time > 1.5f) > 0) Refresh();
         if (_messageText.text.Length > 0 && Time.time > _messageUntil) _messageText.text = "";
     }
 
@@ -87,6 +90,7 @@ public class PlayerUI : MonoBehaviour
     public static void AddDamageNumber(Vector3 position, int damage, bool special)
     {
         _damageNumbers.Add(new DamageNumber { Position = position, Damage = damage, Special = special, Time = Time.time });
+        Refresh();
     }
 
     public static void AddHitMarker(Vector3 position, bool killed)
