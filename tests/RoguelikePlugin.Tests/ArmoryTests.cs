@@ -28,10 +28,12 @@ namespace RoguelikePlugin.Tests
         [Fact]
         public void TheAegisOfTheSoulboundKeepsTheGunsThroughADeath()
         {
-            string screen = HostRun.Screens(HostRun.Script("scene game\nframes 5\nhurt 1000\nwait 6\nkey F7\nframes 12\nscreen\n",
-                WeaponTests.Profile("Guns=deagle\nPerks=Aegis of the Soulbound\n")))[0];
-            Assert.Contains("UNLOCKED • T1/4", screen);
-            Assert.DoesNotContain("IMPOUNDED", screen);
+            // The Aegis's one revive takes the first death; the second is a real one.
+            var screens = HostRun.Screens(HostRun.Script("scene game\nframes 5\nhurt 1000\nwait 1\nhurt 1000\nwait 6\nkey F7\nframes 12\nscreen\n" +
+                "key F7\nframes 12\nkey L\nframes 12\nscreen\n", WeaponTests.Profile("Guns=deagle\nPerks=Aegis of the Soulbound\n")));
+            Assert.Contains("UNLOCKED • T1/4", screens[0]);
+            Assert.DoesNotContain("IMPOUNDED", screens[0]);
+            Assert.Contains("DEATH LOG • 1 TOTAL DEATH(S)", screens[1]);
         }
     }
 }
