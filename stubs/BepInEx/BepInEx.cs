@@ -26,15 +26,13 @@ namespace BepInEx
 
     public class PluginInfo
     {
-        internal PluginInfo(BepInPlugin metadata, string location)
+        internal PluginInfo(BepInPlugin metadata)
         {
             Metadata = metadata;
-            Location = location;
         }
 
         public BepInPlugin Metadata { get; }
         public BaseUnityPlugin Instance { get; internal set; }
-        public string Location { get; }
 
         public override string ToString() => Metadata.Name + " " + Metadata.Version;
     }
@@ -47,7 +45,7 @@ namespace BepInEx
             BepInPlugin metadata = GetType().GetCustomAttribute<BepInPlugin>();
             if (metadata == null) throw new InvalidOperationException(GetType().FullName + " has no [BepInPlugin] attribute.");
             if (!Chainloader.PluginInfos.TryGetValue(metadata.GUID, out PluginInfo info))
-                info = new PluginInfo(metadata, GetType().Assembly.Location);
+                info = new PluginInfo(metadata);
             info.Instance = this;
             Info = info;
             Logger = new ManualLogSource(metadata.Name);
@@ -177,7 +175,7 @@ namespace BepInEx.Bootstrap
                     log.LogWarning("Skipping " + type.FullName + ": a plug-in with GUID " + metadata.GUID + " is already loaded.");
                     continue;
                 }
-                var info = new PluginInfo(metadata, assembly.Location);
+                var info = new PluginInfo(metadata);
                 PluginInfos[metadata.GUID] = info;
                 log.LogInfo("Loading [" + info + "]");
                 try

@@ -26,12 +26,11 @@ public class Creature : Item
     private float _phaseChangeEnd;
 
     public int Hp { get => _hp; private set => _hp = value; }
-    public int MaxHp { get => _maxHp; set => SetMaxHp(value); }
+    public int MaxHp => _maxHp;
     public bool IsDead => _isDead;
     public BossType BossType { get => _bossType; set => _bossType = value; }
     public BaitInfo BaitForCreature => _baitForCreature;
     private bool Invulnerable => _isImmortal || _isChangingPhase || (_bossType != BossType.None && BossManager.BossImmortal);
-    public Player LastAttacker { get; private set; }
     public override int TotalWorth => Mathf.Max(1, Mathf.RoundToInt(DefaultWorth * _weight));
 
     protected override void Awake()
@@ -50,15 +49,6 @@ public class Creature : Item
     }
 
     public void SetBaitUsed(BaitInfo bait) => _baitForCreature = bait;
-
-    // A creature at full health stays at full health under a new maximum; a hurt one keeps its health (up to the maximum).
-    private void SetMaxHp(int maxHp)
-    {
-        bool full = _hp >= _maxHp;
-        _maxHp = Mathf.Max(1, maxHp);
-        _hp = full ? _maxHp : Mathf.Min(_hp, _maxHp);
-        _localHp = full ? _maxHp : Mathf.Min(_localHp, _maxHp);
-    }
 
     protected virtual void Update()
     {
@@ -82,7 +72,6 @@ public class Creature : Item
     public void ServerHit(int damage, Player attacker, bool isHeadshot)
     {
         if (_isDead || Invulnerable) return;
-        if (attacker != null) LastAttacker = attacker;
         Hp = Mathf.Max(0, Hp - damage);
         if (Hp == 0)
         {

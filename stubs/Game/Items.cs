@@ -6,17 +6,15 @@ using FishNet.Object;
 using FishNet.Object.Synchronizing;
 using UnityEngine;
 
-// What an item is: its shown name and description.
+// What an item is: its shown name.
 public class ItemInfo
 {
-    public ItemInfo(string name, string description = "")
+    public ItemInfo(string name)
     {
         Name = name;
-        Description = description;
     }
 
     public string Name { get; set; }
-    public string Description { get; set; }
 }
 
 public class Item : NetworkBehaviour

@@ -260,11 +260,8 @@ public class ParticleManager : MonoBehaviour
 {
     private static readonly Dictionary<string, ParticleSystem> _effects = new Dictionary<string, ParticleSystem>();
 
-    public static string LastPlayed { get; private set; }
-
     public static void Play(string effectName, Vector3 position, Vector3 direction = default)
     {
-        LastPlayed = effectName;
         if (effectName == null || !_effects.TryGetValue(effectName, out ParticleSystem prefab) || prefab == null) return;
         Quaternion rot = direction.sqrMagnitude > 1e-6f ? Quaternion.LookRotation(direction) : Quaternion.identity;
         ParticleSystem ps = Instantiate(prefab, position, rot);
@@ -280,11 +277,8 @@ public class ShaderManager : MonoBehaviour
     private static float _defaultFogDensity = 0.01f;
     private static float _underwaterFogDensity = 0.12f;
 
-    public static FogState CurrentFog { get; private set; } = FogState.Default;
-
     public static void SetFog(FogState state)
     {
-        CurrentFog = state;
         RenderSettings.fog = state != FogState.NoFog;
         RenderSettings.fogDensity = state == FogState.Underwater ? _underwaterFogDensity : _defaultFogDensity;
         RenderSettings.fogColor = state == FogState.Underwater ? new Color(0.05f, 0.25f, 0.4f) : new Color(0.7f, 0.8f, 0.9f);

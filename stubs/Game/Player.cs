@@ -68,11 +68,8 @@ public class PlayerOther : MonoBehaviour
 // Plays the player's underwater ambience through the AudioSource beside it.
 public class PlayerUnderwater : MonoBehaviour
 {
-    public bool SoundsPlaying { get; private set; }
-
     public void SetSoundsPlaying(bool playing)
     {
-        SoundsPlaying = playing;
         AudioSource source = GetComponent<AudioSource>();
         if (source == null) return;
         if (playing && !source.isPlaying) source.Play();
@@ -364,7 +361,6 @@ public class PlayerHolding : NetworkBehaviour
 
     public Item HeldItem => _heldItem;
     public Player OwningPlayer => GetComponentInParent<Player>();
-    public Item LookedAtItem { get; private set; }
 
     private void Update()
     {
@@ -401,7 +397,6 @@ public class PlayerHolding : NetworkBehaviour
             if (found != null) found.OnStartHover();
         }
         else if (found != null) found.Hover();
-        LookedAtItem = item;
         if (!Input.GetKeyDown(KeyCode.E)) return;
         if (found != null) found.TryInteract(player);
         else if (item != null) PickUp(item);
@@ -501,9 +496,7 @@ public class PlayerInventory : NetworkBehaviour
         {
             GameObject go = new GameObject("Slot " + (i + 1));
             go.transform.SetParent(transform, false);
-            InventorySlot slot = go.AddComponent<InventorySlot>();
-            slot.Index = i;
-            _itemSlots.Add(slot);
+            _itemSlots.Add(go.AddComponent<InventorySlot>());
         }
     }
 
@@ -588,7 +581,6 @@ public class InventorySlot : MonoBehaviour
     private Item _item;
     private RawImage _itemImage;
 
-    public int Index { get; set; }
     public Item Item => _item;
 
     private void Awake()
@@ -735,11 +727,8 @@ public class PlayerSkin : MonoBehaviour
 
 public class DeadPlayer : MonoBehaviour
 {
-    public Material SkinMaterial { get; private set; }
-
     public void SetSkin(Material skin)
     {
-        SkinMaterial = skin;
         foreach (Renderer r in GetComponentsInChildren<Renderer>(true)) r.sharedMaterial = skin;
     }
 }

@@ -18,8 +18,6 @@ public class PlayerUI : MonoBehaviour
 
     private static PlayerUI _instance;
     private static readonly List<DamageNumber> _damageNumbers = new List<DamageNumber>();
-    private static float _dropUIDuration;
-    private static float _dropUIStart = -1f;
     private TextMeshProUGUI _lookAtText;
     private TextMeshProUGUI _moneyText;
     private TextMeshProUGUI _inspectText;
@@ -28,14 +26,12 @@ public class PlayerUI : MonoBehaviour
     private float _messageUntil;
 
     public static string LookAtText { get; private set; } = "";
-    public static Transform LookAtTarget { get; private set; }
     public static Color LookAtColor { get; private set; } = Color.white;
     public static Interactable InspectTarget { get; private set; }
     public static string InspectTitle { get; private set; } = "";
     public static string InspectDescription { get; private set; } = "";
     public static bool InspectVisible { get; private set; }
     public static string MoneyText { get; private set; } = "$0";
-    public static string LastMessage { get; private set; } = "";
 
     private void Awake()
     {
@@ -73,7 +69,6 @@ public class PlayerUI : MonoBehaviour
 
     private static void ShowMessage(string message)
     {
-        LastMessage = message;
         if (_instance == null) return;
         _instance._messageText.text = message;
         _instance._messageUntil = Time.time + 3f;
@@ -101,7 +96,6 @@ public class PlayerUI : MonoBehaviour
     public static void SetLookAtText(string text, Transform target, Vector3 offset, bool isItem)
     {
         LookAtText = text ?? "";
-        LookAtTarget = target;
         Refresh();
     }
 
@@ -114,7 +108,6 @@ public class PlayerUI : MonoBehaviour
     public static void ForceHideLookAtText()
     {
         LookAtText = "";
-        LookAtTarget = null;
         Refresh();
     }
 
@@ -136,14 +129,14 @@ public class PlayerUI : MonoBehaviour
         Refresh();
     }
 
-    // The bar that fills while the drop key is held.
+    // The bar that fills while the drop key is held (drawn by the game, not here).
     public static void StartDropUI(float duration)
     {
-        _dropUIDuration = duration;
-        _dropUIStart = Time.time;
     }
 
-    public static void StopDropUI() => _dropUIStart = -1f;
+    public static void StopDropUI()
+    {
+    }
 
     // The banner shown when a catch is reeled in.
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -161,28 +154,16 @@ public class PlayerUI : MonoBehaviour
     }
 }
 
+// The crosses shown where a hit lands (drawn by the game, not here).
 public class HitmarkerManager : MonoBehaviour
 {
-    public struct Hitmarker
-    {
-        public Vector3 Position;
-        public bool Killed;
-        public float Time;
-    }
-
-    private readonly List<Hitmarker> _markers = new List<Hitmarker>();
-    private float _lifetime = 0.4f;
-
     public static HitmarkerManager Instance { get; private set; }
 
     private void Awake() => Instance = this;
 
     public void AddHitMarker(Vector3 position, bool killed)
     {
-        _markers.Add(new Hitmarker { Position = position, Killed = killed, Time = Time.time });
     }
-
-    private void Update() => _markers.RemoveAll(m => Time.time - m.Time > _lifetime);
 }
 
 // The health and fullness bars.
@@ -206,22 +187,11 @@ public class VitalsUI : MonoBehaviour
     }
 }
 
-// Marks items lying close to the player with dots.
+// Marks items lying close to the player with dots (drawn by the game, not here).
 public class CloseItemsUI : MonoBehaviour
 {
     private bool _dotsEnabled = true;
     private Image _dotPrefab;
-    private float _range = 6f;
-    private readonly List<Item> _closeItems = new List<Item>();
-
-    private void Update()
-    {
-        _closeItems.Clear();
-        Player local = Player.LocalPlayer;
-        if (!_dotsEnabled || local == null) return;
-        foreach (Item item in ItemManager.Items)
-            if (item != null && item.Holder == null && Vector3.Distance(item.transform.position, local.transform.position) <= _range) _closeItems.Add(item);
-    }
 }
 
 // One entry of the fish journal.

@@ -272,15 +272,13 @@ public class Interactable : MonoBehaviour
     private Transform _textTarget;
 
     public Transform TextTarget { get => _textTarget != null ? _textTarget : transform; set => _textTarget = value; }
-    public bool IsHovered { get; private set; }
-
     // The player looks at it for the first time.
-    public virtual void OnStartHover() => IsHovered = true;
+    public virtual void OnStartHover() { }
 
     // Every frame while looked at.
     public virtual void Hover() { }
 
-    public virtual void UnHover() => IsHovered = false;
+    public virtual void UnHover() { }
 
     // The interact key: routes to Interact.
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -299,7 +297,6 @@ public class NPC : NetworkBehaviour
     private Transform _mouthPosForItems;
 
     public int ID => _id;
-    public int ItemsEaten { get; private set; }
     public Transform MouthPosForItems => _mouthPosForItems != null ? _mouthPosForItems : transform;
 
     private void Awake()
@@ -314,7 +311,6 @@ public class NPC : NetworkBehaviour
     {
         if (item == null) return;
         StartEatEffects();
-        ItemsEaten++;
         MoneyManager.SellItem(item, seller);
         ItemManager.DespawnItem(item);
     }
@@ -348,12 +344,9 @@ public class NPCInteractable : Interactable
 // Items dropped into the box are sold.
 public class SellBox : NetworkBehaviour
 {
-    public int ItemsSold { get; private set; }
-
     public void Sell(Item item, Player seller)
     {
         if (item == null) return;
-        ItemsSold++;
         MoneyManager.SellItem(item, seller);
         ItemManager.DespawnItem(item);
     }

@@ -27,8 +27,6 @@ namespace UnityEngine
         private static readonly Queue<Vector2> clicks = new Queue<Vector2>();
 
         public static IReadOnlyList<GUIDrawItem> Items { get; private set; } = new GUIDrawItem[0];
-        /// <summary>Time.frameCount of the frame whose Repaint pass Items holds.</summary>
-        public static int Frame { get; private set; }
 
         /// <summary>Queues a left click at (x, y) in GUI coordinates (pixels, y down); one queued click is delivered per frame.</summary>
         public static void QueueClick(float x, float y) => clicks.Enqueue(new Vector2(x, y));
@@ -44,7 +42,6 @@ namespace UnityEngine
         internal static void Publish(List<GUIDrawItem> items)
         {
             Items = items;
-            Frame = Time.frameCount;
         }
     }
 

@@ -10,13 +10,9 @@ namespace UnityEngine
 
     public class Font : Object
     {
-        public string[] fontNames { get; set; } = new string[0];
-        public int fontSize { get; private set; }
-
         public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size)
         {
-            fontnames = fontnames ?? new string[0];
-            return new Font { name = fontnames.Length > 0 ? fontnames[0] : "", fontNames = (string[])fontnames.Clone(), fontSize = size };
+            return new Font { name = fontnames != null && fontnames.Length > 0 ? fontnames[0] : "" };
         }
     }
 

@@ -221,9 +221,7 @@ namespace UnityEngine.InputSystem.Controls
 
     public class KeyControl : ButtonControl
     {
-        internal KeyControl(Key key) : base(KeyMap.ToKeyCode(key)) { keyCode = key; }
-
-        public Key keyCode { get; }
+        internal KeyControl(Key key) : base(KeyMap.ToKeyCode(key)) { }
     }
 
     public class Vector2Control

@@ -34,7 +34,6 @@ namespace UnityEngine
                 fixedAccumulator -= Time.fixedDeltaTime;
                 steps++;
                 Time.inFixedStep = true;
-                Time.fixedTime += Time.fixedDeltaTime;
                 Broadcast("FixedUpdate");
                 PhysicsWorld.Step(Time.fixedDeltaTime);
                 Time.inFixedStep = false;
@@ -61,15 +60,13 @@ namespace UnityEngine
             foreach (GameObject go in LiveGameObjects()) if (go.transform.parent == null) DestroyNow(go);
         }
 
-        /// <summary>Unloads the open scenes (but DontDestroyOnLoad objects), opens a new one by name, lets build fill it, then raises sceneLoaded.</summary>
+        /// <summary>Unloads the open scenes (but DontDestroyOnLoad objects), opens a new one by name and lets build fill it.</summary>
         public static void LoadScene(string name, Action build)
         {
             foreach (GameObject go in LiveGameObjects())
                 if (go.transform.parent == null && go.sceneHandle != SceneManager.DontDestroyOnLoadHandle) DestroyNow(go);
-            Scene old = SceneManager.GetActiveScene();
             SceneManager.Open(name);
             build?.Invoke();
-            SceneManager.RaiseLoaded(old);
         }
 
         private static void RunStarts()
@@ -217,19 +214,14 @@ namespace UnityEngine
             frameDelta = dt * timeScale;
             unscaledTime += dt;
             time += frameDelta;
-            timeSinceLevelLoad += frameDelta;
-            frameCount++;
         }
 
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float fixedTime { get; internal set; }
-        public static float timeSinceLevelLoad { get; internal set; }
         public static float deltaTime => inFixedStep ? fixedDeltaTime : frameDelta;
         public static float unscaledDeltaTime => frameUnscaledDelta;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; private set; }
         // Real time here is the host's simulated time, so scripted frames behave as real frames would.
         public static float realtimeSinceStartup => unscaledTime;
     }
@@ -248,7 +240,6 @@ namespace UnityEngine
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
-        public static event Action quitting;
 
         internal static void Emit(string text, LogType type)
         {
@@ -281,7 +272,6 @@ namespace UnityEngine
 
         public static void Quit()
         {
-            quitting?.Invoke();
             PlayerLoop.Quit();
         }
     }
@@ -306,8 +296,6 @@ namespace UnityEngine.SceneManagement
         public static bool operator !=(SceneHandle a, SceneHandle b) => a.Id != b.Id;
     }
 
-    public enum LoadSceneMode { Single }
-
     public struct Scene
     {
         internal SceneHandle Handle;
@@ -327,9 +315,6 @@ namespace UnityEngine.SceneManagement
         internal static readonly SceneHandle DontDestroyOnLoadHandle = new SceneHandle(-1);
         internal static SceneHandle ActiveHandle = new SceneHandle(1);
 
-        public static event Events.UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event Events.UnityAction<Scene, Scene> activeSceneChanged;
-
         internal static string NameOf(SceneHandle h) => h == DontDestroyOnLoadHandle ? "DontDestroyOnLoad" : open.TryGetValue(h.Id, out string n) ? n : "";
         internal static bool IsOpen(SceneHandle h) => h == DontDestroyOnLoadHandle || open.ContainsKey(h.Id);
 
@@ -339,14 +324,6 @@ namespace UnityEngine.SceneManagement
             int id = nextId++;
             open[id] = name;
             ActiveHandle = new SceneHandle(id);
-            Time.timeSinceLevelLoad = 0f;
-        }
-
-        internal static void RaiseLoaded(Scene previous)
-        {
-            Scene s = GetActiveScene();
-            sceneLoaded?.Invoke(s, LoadSceneMode.Single);
-            activeSceneChanged?.Invoke(previous, s);
         }
 
         public static Scene GetActiveScene() => new Scene(ActiveHandle);

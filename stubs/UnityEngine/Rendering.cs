@@ -21,8 +21,6 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         private static Texture2D white;
-        private TextureFormat format;
-        private bool mipChain;
         private Color32[] pixels;
         private Texture2D pixelOwner;
 
@@ -30,8 +28,7 @@ namespace UnityEngine
 
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
-            this.mipChain = mipChain;
-            Allocate(width, height, textureFormat);
+            Allocate(width, height);
         }
 
         public static Texture2D whiteTexture
@@ -49,12 +46,11 @@ namespace UnityEngine
             }
         }
 
-        internal void Allocate(int w, int h, TextureFormat textureFormat)
+        internal void Allocate(int w, int h)
         {
             if (w <= 0 || h <= 0) throw new ArgumentException("Texture dimensions must be positive.");
             texWidth = w;
             texHeight = h;
-            format = textureFormat;
             pixels = new Color32[w * h];
             pixelOwner = this;
         }
@@ -101,19 +97,15 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        private bool created;
-
         public RenderTexture(int width, int height, int depth)
         {
             texWidth = width;
             texHeight = height;
-            this.depth = depth;
         }
 
-        public int depth { get; set; }
         public int antiAliasing { get; set; } = 1;
-        public bool Create() { created = true; return true; }
-        public void Release() { created = false; }
+        public bool Create() => true;
+        public void Release() { }
     }
 
     // Reached by reflection (LoadImage); reads PNGs whose image data is stored without compression.
@@ -193,7 +185,7 @@ namespace UnityEngine
                     px[(h - 1 - y) * w + x] = c;
                 }
             }
-            tex.Allocate(w, h, TextureFormat.RGBA32);
+            tex.Allocate(w, h);
             tex.SetPixels32(px);
             return true;
         }

@@ -159,10 +159,9 @@ namespace UnityEngine
     }
 }
 
+// The plug-in's files import this namespace; they call none of its members.
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-
     public class UnityEvent
     {
     }
@@ -213,12 +212,6 @@ namespace UnityEngine.UI
 
     public class Button : Selectable
     {
-        public class ButtonClickedEvent : UnityEngine.Events.UnityEvent { }
-
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
-
-        // Listeners added at run time stay with the original.
-        internal override void OnCloned() => onClick = new ButtonClickedEvent();
     }
 
     public class InputField : Selectable
