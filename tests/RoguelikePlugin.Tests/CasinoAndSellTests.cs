@@ -36,5 +36,20 @@ namespace RoguelikePlugin.Tests
             Assert.Contains("money 500", run.Output.Split("> pos\n")[1]);
             Assert.Equal("", run.Saved("WorldItems"));
         }
+
+        [Fact]
+        public void EAtTheSellBoxSetsTheCarriedChestDownAndSellsIt_AndWithNothingCarriedSellsNothing()
+        {
+            // E at the sell box with empty hands; then the chest is taken up, and E at the box
+            // sets it down beside the box, which buys it.
+            const string AtTheBox = "tp 3 1 22.8\nlook 21 180\nframes 2\n";
+            var run = WorldRun.Start("scene game\nframes 5\nwait 1\n" + AtTheBox + "key E\nwait 1\npos\n" +
+                "tp 0 1 24\nlook -21 -180\nlook 35 0\nframes 2\nkey E\nframes 2\nlook -35 0\n" + AtTheBox + "key E\nwait 1\nscreen\npos\n",
+                new[] { "TutorialDone=1", "WorldItems=C:99:0:1.3:26" });
+            string[] positions = run.Output.Split("> pos\n");
+            Assert.Contains("money 0\n", positions[1]);
+            Assert.Contains("SOLD PIRATE RUPEE CHEST FOR $500!", run.Screens[0]);
+            Assert.Contains("money 500\n", positions[2]);
+        }
     }
 }
