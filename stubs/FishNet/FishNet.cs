@@ -78,7 +78,6 @@ namespace FishNet.Managing
     {
         private static NetworkManager current;
         private readonly Queue<Action> deliveries = new Queue<Action>();
-        private bool delivering;
 
         internal static NetworkManager Current => current;
 
@@ -120,30 +119,23 @@ namespace FishNet.Managing
             ClientManager.NetworkManager = this;
         }
 
-        // Messages are handed over one at a time: one sent from inside a handler waits until that handler returns.
-        internal void Deliver(Action delivery)
+        // A broadcast is handed over at the next network tick, never inside the call that sends it.
+        internal void Deliver(Action delivery) => deliveries.Enqueue(delivery);
+
+        // The tick, once a frame: hands over what was sent before it; what a handler sends waits for the next one.
+        private void Update()
         {
-            deliveries.Enqueue(delivery);
-            if (delivering) return;
-            delivering = true;
-            try
+            for (int n = deliveries.Count; n > 0; n--)
             {
-                while (deliveries.Count > 0)
+                Action next = deliveries.Dequeue();
+                try
                 {
-                    Action next = deliveries.Dequeue();
-                    try
-                    {
-                        next();
-                    }
-                    catch (Exception e)
-                    {
-                        Debug.LogException(e);
-                    }
+                    next();
                 }
-            }
-            finally
-            {
-                delivering = false;
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
             }
         }
     }

@@ -286,6 +286,7 @@ namespace UnityEngine
             foreach (Component c in src.components)
             {
                 Component cc = (Component)c.MemberwiseCloneObject();
+                if (cc is MonoBehaviour) FreshReadonlyFields(cc);
                 cc.AttachTo(go);
                 comps.Add(cc);
                 map[c] = cc;
@@ -299,6 +300,17 @@ namespace UnityEngine
             }
             foreach (Component cc in comps) cc.OnCloned();
             return go;
+        }
+
+        // Unity copies no readonly field of a script: the copy keeps what its own field initializers give it (its own SyncVar, say).
+        private static void FreshReadonlyFields(Component copy)
+        {
+            object fresh = null;
+            for (Type t = copy.GetType(); t != typeof(MonoBehaviour); t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (f.IsInitOnly) f.SetValue(copy, f.GetValue(fresh ??= Activator.CreateInstance(copy.GetType(), true)));
+            }
         }
 
         private static void RemapFields(Component c, Dictionary<Object, Object> map)

@@ -60,13 +60,31 @@ namespace UnityEngine
             foreach (GameObject go in LiveGameObjects()) if (go.transform.parent == null) DestroyNow(go);
         }
 
-        /// <summary>Unloads the open scenes (but DontDestroyOnLoad objects), opens a new one by name and lets build fill it.</summary>
+        /// <summary>Unloads the open scenes (but DontDestroyOnLoad objects and loaded assets), opens a new one by name and lets build fill it.</summary>
         public static void LoadScene(string name, Action build)
         {
             foreach (GameObject go in LiveGameObjects())
-                if (go.transform.parent == null && go.sceneHandle != SceneManager.DontDestroyOnLoadHandle) DestroyNow(go);
+                if (go.transform.parent == null && go.sceneHandle.IsScene && go.sceneHandle != SceneManager.DontDestroyOnLoadHandle) DestroyNow(go);
             SceneManager.Open(name);
             build?.Invoke();
+        }
+
+        /// <summary>
+        /// Lets build make objects outside any scene, as the game's loaded assets are: the player loop runs none of their
+        /// messages, only Resources.FindObjectsOfTypeAll finds them, and Instantiate puts a copy into the active scene.
+        /// </summary>
+        public static T LoadAsset<T>(Func<T> build)
+        {
+            SceneHandle active = SceneManager.ActiveHandle;
+            SceneManager.ActiveHandle = default;
+            try
+            {
+                return build();
+            }
+            finally
+            {
+                SceneManager.ActiveHandle = active;
+            }
         }
 
         private static void RunStarts()
@@ -84,7 +102,7 @@ namespace UnityEngine
             var list = new List<Behaviour>();
             foreach (GameObject go in gameObjects.ToArray())
             {
-                if (go.destroyed || !go.activeInHierarchy) continue;
+                if (go.destroyed || !go.activeInHierarchy || !go.scene.IsValid()) continue;
                 foreach (Component c in go.ComponentsInternal.ToArray())
                     if (c is Behaviour b && !b.destroyed && b.enabled) list.Add(b);
             }
@@ -144,7 +162,7 @@ namespace UnityEngine
         internal static void ComponentAdded(Component c)
         {
             if (!(c is Behaviour b)) return;
-            if (!b.gameObject.activeInHierarchy) return;
+            if (!b.gameObject.activeInHierarchy || !b.gameObject.scene.IsValid()) return;
             awoken.Add(b);
             if (b is MonoBehaviour) Call(b, "Awake");
             if (b.isActiveAndEnabled && b is MonoBehaviour) Call(b, "OnEnable");
@@ -154,7 +172,7 @@ namespace UnityEngine
         {
             foreach (var (b, was) in before)
             {
-                if (b.destroyed || !(b is MonoBehaviour)) continue;
+                if (b.destroyed || !(b is MonoBehaviour) || !b.gameObject.scene.IsValid()) continue;
                 if (!awoken.Contains(b) && b.gameObject.activeInHierarchy) { awoken.Add(b); Call(b, "Awake"); }
                 bool now = b.isActiveAndEnabled;
                 if (!was && now) Call(b, "OnEnable");

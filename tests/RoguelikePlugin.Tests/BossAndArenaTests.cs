@@ -57,5 +57,19 @@ namespace RoguelikePlugin.Tests
             Assert.Contains("KILL LOG • 2 TOTAL KILL(S)", run.Screens[2]);
             Assert.Equal("1", run.Saved("GunTokens"));
         }
+
+        [Fact]
+        public void WithTwinTitansUnlockedABossFightSpawnsATwin_AndEachKillGivesAGunToken()
+        {
+            // The twin, a copy of the loaded boss asset, stands 7.5 m to the boss's right.
+            const string Kill = Swing + "wait 0.6\n" + Swing + "wait 2.6\n" + Swing + "wait 0.6\n" + Swing + "wait 1\nscreen\n";
+            var run = WorldRun.Start("scene game\nframes 5\nremote connect\nwait 1\nremote send LobbyReward RewardType=2 RewardKey=twin_titans\n" +
+                "frames 5\nkey 2\nboss Giant 2.5\nframes 5\nscreen\nwait 3.2\n" + Kill + "tp 7.5 1 29\nlook 0 180\n" + Kill);
+            Assert.Contains("TWIN TITANS! A SECOND BOSS HAS SPAWNED!", run.Screens[0]);
+            Assert.Contains("BOSS II (TWIN TITAN) • 100 / 100 HP", run.Screens[0]);
+            Assert.Contains("ISLAND BOSS DEFEATED! +1 GUN TOKEN!", run.Screens[1]);
+            Assert.Contains("TWIN BOSS DEFEATED! +1 GUN TOKEN!", run.Screens[2]);
+            Assert.Equal("2", run.Saved("GunTokens"));
+        }
     }
 }

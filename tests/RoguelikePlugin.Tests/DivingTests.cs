@@ -28,16 +28,21 @@ namespace RoguelikePlugin.Tests
         }
 
         [Fact]
-        public void ADiverCollectsAPearlInTheLeviathansNest()
+        public void ADiverCollectsTheNestsPearls_AndTheFifthClearsTheNest()
         {
-            // With the kit the 10:00 event of seed 4 is the nest, 32 m ahead on the sea floor;
-            // one of its pearls lies 2.4 m from the diver put down beside it.
-            var run = WorldRun.Start("scene game\nframes 5\nkey X\nwait 601\nscreen\ntp -13.5 -16 35\nframes 3\nscreen\nkey E\nframes 3\nscreen\n",
+            // With the kit the 10:00 event of seed 4 is the nest, 32 m ahead on the sea floor; the
+            // diver is put down 2.4 m from each of its five pearls in turn.
+            const string Collect = "frames 3\nkey E\nframes 3\n";
+            var run = WorldRun.Start("scene game\nframes 5\nkey X\nwait 601\nscreen\ntp -13.5 -16 35\nframes 3\nscreen\nkey E\nframes 3\nscreen\n" +
+                "tp 32.3 -16 64.1\n" + Collect + "tp 0 -16 76.6\n" + Collect + "tp -32.3 -16 64.1\n" + Collect + "tp 20 -16 26.1\n" + Collect + "screen\n",
                 new[] { "TutorialDone=1", "FirstWorldEventDone=1", "SecondWorldEventDone=1", "Guns=scuba_kit" }, 4);
             Assert.Contains("LEVIATHAN'S NEST 01:4", run.Screens[0]);
             Assert.Contains("Abyssal Pearl (0/5)  •  [E] Collect", run.Screens[1]);
             Assert.Contains("ABYSSAL PEARL COLLECTED! (1/5)", run.Screens[2]);
             Assert.Contains("(1/5 PEARLS)", run.Screens[2]);
+            Assert.Contains("LEVIATHAN'S NEST CLEARED! +1 Gun Token (Lobby), +1 Card Pack & +$500!", run.Screens[3]);
+            Assert.DoesNotContain("sank into the abyss", run.Screens[3]);
+            Assert.Equal("1", run.Saved("GunTokens"));
         }
     }
 }

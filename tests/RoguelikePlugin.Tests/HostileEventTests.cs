@@ -29,11 +29,14 @@ namespace RoguelikePlugin.Tests
             // A deagle with bullets bought at the ammo station; at 10:00 the rainbow gull circles
             // at (-13.4, 8.4, 18.5) on the frame the shot is fired, seen from the player's eyes.
             var run = WorldRun.Start("scene game\nframes 5\nkey X\nmoney 250\ntp -3.5 1 22\nlook 36 -90\nframes 3\nkey E\nframes 3\nkey R\nwait 2\n" +
-                "tp 0 1 24\nlook -36 90\nwait 600\nscreen\nframes 1\nlook -21.77 -112.16\nmouse left down\nframes 1\nmouse left up\nframes 2\nscreen\n",
+                "tp 0 1 24\nlook -36 90\nwait 600\nscreen\nframes 1\nlook -21.77 -112.16\nmouse left down\nframes 1\nmouse left up\nframes 2\nscreen\n" +
+                "wait 2\ntp -13.43 1 17.5\nlook 76.37 112.16\nframes 2\nkey E\nframes 2\neat\n",
                 PastBothFirstEvents.Append("Guns=deagle").ToArray(), 5);
             Assert.Contains("SEAGULL SWARM 02:5", run.Screens[0]);
             Assert.Contains("RAINBOW SEAGULL SHOT! DRIP FISH DROPPED! Event Complete!", run.Screens[1]);
             Assert.Contains("NEXT EVENT", run.Screens[1]);
+            // The gull's fish, a copy of a loaded fish asset, fell to the ground below it, where it is picked up.
+            Assert.Contains("ate Cod(Clone)", run.Output);
         }
 
         [Fact]
