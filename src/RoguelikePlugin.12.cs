@@ -99,6 +99,7 @@ namespace HowToFishRoguelike
             HasLongshotScope = false;
             HasTreasureMagnet = false;
             HasTidalVortex = false;
+            BonusRerollsPerDraft = 0;
 
             // A card that appears twice in ActivePerks is summed twice. Null entries are skipped.
             for (int i = 0; i < ActivePerks.Count; i++)
@@ -158,6 +159,7 @@ namespace HowToFishRoguelike
                     if (def.Id == "steel_your_heart") HasSteelYourHeart = true;
                     if (def.Id == "detonator_crits") HasDetonatorCrits = true;
                     if (def.Id == "eagle_eye") HasLongshotScope = true;
+                    if (def.Id == "chronos_anchor") BonusRerollsPerDraft++;
                     if (def.Id == "treasure_magnet") HasTreasureMagnet = true;
                     if (def.Id == "tidal_pull") HasTidalVortex = true;
                 }

@@ -46,7 +46,7 @@ namespace HowToFishRoguelike
                 data.Add("Kills=" + KillCount);
 
                 data.Add("PrestigeCards=" + string.Join(",", PermanentPrestigeCardIds.ToArray()));
-                data.Add("EquippedGun=" + (EquippedCustomGunId ?? string.Empty));
+                data.Add("EquippedGun=" + (string.IsNullOrEmpty(EquippedCustomGunId) ? lastSelectedCustomGunId : EquippedCustomGunId));
                 data.Add("Guns=" + string.Join(",", UnlockedCustomGuns.ToArray()));
                 data.Add("DeathLockedGuns=" + string.Join(",", DeathLockedCustomGuns.ToArray()));
                 
@@ -426,8 +426,12 @@ namespace HowToFishRoguelike
                     {
                         string[] guns = val.Split(',');
                         for (int j = 0; j < guns.Length; j++)
-                            if (!string.IsNullOrEmpty(guns[j]) && GetCustomGunDef(guns[j]) != null && !UnlockedCustomGuns.Contains(guns[j])) 
+                            if (!string.IsNullOrEmpty(guns[j]) && GetCustomGunDef(guns[j]) != null && !UnlockedCustomGuns.Contains(guns[j]))
+                            {
                                 UnlockedCustomGuns.Add(guns[j]);
+                                // A loaded gun gets its magazine size the way an unlock gives it.
+                                if (!standaloneMaxAmmo.ContainsKey(guns[j])) standaloneMaxAmmo[guns[j]] = GetDefaultMaxAmmo(guns[j]);
+                            }
                         // Owning energy_sword also restores the spartan_protocol perk.
                         if (UnlockedCustomGuns.Contains("energy_sword")) {
                             if (allCards.Count == 0) InitializeCardPool();

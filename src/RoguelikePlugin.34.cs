@@ -191,7 +191,7 @@ namespace HowToFishRoguelike
                             Collider pCol = particle.GetComponent<Collider>();
                             // The shard's collider is removed so these short-lived cubes do not
                             // block later raycasts or push physics bodies.
-                            if (pCol != null) UnityEngine.Object.Destroy(pCol);
+                            if (pCol != null) UnityEngine.Object.DestroyImmediate(pCol);
 
                             particle.transform.position = closestHit.point + closestHit.normal * 0.03f;
                             particle.transform.rotation = Quaternion.LookRotation(closestHit.normal) * Quaternion.Euler(UnityEngine.Random.Range(-45f, 45f), UnityEngine.Random.Range(-45f, 45f), i * 45f);

@@ -50,7 +50,7 @@ namespace HowToFishRoguelike
             go.name = name;
             Collider c = go.GetComponent<Collider>();
             if (c != null)
-                UnityEngine.Object.Destroy(c);
+                UnityEngine.Object.DestroyImmediate(c);
             Renderer r = go.GetComponent<Renderer>();
             if (r != null)
             {

@@ -157,6 +157,7 @@ namespace HowToFishRoguelike
                                     ThunderstrikeBonusDmgTotal += bDmgP;
                                     DamagePirateCrew(crew, bDmgP, hitPt, false);
                                     ProceduralGunAudio.PlayOneShot(ProceduralGunAudio.GetThunderstrikeShockClip(), 0.70f);
+                                    BroadcastCardFx((byte)6, 0, hitPt);
                                 }
                             }
                         }
@@ -183,9 +184,6 @@ namespace HowToFishRoguelike
                 Player playerObj = Player.LocalPlayer;
                 if (playerObj == null || __instance.Holder != playerObj) return;
 
-                // Nothing happens unless the katana or thunderstrike effect is owned.
-                if (!HasKatanaTransformation && !HasThunderstrikeCore) return;
-
                 // The private hit arrays are read by reflection. If either field is missing, its
                 // lookup yields null and the checks below return early or fall back.
                 var tF = typeof(Melee).GetField("_curTarget", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
@@ -203,6 +201,20 @@ namespace HowToFishRoguelike
                 Vector3 worldHitPos = (hArr != null && side < hArr.Length) ? hitTrans.TransformPoint(hArr[side]) : hitTrans.position;
                 Creature creatureHit = hitTrans.GetComponentInParent<Creature>();
 
+                // A creature hit sets off the same cards as a custom melee hit, with the knife
+                // hit's damage: Leviathan Bane's bonus, Sanguine Fang's orb, the Abyssal Vortex.
+                if (creatureHit != null)
+                {
+                    int knifeDmg = Math.Max(20, (int)Math.Round(35f * (1f + TotalMeleeForceDelta)));
+                    int bonusDmg = GetCardBonusDamage(creatureHit, knifeDmg, 0f);
+                    if (bonusDmg > 0) creatureHit.LocalHit(hitTrans, worldHitPos, Vector3.up, playerObj, bonusDmg, true, Vector3.zero, false, false, false);
+                    ApplyCardHitEffects(creatureHit, worldHitPos, knifeDmg, false);
+                    if (HasTidalVortex) PullWithAbyssalVortex(new HashSet<Creature> { creatureHit }, knifeDmg);
+                }
+
+                // Nothing else happens unless the katana or thunderstrike effect is owned.
+                if (!HasKatanaTransformation && !HasThunderstrikeCore) return;
+
                 if (HasKatanaTransformation && IsKnifeMelee(__instance))
                 {
                     int burnDmg = (int)Math.Round(35f * (1f + TotalMeleeForceDelta)) * GetCardEffectMult("muramasa_katana");
@@ -212,6 +224,7 @@ namespace HowToFishRoguelike
                 if (HasThunderstrikeCore)
                 {
                     ProceduralGunAudio.PlayOneShot(ProceduralGunAudio.GetThunderstrikeShockClip(), 0.78f);
+                    BroadcastCardFx((byte)6, 0, worldHitPos);
 
                     Shader defShaderT = Shader.Find("Sprites/Default");
                     // One base material is built once. Each spark then clones it so it can take

@@ -66,6 +66,35 @@ namespace HowToFishRoguelike
 
         private static bool localPlayerWasDead;
 
+        // The sniper scope's zoom levels, which T steps through while scoped.
+        private static readonly int[] AwpScopeZoomLevels = { 2, 4, 8 };
+        // The camera's field of view before the scope narrowed it; 0 while the scope is closed.
+        private static float awpUnscopedFov;
+
+        /// <summary>
+        /// While the sniper is scoped (its overlay shows from adsProgress 0.65) the player camera's
+        /// field of view narrows by awpScopeZoom, which opens at the first level and steps to the
+        /// next with T; the field of view is restored when the scope closes.
+        /// </summary>
+        private static void UpdateAwpScopeZoom(bool stepZoom)
+        {
+            Camera cam = GetPlayerCamera();
+            if (cam == null) return;
+            if (EquippedCustomGunId != "awp_sniper" || adsProgress <= 0.65f)
+            {
+                if (awpUnscopedFov > 0f) cam.fieldOfView = awpUnscopedFov;
+                awpUnscopedFov = 0f;
+                return;
+            }
+            if (awpUnscopedFov <= 0f)
+            {
+                awpUnscopedFov = cam.fieldOfView;
+                awpScopeZoom = AwpScopeZoomLevels[0];
+            }
+            else if (stepZoom) awpScopeZoom = AwpScopeZoomLevels[(System.Array.IndexOf(AwpScopeZoomLevels, awpScopeZoom) + 1) % AwpScopeZoomLevels.Length];
+            cam.fieldOfView = awpUnscopedFov / awpScopeZoom;
+        }
+
         // The latched hookshot's pull: about 1.6 s across its 48 m reach, inside the pull's 1.85 s.
         private const float HookshotPullSpeed = 30f;
 
@@ -382,6 +411,7 @@ namespace HowToFishRoguelike
             string id = EquippedCustomGunId;
             bool ranged = usable && !IsMeleeOrToolCustomGun(id) && id != "portal_gun" && id != "hookshot";
             adsProgress = Mathf.MoveTowards(adsProgress, usable && canAds && mouse.rightButton.isPressed ? 1f : 0f, Time.deltaTime * 5f);
+            UpdateAwpScopeZoom(usable && CheckKeyDown(Key.T, KeyCode.T));
             if (!usable) return;
 
             if (ranged && CheckKeyDown(Key.R, KeyCode.R)) StartCustomReload();

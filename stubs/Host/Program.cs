@@ -249,13 +249,14 @@ namespace Host
 
         private static float Signed(float degrees) => degrees > 180f ? degrees - 360f : degrees;
 
-        // Where the player stands and looks (pitch positive down, yaw clockwise from +z), its health and the money.
+        // Where the player stands and looks (pitch positive down, yaw clockwise from +z), the camera's field of view, its health and the money.
         private static void PrintPosition()
         {
             Player player = LocalPlayer();
             Vector3 at = player.transform.position, view = player.Camera.CamTransform.eulerAngles;
-            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "  at {0:0.00} {1:0.00} {2:0.00}  facing pitch {3:0} yaw {4:0}  health {5}/{6}  money {7}",
-                at.x, at.y, at.z, Signed(view.x), Signed(view.y), player.Vitals.Health, player.Vitals.MaxHealth, MoneyManager.Money));
+            Camera cam = player.Camera.CamTransform.GetComponent<Camera>();
+            Console.WriteLine(string.Format(CultureInfo.InvariantCulture, "  at {0:0.00} {1:0.00} {2:0.00}  facing pitch {3:0} yaw {4:0}  fov {5:0.#}  health {6}/{7}  money {8}",
+                at.x, at.y, at.z, Signed(view.x), Signed(view.y), cam != null ? cam.fieldOfView : 0f, player.Vitals.Health, player.Vitals.MaxHealth, MoneyManager.Money));
         }
 
         // The player's numbers that perks change, read from the game's own fields.

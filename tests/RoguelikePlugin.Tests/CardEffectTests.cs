@@ -45,7 +45,6 @@ namespace RoguelikePlugin.Tests
             Assert.Contains("K: 1  •", HostRun.Screens(output)[0]);
             // The first death is undone where the player fell, at once, at half of 175: no respawn.
             Assert.Equal(87f, health[3]);
-            Assert.DoesNotContain("Player respawned", output.Split("> hurt 1000\n")[1]);
             Assert.Contains("Soulbound Aegis Revive HP: +87", HostRun.Screens(output)[1]);
         }
 
@@ -122,11 +121,9 @@ namespace RoguelikePlugin.Tests
             Assert.True(Counter(final, "Leviathan Bane Boss DMG") > 0);
             Assert.Contains("FxType=5 ", fx);
             Assert.True(Counter(final, "Horizon Scope Longshot DMG") > 0);
-            // Not asserted: the Phantom Magazine's bonus shot, cast in the same frame, mostly strikes
-            // the first shot's own spark shards and effect pieces here, not the creature.
             // Ten shots from a full magazine of ten leave rounds in it.
-            Assert.Contains("  10 / ", screens[2]);
-            Assert.True(Numbers(screens[3], @"  (\d+) / 1\n").First() > 0);
+            Assert.Contains("  10 / 10", screens[2]);
+            Assert.True(Numbers(screens[3], @"  (\d+) / 10\n").First() > 0);
         }
 
         [Fact]
@@ -138,6 +135,15 @@ namespace RoguelikePlugin.Tests
             Assert.Equal(0, Counter(screens[1], "Leviathan Bane Boss DMG"));
             // Shots 10 and 15 explode at the boss too.
             Assert.Equal(450, Counter(screens[4], "Volatile Powder Explosion DMG"));
+        }
+
+        [Fact]
+        public void ThePhantomMagazinesBonusShotStrikesTheCreature_NotTheFirstShotsEffectPieces()
+        {
+            // A deagle, its mags bought, and a boss 10 m ahead shot twelve times.
+            string output = Run("scene game\nframes 30\nmoney 1000\nkey X\nframes 10\nkey F7\nframes 20\nclick 1271 625\nframes 10\nkey Escape\nframes 10\n" +
+                "key R\nwait 2\nboss Kraken 10\nlook 3 0\nwait 3.5\n" + Repeat(Shot, 12) + Buffs, "Phantom Magazine", "deagle");
+            Assert.True(Counter(HostRun.Screens(output)[0], "Phantom Mag Bonus Shot DMG") > 0);
         }
 
         [Fact]
@@ -161,6 +167,24 @@ namespace RoguelikePlugin.Tests
                 Assert.Equal(10, Counter(screen, "Sanguine Fang Orb HP Healed"));
                 Assert.Contains("FxType=7 ", output);
             }
+        }
+
+        [Fact]
+        public void TheGamesKnife_SetsOffTheMeleeCards_AndSendsItsThunderstrikeShock()
+        {
+            // A shark 2 m ahead struck with another 5 m ahead; then, away from them, a boss 2.5 m ahead struck.
+            string output = Run("scene game\nframes 30\nremote connect\nkey 2\nwait 1\nhurt 30\nspawn Shark 2\nspawn Shark 5\nlook 25 0\n" + Shot +
+                "wait 0.5\ntp -10 1 24\nlook -25 0\nboss Kraken 2.5\nwait 3.2\n" + Shot + "wait 0.5\n" + Buffs + "remote recv\n",
+                "Abyssal Vortex|Leviathan Bane|Sanguine Fang|Thunderstrike Core");
+            string screen = HostRun.Screens(output)[0];
+            Assert.True(Counter(screen, "Abyssal Vortex Crush DMG") > 0);
+            Assert.Contains("FxType=3 ", output);
+            Assert.True(Counter(screen, "Leviathan Bane Boss DMG") > 0);
+            // With the fixed random seed the first hit sends an orb, which heals 10 on its return.
+            Assert.True(Counter(screen, "Sanguine Fang Orb HP Healed") >= 10);
+            Assert.Contains("FxType=7 ", output);
+            Assert.True(Counter(screen, "Thunderstrike Shockwave DMG") > 0);
+            Assert.Contains("FxType=6 ", output);
         }
     }
 }

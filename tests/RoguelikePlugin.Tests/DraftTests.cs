@@ -45,5 +45,13 @@ namespace RoguelikePlugin.Tests
             Assert.Contains("REROLL (1 LEFT)", screens[1]);
             Assert.Equal(3, FaceDownCards(screens[1]));
         }
+
+        [Fact]
+        public void ARestartWithChronosAnchorHeld_OpensTheDraftWithItsExtraReroll()
+        {
+            string screen = HostRun.Screens(HostRun.Script("scene game\nframes 5\nkey F5\nframes 10\nscreen\n",
+                ("HOST_DATA_DIR", HostRun.DataDir(("Roguelike.Profile.Host_Game.txt", "TutorialDone=1\nTier=2\nPerkPoints=1\nPerks=Chronos Anchor\n")))))[0];
+            Assert.Contains("REROLL (2 LEFT)", screen);
+        }
     }
 }

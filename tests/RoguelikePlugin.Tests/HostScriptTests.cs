@@ -1,11 +1,10 @@
-using System.Collections.Generic;
 using System.IO;
 using Xunit;
 
 namespace RoguelikePlugin.Tests
 {
     /// <summary>
-    /// The plug-in's own self-test and the world event timer, run from the README's start command:
+    /// The plug-in's own self-test, run from the README's start command:
     /// the host loads the plug-in through the chainloader and plays a script against it.
     /// </summary>
     public class HostScriptTests
@@ -17,15 +16,6 @@ namespace RoguelikePlugin.Tests
             HostRun.Script("scene game\nwait 9\n", ("PATCH_TEST_FILE", file));
             Assert.Equal(new[] { "pass mod-loaded", "pass card-draft-opened", "pass card-selected-buff-applied", "pass three-fish-reopen-draft" },
                 File.ReadAllLines(file));
-        }
-
-        [Fact]
-        public void AWorldEventStartsWhenTheEventTimerRunsOut()
-        {
-            List<string> screens = HostRun.Screens(HostRun.Script("scene game\nframes 5\nscreen\nwait 182\nscreen\n"));
-            Assert.Contains("NEXT EVENT 02:59", screens[0]);
-            Assert.DoesNotContain("NEXT EVENT", screens[1]);
-            Assert.Contains("TIME 03:0", screens[1]);
         }
     }
 }

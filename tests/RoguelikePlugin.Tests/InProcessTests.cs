@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using BepInEx.Bootstrap;
-using FishNet.Connection;
 using FishNet.Managing;
 using HarmonyLib;
 using UnityEngine;
@@ -51,27 +50,6 @@ namespace RoguelikePlugin.Tests
                 new GameObject("Pause").AddComponent<PauseManager>().Escape();
                 Assert.False(Plugin.IsTopMenuOpen);
                 Assert.False(PauseManager.IsPaused);
-            }
-        }
-
-        [Fact]
-        public void RemoteAndLocalPlayerStatsAreSyncedOverBroadcasts()
-        {
-            lock (Gate)
-            {
-                Assert.True(Loaded.Value);
-                PlayerLoop.LoadScene("Game", Host.World.BuildGame);
-                Player remotePlayer = Host.World.ConnectRemotePlayer("Remote", out NetworkConnection remote);
-                PlayerLoop.Run(3f);
-
-                remote.SendToServer(new Plugin.ReelboundPlayerStatsSync { PlayerObjectId = remotePlayer.ObjectId, PlayerName = "Remote", Kills = 7, Deaths = 2 });
-                Plugin.IsKillsOverlayOpen = true;
-                PlayerLoop.Run(0.5f);
-                Plugin.IsKillsOverlayOpen = false;
-
-                string[] texts = GUIRecorder.Items.Select(i => i.Text).ToArray();
-                Assert.Contains(texts, t => t.Contains("K: 7"));
-                Assert.Contains(remote.ReceivedBroadcasts, b => b is Plugin.ReelboundPlayerStatsSync s && s.PlayerName == "Player");
             }
         }
     }

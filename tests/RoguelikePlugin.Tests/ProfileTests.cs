@@ -23,6 +23,17 @@ namespace RoguelikePlugin.Tests
         }
 
         [Fact]
+        public void TheChosenGunSurvivesATripToTheMenuAndARestart_WithTheMagazineSizeAnUnlockGives()
+        {
+            string data = HostRun.DataDir(("Roguelike.Profile.Host_Game.txt", "Guns=minigun,deagle\nEquippedGun=deagle\nTutorialDone=1\n"));
+            HostRun.Script("scene game\nframes 5\nscene menu\nframes 3\n", ("HOST_DATA_DIR", data));
+            // After the restart X takes out the deagle, not the first gun owned; a profile's gun comes empty.
+            string screen = HostRun.Screens(HostRun.Script("scene game\nframes 5\nkey X\nframes 5\nscreen\n", ("HOST_DATA_DIR", data)))[0];
+            Assert.Contains("DESERT EAGLE", screen);
+            Assert.Contains("0 / 10", screen);
+        }
+
+        [Fact]
         public void ALoadedProfile_DropsUnknownGuns_AndStartsTheTutorialUnlessItIsDone()
         {
             string data = HostRun.DataDir(("Roguelike.Profile.Host_Game.txt", "Guns=no_such_gun,hookshot\nTutorialDone=0\n"));

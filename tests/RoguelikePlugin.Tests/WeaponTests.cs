@@ -53,13 +53,18 @@ namespace RoguelikePlugin.Tests
         }
 
         [Fact]
-        public void RightMouseAimsTheSniperScope_OnlyFromTierThree()
+        public void RightMouseAimsTheSniperScope_OnlyFromTierThree_AndTStepsItsZoom()
         {
-            const string aim = "scene game\nframes 5\nkey X\nframes 10\nmouse right down\nframes 40\nscreen\n";
+            const string aim = "scene game\nframes 5\nkey X\nframes 10\nmouse right down\nframes 40\nscreen\npos\nkey T\nframes 2\nscreen\npos\nmouse right up\nwait 0.5\npos\n";
             string tier1 = HostRun.Screens(HostRun.Script(aim, Profile("Guns=awp_sniper\n")))[0];
-            string tier3 = HostRun.Screens(HostRun.Script(aim, Profile("Guns=awp_sniper\nUpgrades=awp_sniper:3\n")))[0];
+            string output = HostRun.Script(aim, Profile("Guns=awp_sniper\nUpgrades=awp_sniper:3\n"));
+            List<string> tier3 = HostRun.Screens(output);
             Assert.DoesNotContain("[T] ZOOM", tier1);
-            Assert.Contains("[T] ZOOM", tier3);
+            // The scope opens at 2x and T steps it to 4x; the camera's 60° view narrows by the zoom
+            // and is back when the scope closes.
+            Assert.Contains("2x  [T] ZOOM", tier3[0]);
+            Assert.Contains("4x  [T] ZOOM", tier3[1]);
+            Assert.Equal(new[] { "30", "15", "60" }, output.Split("> pos\n").Skip(1).Select(p => p.Split("  fov ")[1].Split(' ')[0]));
         }
 
         [Fact]
