@@ -278,15 +278,8 @@ namespace HowToFishRoguelike
                     GunTokens++;
                 }
 
-                // The bonus is tracked locally and also credited through MoneyManager. If the
-                // MoneyManager call throws, only the local tally changes.
-                localPlayerBonusMoney += 500;
-
-                try
-                {
-                    MoneyManager.AddMoney(500, Player.LocalPlayer);
-                }
-                catch { }
+                // Paid once: through MoneyManager for a solo host, else kept as this player's local bonus.
+                AddLocalPlayerOnlyMoney(500);
 
                 if (!fromRemote)
                 {

@@ -42,6 +42,7 @@ namespace RoguelikePlugin.Tests
             Assert.Contains("(1/5 PEARLS)", run.Screens[2]);
             Assert.Contains("LEVIATHAN'S NEST CLEARED! +1 Gun Token (Lobby), +1 Card Pack & +$500!", run.Screens[3]);
             Assert.DoesNotContain("sank into the abyss", run.Screens[3]);
+            Assert.Contains("[ui] $500\n", run.Screens[3]);
             Assert.Equal("1", run.Saved("GunTokens"));
         }
     }
