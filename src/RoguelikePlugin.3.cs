@@ -339,8 +339,7 @@ namespace HowToFishRoguelike
                 else if (key.StartsWith("leviathan_"))
                 {
                     PerkPoints++;
-                    localPlayerBonusMoney += 500;
-                    try { MoneyManager.AddMoney(500, Player.LocalPlayer, Currency.Cash); } catch { }
+                    AddLocalPlayerOnlyMoney(500);
                     if (isLeviathanNestActive) EndWorldEvent();
                     if (cobblePreviewObj != null) { UnityEngine.Object.Destroy(cobblePreviewObj); cobblePreviewObj = null; }
                     cobblePlaceTimer = -1f;

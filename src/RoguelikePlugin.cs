@@ -797,15 +797,9 @@ namespace HowToFishRoguelike
 
                 // Kill reward
                 GunTokens++;
-                // Each client that runs the local kill path gets this reward once.
-                localPlayerBonusMoney = localPlayerBonusMoney + 350;
-                try
-                {
-                    MoneyManager.AddMoney(350, Player.LocalPlayer, Currency.Money);
-                }
-                catch
-                {
-                }
+                // Each client that runs the local kill path gets this reward once: through
+                // MoneyManager for a solo host, else as this player's local bonus.
+                AddLocalPlayerOnlyMoney(350);
 
                 SaveCurrentProfile();
                 ShowNotification("SEA LEVIATHAN SLAIN! (+1 Gun Token & +$350 Bonus!)");

@@ -115,6 +115,10 @@ namespace Host
                     LocalPlayer().Movement.Teleport(new Vector3(Number(a[1]), Number(a[2]), Number(a[3])), true);
                     PrintPosition();
                     break;
+                case "tp" when a.Length == 2:
+                    LocalPlayer().Movement.Teleport(UnityEngine.Object.FindObjectsOfType<Transform>().First(t => t.name == a[1]).position, true);
+                    PrintPosition();
+                    break;
                 case "pos" when a.Length == 1:
                     PrintPosition();
                     break;

@@ -45,5 +45,18 @@ namespace RoguelikePlugin.Tests
             Assert.Contains("[ui] $500\n", run.Screens[3]);
             Assert.Equal("1", run.Saved("GunTokens"));
         }
+
+        [Fact]
+        public void TheSeaLeviathansKillPaysItsBonusOnce()
+        {
+            // The kit put away and the knife in hand, the diver is put on the nest's boss before
+            // each swing; the sixth kills it.
+            string swings = string.Concat(System.Linq.Enumerable.Repeat("tp Reelbound_SeaLeviathan\nmouse left down\nframes 1\nmouse left up\nwait 0.55\n", 6));
+            var run = WorldRun.Start("scene game\nframes 5\nmoney 100\nkey X\nwait 601\nkey X\nframes 5\nkey 2\nframes 5\n" + swings + "screen\n",
+                new[] { "TutorialDone=1", "FirstWorldEventDone=1", "SecondWorldEventDone=1", "Guns=scuba_kit" }, 4);
+            Assert.Contains("SEA LEVIATHAN SLAIN! (+1 Gun Token & +$350 Bonus!)", run.Screens[0]);
+            Assert.Contains("[ui] $450\n", run.Screens[0]);
+            Assert.Equal("1", run.Saved("GunTokens"));
+        }
     }
 }

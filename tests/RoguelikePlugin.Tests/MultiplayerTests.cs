@@ -32,6 +32,17 @@ namespace RoguelikePlugin.Tests
         }
 
         [Fact]
+        public void TheNestsLobbyRewardPaysItsMoneyOnce_AndOnlyOnceForItsKey()
+        {
+            const string Reward = "remote send LobbyReward RewardType=1 RewardKey=leviathan_test_1\nframes 3\n";
+            var run = WorldRun.Start("scene game\nframes 5\nremote connect\nwait 1\nmoney 100\n" + Reward + "screen\n" + Reward + "pos\n");
+            Assert.Contains("LEVIATHAN'S NEST CLEARED (LOBBY)! +1 Gun Token, +1 Card Pack & +$500!", run.Screens[0]);
+            Assert.Contains("[ui] $600\n", run.Screens[0]);
+            Assert.DoesNotContain("Cash:", run.Screens[0]);
+            Assert.Contains("money 600", run.Output.Split("> pos\n")[1]);
+        }
+
+        [Fact]
         public void AWorldEventNamingTheHostsOwnPlayerAsSenderIsIgnored()
         {
             var run = WorldRun.Start("scene game\nframes 5\nremote connect Bob\nwait 1\nremote send WorldEvent EventType=26 SenderObjectId=6\nframes 5\npos\nwait 2\nremote recv\n");
