@@ -10,6 +10,9 @@ namespace RoguelikePlugin.Tests
     {
         private static readonly string[] OwnsTheKit = { "TutorialDone=1", "Guns=scuba_kit" };
 
+        // With the kit and past the first two events, the 10:00 event of seed 4 is the nest.
+        private static readonly string[] NestReady = { "TutorialDone=1", "FirstWorldEventDone=1", "SecondWorldEventDone=1", "Guns=scuba_kit" };
+
         [Fact]
         public void TheScubaKitsOxygenDrainsUnderWater()
         {
@@ -35,7 +38,7 @@ namespace RoguelikePlugin.Tests
             const string Collect = "frames 3\nkey E\nframes 3\n";
             var run = WorldRun.Start("scene game\nframes 5\nkey X\nwait 601\nscreen\ntp -13.5 -16 35\nframes 3\nscreen\nkey E\nframes 3\nscreen\n" +
                 "tp 32.3 -16 64.1\n" + Collect + "tp 0 -16 76.6\n" + Collect + "tp -32.3 -16 64.1\n" + Collect + "tp 20 -16 26.1\n" + Collect + "screen\n",
-                new[] { "TutorialDone=1", "FirstWorldEventDone=1", "SecondWorldEventDone=1", "Guns=scuba_kit" }, 4);
+                NestReady, 4);
             Assert.Contains("LEVIATHAN'S NEST 01:4", run.Screens[0]);
             Assert.Contains("Abyssal Pearl (0/5)  •  [E] Collect", run.Screens[1]);
             Assert.Contains("ABYSSAL PEARL COLLECTED! (1/5)", run.Screens[2]);
@@ -53,7 +56,7 @@ namespace RoguelikePlugin.Tests
             // each swing; the sixth kills it.
             string swings = string.Concat(System.Linq.Enumerable.Repeat("tp Reelbound_SeaLeviathan\nmouse left down\nframes 1\nmouse left up\nwait 0.55\n", 6));
             var run = WorldRun.Start("scene game\nframes 5\nmoney 100\nkey X\nwait 601\nkey X\nframes 5\nkey 2\nframes 5\n" + swings + "screen\n",
-                new[] { "TutorialDone=1", "FirstWorldEventDone=1", "SecondWorldEventDone=1", "Guns=scuba_kit" }, 4);
+                NestReady, 4);
             Assert.Contains("SEA LEVIATHAN SLAIN! (+1 Gun Token & +$350 Bonus!)", run.Screens[0]);
             Assert.Contains("[ui] $450\n", run.Screens[0]);
             Assert.Equal("1", run.Saved("GunTokens"));
