@@ -54,7 +54,7 @@ namespace RoguelikePlugin.Tests
         {
             // The kit put away and the knife in hand, the diver is put on the nest's boss before
             // each swing; the sixth kills it.
-            string swings = string.Concat(System.Linq.Enumerable.Repeat("tp Reelbound_SeaLeviathan\nmouse left down\nframes 1\nmouse left up\nwait 0.55\n", 6));
+            string swings = string.Concat(System.Linq.Enumerable.Repeat("tp Reelbound_SeaLeviathan\n" + WeaponTests.Click + "wait 0.55\n", 6));
             var run = WorldRun.Start("scene game\nframes 5\nmoney 100\nkey X\nwait 601\nkey X\nframes 5\nkey 2\nframes 5\n" + swings + "screen\n",
                 NestReady, 4);
             Assert.Contains("SEA LEVIATHAN SLAIN! (+1 Gun Token & +$350 Bonus!)", run.Screens[0]);
