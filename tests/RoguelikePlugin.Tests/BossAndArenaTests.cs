@@ -8,7 +8,7 @@ namespace RoguelikePlugin.Tests
     /// </summary>
     public class BossAndArenaTests
     {
-        private const string Swing = "mouse left down\nframes 1\nmouse left up\n";
+        private const string Swing = WeaponTests.Click;
 
         [Fact]
         public void ThePedestalRefusesTooLittleMoney_AndDrawsTheMasterSwordWithEnough()
