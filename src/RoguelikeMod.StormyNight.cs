@@ -536,6 +536,11 @@ namespace HowToFishRoguelike
                         // the flood.
                         if (!bird.IsDead) continue;
                     }
+                    if (it is Creature) {
+                        var liveCr = it as Creature;
+                        // Living creatures of any kind are kept; only corpses and loose items wash.
+                        if (!liveCr.IsDead) continue;
+                    }
                     // Shop stock stays.
                     if (it.GetComponentInParent<Purchasable>() != null) continue;
                     if (IsTransformInAnyBoat(it.transform, boats)) continue;

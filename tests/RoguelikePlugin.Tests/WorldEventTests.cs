@@ -46,14 +46,17 @@ namespace RoguelikePlugin.Tests
         }
 
         [Fact]
-        public void TheStormsFloodIsSurvivedOnHighGround()
+        public void TheStormsFloodIsSurvivedOnHighGround_AndWashesAwayNoLivingFish()
         {
-            var run = WorldRun.Start("scene game\nframes 5\nwait 601\nscreen\nwait 10\nscreen\nwait 30\nscreen\npos\n", PastBothFirstEvents, 6);
+            // A live fish swims in the sea ahead of the island, below the flood.
+            var run = WorldRun.Start("scene game\nframes 5\nwait 601\nscreen\ntp 0 -10 40\nspawn Mackerel 2\ntp 0 1 24\n" +
+                "wait 10\nscreen\nwait 30\nscreen\npos\ntp Mackerel\n", PastBothFirstEvents, 6);
             Assert.Contains("FLOOD IN 10s", run.Screens[0]);
             Assert.Contains("THE FLOOD HAS ARRIVED!", run.Screens[1]);
             Assert.Contains("SAFE 30s", run.Screens[1]);
             Assert.Contains("STORMY NIGHT CLEARED!", run.Screens[2]);
             Assert.Contains("health 100/100", run.Output.Split("> pos\n")[1]);
+            Assert.Contains("> tp Mackerel\n  at 0.00 -9.50 42.00", run.Output);
         }
 
         [Fact]
