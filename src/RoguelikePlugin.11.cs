@@ -749,6 +749,7 @@ namespace HowToFishRoguelike
             eAstralOverdrive.ManaRegenDelta = 1.40f;
             eAstralOverdrive.MaxManaDelta = 50.0f;
             eAstralOverdrive.GunDamageDelta = 0.15f;
+            eAstralOverdrive.MeleeForceDelta = 0.15f;
             eAstralOverdrive.DamageTakenDelta = 0.12f;
             eAstralOverdrive.RequiresMana = true;
             eAstralOverdrive.SpecialAbilityTag = "Mana Regen";

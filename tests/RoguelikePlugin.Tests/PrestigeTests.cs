@@ -29,10 +29,12 @@ namespace RoguelikePlugin.Tests
         [Fact]
         public void BelowTierTen_ThePrestigeButtonOpensNoCeremony()
         {
-            string data = HostRun.DataDir((Profile, "Tier=9\nPerks=Swift Stride\nTutorialDone=1\n"));
+            string data = HostRun.DataDir((Profile, "Tier=9\nPerks=Astral Overdrive\nTutorialDone=1\n"));
             string screen = HostRun.Screens(HostRun.Script("scene game\nframes 5\nkey F6\nframes 30\nclick 543 130\nframes 30\nscreen\n",
                 ("HOST_DATA_DIR", data)))[0];
             Assert.Contains("PRESTIGE (TIER 9/10)", screen);
+            // The card's "+15% Gun & Melee Damage" raises both.
+            Assert.Contains("• +15% Melee Force / • +15% Gun Damage", screen);
             Assert.DoesNotContain("PRESTIGE SANCTUM", screen);
         }
     }
