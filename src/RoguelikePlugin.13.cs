@@ -262,6 +262,8 @@ namespace HowToFishRoguelike
                 string[] lines = System.IO.File.ReadAllLines(path);
                 for (int i = 0; i < lines.Length; i++)
                 {
+                    try
+                    {
                     // Lines without '=' or with an empty key are skipped. Splitting at the first
                     // '=' lets values contain '='.
                     int separatorIndex = lines[i].IndexOf('=');
@@ -502,6 +504,10 @@ namespace HowToFishRoguelike
                             }
                         }
                     }
+                    }
+                    catch
+                    {
+                    }
                 }
                 // Baselines are taken after the whole file is applied, so loaded tier and perk
                 // values count as the starting point. A profile without TutorialDone=1 starts the
@@ -599,12 +605,9 @@ namespace HowToFishRoguelike
             int localId = Player.LocalPlayer != null ? (Player.LocalPlayer.ObjectId & 32767) : -1;
             bool isDrip = (packed & 65536) != 0;
             int swarmIndex = packed & 65535;
-            // The host spawns the fish for a remote shooter. The shooter's own shot was handled
-            // locally in HandleSwarmGullShot.
-            if (!IsMultiplayerClientOnly() && shooterId != localId)
-            {
-                SpawnDroppedSwarmGullFish(dropPos, isDrip);
-            }
+            // The host spawns the fish for a remote shooter unless the gull already carries one.
+            // The shooter's own shot was handled locally in HandleSwarmGullShot.
+            bool spawnOnHost = !IsMultiplayerClientOnly() && shooterId != localId;
             if (shooterId == localId)
                 return;
             // Gull lists can differ between peers, so the choice goes first to the drip gull, then
@@ -653,6 +656,7 @@ namespace HowToFishRoguelike
                             rb.isKinematic = false;
                         }
                         entry.CarriedFish = null;
+                        spawnOnHost = false;
                     }
                     if (entry.RootObj != null)
                     {
@@ -660,6 +664,10 @@ namespace HowToFishRoguelike
                     }
                 }
                 swarmGulls.RemoveAt(pick);
+            }
+            if (spawnOnHost)
+            {
+                SpawnDroppedSwarmGullFish(dropPos, isDrip);
             }
             // swarmDripFishDropped makes the drip gull end the event only once, even if both local
             // and remote shots report it.
