@@ -155,6 +155,8 @@ namespace HowToFishRoguelike
         private static void SpawnKrakenBossAndTentacles()
         {
             if (krakenBossRoot != null) Destroy(krakenBossRoot);
+            for (int t = 0; t < 3; t++)
+                if (krakenTentacleRoots[t] != null) Destroy(krakenTentacleRoots[t].gameObject);
             krakenBossRoot = new GameObject("Kraken_BossBody");
             // At z 38 the body stands outside the wall ring. Phase 3 moves it in to z 24.
             krakenBossRoot.transform.position = KRAKEN_ARENA_ORIGIN + new Vector3(0f, -1.5f, 38f);

@@ -25,14 +25,18 @@ namespace RoguelikePlugin.Tests
         [Fact]
         public void TheMasterSwordSeversAKrakenTentacleInTheArena()
         {
-            // The sword's owner challenges the Kraken at the pedestal ($5,000); the first tentacle
-            // rises 3.8 m ahead of the spot the player is put on.
-            var run = WorldRun.Start("scene game\nframes 5\ntp 0.7 1 3\nmoney 5000\nkey E\nwait 3.5\nscreen\ntp 8484 322.7 3139.2\nlook 0 0\nwait 1\n" +
-                Swing + "wait 0.6\n" + Swing + "wait 0.6\n" + Swing + "wait 0.6\n" + Swing + "wait 0.6\nscreen\n",
+            // The sword's owner challenges the Kraken at the pedestal ($5,000), and a lobby peer's
+            // call takes the arena's players in once more, which raises the tentacles anew. The
+            // first tentacle rises 3.8 m ahead of the spot the player is put on; two swings do not
+            // sever it, four do.
+            var run = WorldRun.Start("scene game\nframes 5\ntp 0.7 1 3\nmoney 5000\nkey E\nwait 3.5\nscreen\n" +
+                "remote connect Bob\nwait 1\nremote send WorldEvent EventType=26\nframes 5\ntp 8484 322.7 3139.2\nlook 0 0\nwait 1\n" +
+                Swing + "wait 0.6\n" + Swing + "wait 0.6\nscreen\n" + Swing + "wait 0.6\n" + Swing + "wait 0.6\nscreen\n",
                 new[] { "TutorialDone=1", "Guns=master_sword" });
             Assert.Contains("THE KRAKEN AWAKENS!", run.Screens[0]);
             Assert.Contains("(0/3 SEVERED)", run.Screens[0]);
-            Assert.Contains("(1/3 SEVERED)", run.Screens[1]);
+            Assert.Contains("(0/3 SEVERED)", run.Screens[1]);
+            Assert.Contains("(1/3 SEVERED)", run.Screens[2]);
         }
 
         [Fact]
