@@ -137,6 +137,9 @@ namespace HowToFishRoguelike
                     }
 
                     SpawnBulletTracer(currentFxOrigin, intersectPoint);
+                    // Any solid hit on this segment lies past the portal, so the bullet never
+                    // reached it.
+                    tracerShown = false;
                     // Set when the shot went through at least one portal. Later steps read it to
                     // stamp lastPortalShotHitTime and to show the portal-kill notice.
                     hasHitType = true;
