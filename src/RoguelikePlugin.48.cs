@@ -206,7 +206,7 @@ namespace HowToFishRoguelike
 
             if (prestigeAnimatingCard != null)
             {
-                prestigeAnimTimer += dt;
+                if (Event.current.type == EventType.Repaint) prestigeAnimTimer += dt;
                 // The ceremony lasts 3.6 s. The card rises over the first 1.35 s, and everything
                 // fades over the last 18%. For example, u = 0.91 gives fadeOutU = 1 - 0.09 / 0.18
                 // = 0.5.

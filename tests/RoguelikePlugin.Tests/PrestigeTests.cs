@@ -12,18 +12,20 @@ namespace RoguelikePlugin.Tests
         public void F6ListsTheBuffs_AndPrestigeAtTierTenKeepsTheChosenCardAsAHeirloomAndResetsTheRun()
         {
             string data = HostRun.DataDir((Profile, "Tier=10\nTotalFish=150\nPerks=Swift Stride|Titan's Spool\nTutorialDone=1\n"));
-            // Open the ceremony, choose Swift Stride over the rarer card it preselects, ascend and let it play.
+            // Open the ceremony, choose Swift Stride over the rarer card it preselects, ascend and let
+            // it play its 3.6 s.
             List<string> screens = HostRun.Screens(HostRun.Script("scene game\nframes 5\nkey F6\nframes 30\nscreen\n" +
-                "click 543 130\nframes 30\nclick 620 330\nframes 5\nclick 1320 605\nwait 4\nscreen\n", ("HOST_DATA_DIR", data)));
+                "click 543 130\nframes 30\nclick 620 330\nframes 5\nclick 1320 605\nwait 2.5\nscreen\nwait 1.5\nscreen\n", ("HOST_DATA_DIR", data)));
             Assert.Contains("ACTIVE DECK & MODIFIERS • 2 CARD(S)", screens[0]);
             Assert.Contains("• +6% Move Speed / • +6% Sprint Speed / • +30% Reel Speed", screens[0]);
-            Assert.Contains("ACTIVE DECK & MODIFIERS • 1 CARD(S)• * PRESTIGE 1", screens[1]);
-            Assert.Contains("Card Tier 1/10 for Prestige • Total Fish Caught: 0 • Permanent Heirlooms: 1", screens[1]);
-            Assert.Contains("* 2x HEIRLOOM • COMMON", screens[1]);
-            Assert.DoesNotContain("Titan's Spool", screens[1]);
+            Assert.Contains("* 2x PERMANENT HEIRLOOM ENSHRINED! *", screens[1]);
+            Assert.Contains("ACTIVE DECK & MODIFIERS • 1 CARD(S)• * PRESTIGE 1", screens[2]);
+            Assert.Contains("Card Tier 1/10 for Prestige • Total Fish Caught: 0 • Permanent Heirlooms: 1", screens[2]);
+            Assert.Contains("* 2x HEIRLOOM • COMMON", screens[2]);
+            Assert.DoesNotContain("Titan's Spool", screens[2]);
             // The heirloom's effects count twice; the prestige awards four picks.
-            Assert.Contains("• +36% Move Speed / • +36% Sprint Speed", screens[1]);
-            Assert.Contains("DRAFT [F5] (4)", screens[1]);
+            Assert.Contains("• +36% Move Speed / • +36% Sprint Speed", screens[2]);
+            Assert.Contains("DRAFT [F5] (4)", screens[2]);
         }
 
         [Fact]
