@@ -397,6 +397,8 @@ namespace HowToFishRoguelike
                 {
                     Collider[] cols = Physics.OverlapSphere(transform.position, 9.0f);
                     HashSet<Creature> hitCreatures = new HashSet<Creature>();
+                    HashSet<PirateCrewMember> hitCrew = new HashSet<PirateCrewMember>();
+                    HashSet<ScarecrowTestDummy> hitDummies = new HashSet<ScarecrowTestDummy>();
                     // A rigidbody with several colliders inside the sphere gets the force once,
                     // not once per collider.
                     HashSet<Rigidbody> hitBodies = new HashSet<Rigidbody>();
@@ -417,9 +419,9 @@ namespace HowToFishRoguelike
                         }
                         if (cols[k].gameObject.name.StartsWith("Reelbound_SwarmSeagull") || cols[k].gameObject.name == "Reelbound_RainbowSeagull") HandleSwarmGullShot(cols[k].gameObject);
                         PirateCrewMember crew = cols[k].GetComponentInParent<PirateCrewMember>();
-                        if (crew != null && !crew.IsDead) DamagePirateCrew(crew, finalRpgDamage, transform.position, false);
+                        if (crew != null && !crew.IsDead && hitCrew.Add(crew)) DamagePirateCrew(crew, finalRpgDamage, transform.position, false);
                         ScarecrowTestDummy dummy = cols[k].GetComponentInParent<ScarecrowTestDummy>();
-                        if (dummy != null) { dummy.TakeHit(finalRpgDamage, cols[k].ClosestPoint(transform.position), false, (dummy.transform.position - transform.position).normalized); if (HasDragonsBreathFire) dummy.Ignite(Mathf.Max(8, Mathf.RoundToInt(finalRpgDamage * 0.22f))); }
+                        if (dummy != null && hitDummies.Add(dummy)) { dummy.TakeHit(finalRpgDamage, cols[k].ClosestPoint(transform.position), false, (dummy.transform.position - transform.position).normalized); if (HasDragonsBreathFire) dummy.Ignite(Mathf.Max(8, Mathf.RoundToInt(finalRpgDamage * 0.22f))); }
                         Creature c = cols[k].GetComponentInParent<Creature>();
                         // Creatures are deduplicated the same way, so one explosion hits each
                         // creature only once.
