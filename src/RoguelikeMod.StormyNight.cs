@@ -209,8 +209,9 @@ namespace HowToFishRoguelike
                 // Damage gulls, pirates and fish near the impact point.
                 try {
                     Collider[] hitCols = Physics.OverlapSphere(target, 8f);
-                    // A creature with several colliders in range is hit only once.
+                    // A creature or pirate with several colliders in range is hit only once.
                     HashSet<Creature> affected = new HashSet<Creature>();
+                    HashSet<PirateCrewMember> hitPirates = new HashSet<PirateCrewMember>();
                     for (int h = 0; h < hitCols.Length; h++) {
                         var col = hitCols[h];
                         if (col == null) continue;
@@ -223,7 +224,7 @@ namespace HowToFishRoguelike
                         var pirate = col.GetComponentInParent<PirateCrewMember>();
                         if (pirate != null && !pirate.IsDead) {
                             // Pirates take 75 damage instead of the creature hit.
-                            DamagePirateCrew(pirate, 75, pirate.transform.position + Vector3.up, false);
+                            if (hitPirates.Add(pirate)) DamagePirateCrew(pirate, 75, pirate.transform.position + Vector3.up, false);
                             continue;
                         }
                         var cr = col.GetComponentInParent<Creature>();

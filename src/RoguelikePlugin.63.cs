@@ -255,6 +255,8 @@ namespace HowToFishRoguelike
                     // full direct-hit damage applies only if the struck collider is reached first.
                     HashSet<Creature> hitCreatures = new HashSet<Creature>();
                     HashSet<ScarecrowTestDummy> hitDummies = new HashSet<ScarecrowTestDummy>();
+                    HashSet<PirateCrewMember> hitPirates = new HashSet<PirateCrewMember>();
+                    bool leviathanHit = false;
                     for (int i = 0; i < cols.Length; i++)
                     {
                         if (cols[i] == null) continue;
@@ -278,10 +280,10 @@ namespace HowToFishRoguelike
                         int dmg = Mathf.Max(1, Mathf.RoundToInt(Damage * falloff));
 
                         PirateCrewMember pirate = cols[i].GetComponentInParent<PirateCrewMember>();
-                        if (pirate != null && !pirate.IsDead) DamagePirateCrew(pirate, dmg, hitPos, false);
+                        if (pirate != null && !pirate.IsDead && hitPirates.Add(pirate)) DamagePirateCrew(pirate, dmg, hitPos, false);
 
                         LeviathanBossTarget lev = cols[i].GetComponentInParent<LeviathanBossTarget>();
-                        if (lev != null) DamageLeviathan(dmg, hitPos, lev.IsHead, false);
+                        if (lev != null && !leviathanHit) { leviathanHit = true; DamageLeviathan(dmg, hitPos, lev.IsHead, false); }
 
                         ScarecrowTestDummy dummy = cols[i].GetComponentInParent<ScarecrowTestDummy>();
                         if (dummy != null && !hitDummies.Contains(dummy))

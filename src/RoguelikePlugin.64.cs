@@ -208,10 +208,12 @@ namespace HowToFishRoguelike
                 int damage = Mathf.RoundToInt((IsUpgraded ? 165f : 120f) * level * (1f + RoguelikePlugin.TotalGunDamageDelta));
                 Collider[] hits = Physics.OverlapSphere(pos, radius);
                 // A target with several colliders appears once per collider in the overlap
-                // results. These sets make sure each creature and each dummy is damaged only once
-                // per blast.
+                // results. These sets make sure each creature, dummy, pirate and the Leviathan are
+                // damaged only once per blast.
                 HashSet<Creature> hit = new HashSet<Creature>();
                 HashSet<RoguelikePlugin.ScarecrowTestDummy> hd = new HashSet<RoguelikePlugin.ScarecrowTestDummy>();
+                HashSet<RoguelikePlugin.PirateCrewMember> hitPirates = new HashSet<RoguelikePlugin.PirateCrewMember>();
+                bool leviathanHit = false;
                 for (int i = 0; i < hits.Length; i++)
                 {
                     if (hits[i] == null) continue;
@@ -221,11 +223,11 @@ namespace HowToFishRoguelike
                     if (hits[i].gameObject.name.StartsWith("Reelbound_SwarmSeagull")) { RoguelikePlugin.HandleSwarmGullShot(hits[i].gameObject); continue; }
                     if (hits[i].gameObject.name == "Reelbound_RainbowSeagull") { RoguelikePlugin.HandleSwarmGullShot(hits[i].gameObject); continue; }
                     var leviathanTarget = hits[i].GetComponentInParent<RoguelikePlugin.LeviathanBossTarget>();
-                    if (leviathanTarget != null) RoguelikePlugin.DamageLeviathan(damage, pos, leviathanTarget.IsHead);
+                    if (leviathanTarget != null && !leviathanHit) { leviathanHit = true; RoguelikePlugin.DamageLeviathan(damage, pos, leviathanTarget.IsHead); }
                     var dummyT = hits[i].GetComponentInParent<RoguelikePlugin.ScarecrowTestDummy>();
                     if (dummyT != null && !hd.Contains(dummyT)) { hd.Add(dummyT); dummyT.TakeHit(damage, pos, true, (dummyT.transform.position - pos).normalized); }
                     var pirate = hits[i].GetComponentInParent<RoguelikePlugin.PirateCrewMember>();
-                    if (pirate != null && !pirate.IsDead) RoguelikePlugin.DamagePirateCrew(pirate, damage, pos, false);
+                    if (pirate != null && !pirate.IsDead && hitPirates.Add(pirate)) RoguelikePlugin.DamagePirateCrew(pirate, damage, pos, false);
                     var c = hits[i].GetComponentInParent<Creature>();
                     if (c != null && !c.IsDead && !hit.Contains(c))
                     {
@@ -271,6 +273,8 @@ namespace HowToFishRoguelike
                             Collider[] hits = Physics.OverlapSphere(pos, 1.55f);
                             HashSet<Creature> hit = new HashSet<Creature>();
                             HashSet<RoguelikePlugin.ScarecrowTestDummy> hd = new HashSet<RoguelikePlugin.ScarecrowTestDummy>();
+                            HashSet<RoguelikePlugin.PirateCrewMember> hitPirates = new HashSet<RoguelikePlugin.PirateCrewMember>();
+                            bool leviathanHit = false;
                             for (int i = 0; i < hits.Length; i++)
                             {
                                 if (hits[i] == null) continue;
@@ -278,11 +282,11 @@ namespace HowToFishRoguelike
                                 if (hits[i].gameObject.name.StartsWith("Reelbound_SwarmSeagull")) { RoguelikePlugin.HandleSwarmGullShot(hits[i].gameObject); continue; }
                                 if (hits[i].gameObject.name == "Reelbound_RainbowSeagull") { RoguelikePlugin.HandleSwarmGullShot(hits[i].gameObject); continue; }
                                 var leviathanTarget = hits[i].GetComponentInParent<RoguelikePlugin.LeviathanBossTarget>();
-                                if (leviathanTarget != null) RoguelikePlugin.DamageLeviathan(PopDamage, pos, leviathanTarget.IsHead);
+                                if (leviathanTarget != null && !leviathanHit) { leviathanHit = true; RoguelikePlugin.DamageLeviathan(PopDamage, pos, leviathanTarget.IsHead); }
                                 var dummyT = hits[i].GetComponentInParent<RoguelikePlugin.ScarecrowTestDummy>();
                                 if (dummyT != null && !hd.Contains(dummyT)) { hd.Add(dummyT); dummyT.TakeHit(PopDamage, pos, false, (dummyT.transform.position - pos).normalized); }
                                 var pirate = hits[i].GetComponentInParent<RoguelikePlugin.PirateCrewMember>();
-                                if (pirate != null && !pirate.IsDead) RoguelikePlugin.DamagePirateCrew(pirate, PopDamage, pos, false);
+                                if (pirate != null && !pirate.IsDead && hitPirates.Add(pirate)) RoguelikePlugin.DamagePirateCrew(pirate, PopDamage, pos, false);
                                 var c = hits[i].GetComponentInParent<Creature>();
                                 if (c != null && !c.IsDead && !hit.Contains(c))
                                 {
