@@ -352,6 +352,8 @@ namespace HowToFishRoguelike
                             // The player's own colliders are skipped, otherwise the carrying body
                             // would always be the first hit.
                             if (hitCol.GetComponentInParent<Player>() != null) continue;
+                            // A collider already overlapping the sphere at the start reports no usable point.
+                            if (hsSphere[k].distance <= 0f && hsSphere[k].point == UnityEngine.Vector3.zero) continue;
                             if (hsSphere[k].distance < minDist) {
                                 minDist = hsSphere[k].distance;
                                 // The drop point is backed off the first wall hit by 0.28 along
