@@ -75,6 +75,11 @@ namespace HowToFishRoguelike
                             if (loadM != null && (bool)loadM.Invoke(null, new object[] { stex, raw, false }))
                                 singleCardArtTex[card.Id] = stex;
                         }
+                        if (!singleCardArtTex.TryGetValue(card.Id, out Texture2D loaded) || loaded != stex)
+                        {
+                            UnityEngine.Object.Destroy(stex);
+                            stex = null;
+                        }
                     }
                     catch { stex = null; }
                 }
@@ -109,6 +114,7 @@ namespace HowToFishRoguelike
                         if (loadM != null && (bool)loadM.Invoke(null, new object[] { tex, raw, false }))
                             cardArtSheets[sheetIdx] = tex;
                     }
+                    if (cardArtSheets[sheetIdx] != tex) UnityEngine.Object.Destroy(tex);
                 }
                 catch { return false; }
             }
