@@ -127,6 +127,7 @@ namespace HowToFishRoguelike
                     // A crew member can own several colliders, so this set keeps each one to a
                     // single hit per swing.
                     HashSet<PirateCrewMember> alreadyHit = new HashSet<PirateCrewMember>();
+                    bool bossAlreadyHit = false;
                     // Damage has a floor of 20. At TotalMeleeForceDelta -0.5, 35 × 0.5 = 17.5
                     // rounds to 18 and is raised to 20.
                     int baseMeleeDmg = Math.Max(20, (int)Math.Round(35f * (1f + TotalMeleeForceDelta)));
@@ -161,14 +162,15 @@ namespace HowToFishRoguelike
                                 }
                             }
                         }
-                        // Boss parts are not deduplicated and have no facing check. Every boss
-                        // collider within radiusP + 1.2 calls DamageLeviathan on its own.
+                        // Boss parts have no facing check. The first boss collider within
+                        // radiusP + 1.2 calls DamageLeviathan, once per swing.
                         LeviathanBossTarget bossPartCol = cols[i].GetComponentInParent<LeviathanBossTarget>();
-                        if (bossPartCol != null)
+                        if (bossPartCol != null && !bossAlreadyHit)
                         {
                             Vector3 hitPt = cols[i].ClosestPoint(originP);
                             if (Vector3.Distance(hitPt, originP) <= radiusP + 1.2f)
                             {
+                                bossAlreadyHit = true;
                                 DamageLeviathan(baseMeleeDmg, hitPt, bossPartCol.IsHead, false);
                             }
                         }
@@ -244,6 +246,7 @@ namespace HowToFishRoguelike
                             Material mat = new Material(matT);
                             mat.color = ((s % 2) == 0) ? new Color(0.45f, 0.92f, 1.0f, 1.0f) : new Color(1.0f, 0.94f, 0.38f, 1.0f);
                             sRen.material = mat;
+                            UnityEngine.Object.Destroy(mat, 0.26f);
                             sRen.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
                         }
                         ShellCasing pSc = spark.AddComponent<ShellCasing>();
@@ -253,6 +256,7 @@ namespace HowToFishRoguelike
                         // destroyed after 0.26 s.
                         UnityEngine.Object.Destroy(spark, 0.26f);
                     }
+                    if (matT != null) UnityEngine.Object.Destroy(matT);
 
                     // The shock hits everything within 3.4 of the hit point. Creatures and crew
                     // are tracked in separate sets, so each is shocked at most once.

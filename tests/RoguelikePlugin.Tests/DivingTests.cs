@@ -53,12 +53,14 @@ namespace RoguelikePlugin.Tests
         public void TheSeaLeviathansKillPaysItsBonusOnce()
         {
             // The kit put away and the knife in hand, the diver is put on the nest's boss before
-            // each swing; the sixth kills it.
-            string swings = string.Concat(System.Linq.Enumerable.Repeat("tp Reelbound_SeaLeviathan\n" + WeaponTests.Click + "wait 0.55\n", 6));
-            var run = WorldRun.Start("scene game\nframes 5\nmoney 100\nkey X\nwait 601\nkey X\nframes 5\nkey 2\nframes 5\n" + swings + "screen\n",
-                NestReady, 4);
-            Assert.Contains("SEA LEVIATHAN SLAIN! (+1 Gun Token & +$350 Bonus!)", run.Screens[0]);
-            Assert.Contains("[ui] $450\n", run.Screens[0]);
+            // each swing. A swing hits the boss once, however many of its parts it reaches, so
+            // the fourteenth kills it.
+            string swing = "tp Reelbound_SeaLeviathan\n" + WeaponTests.Click + "wait 0.55\n";
+            var run = WorldRun.Start("scene game\nframes 5\nmoney 100\nkey X\nwait 601\nkey X\nframes 5\nkey 2\nframes 5\n" +
+                string.Concat(System.Linq.Enumerable.Repeat(swing, 13)) + "screen\n" + swing + "screen\n", NestReady, 4);
+            Assert.DoesNotContain("SLAIN", run.Screens[0]);
+            Assert.Contains("SEA LEVIATHAN SLAIN! (+1 Gun Token & +$350 Bonus!)", run.Screens[1]);
+            Assert.Contains("[ui] $450\n", run.Screens[1]);
             Assert.Equal("1", run.Saved("GunTokens"));
         }
     }
