@@ -10,7 +10,7 @@ namespace HowToFishRoguelike
     public partial class RoguelikePlugin : BaseUnityPlugin
     {
         // =====================================================================
-        // 🔱 PRESTIGE CEREMONY & SANCTUM STATE (PHASE 28)
+        // 🔱 PRESTIGE CEREMONY & SANCTUM STATE
         // =====================================================================
 
         private static Vector2 prestigeScrollPos = Vector2.zero;
@@ -25,7 +25,7 @@ namespace HowToFishRoguelike
         private static Texture2D prestigeCardCellSelTex = null;
 
         // =====================================================================
-        // 🔫 WEAPONS VENDING MACHINE STATE (PHASE 30)
+        // 🔫 WEAPONS VENDING MACHINE STATE
         // =====================================================================
         private bool vendingSpinning = false;
         /// <summary>
@@ -536,7 +536,7 @@ namespace HowToFishRoguelike
         }
 
         // =====================================================================
-        // 🚀 VISIBLE RPG ROCKET & CARD MACHINE SPIN METHODS (PHASE 30)
+        // 🚀 VISIBLE RPG ROCKET & CARD MACHINE SPIN METHODS
         // =====================================================================
         private static void SpawnVisibleRpgRocket(Player p)
         {
@@ -741,7 +741,7 @@ namespace HowToFishRoguelike
                 MuzzleColor = new Color(0.30f, 0.30f, 0.30f, 1f), ProjectileColor = new Color(0.22f, 0.22f, 0.22f, 1f),
                 LootWeight = 91, SfxType = 0
             },
-            // ⚔️ THE 5 MINECRAFT MELEE WEAPON TIERS (PHASE 39)
+            // ⚔️ THE 5 MINECRAFT MELEE WEAPON TIERS
             new CustomGunDef {
                 Id = "wooden_sword", Name = "Wooden Sword", IsMelee = true,
                 Description = "Basic starter timber sword. Very weak, but great melee fallback.",
@@ -791,7 +791,7 @@ namespace HowToFishRoguelike
                 MuzzleColor = new Color(1f, 0.82f, 0.18f), ProjectileColor = new Color(1f, 0.82f, 0.18f),
                 LootWeight = 50, SfxType = 7
             },
-            // 🕰️ THE SERENE DAWN OF THE WAR-BOND (CATGIRL TORMENT) (PHASE 42! CUTEST QUEST MELEE SCYTHE EVER!)
+            // 🕰️ THE SERENE DAWN OF THE WAR-BOND (CATGIRL TORMENT) (CUTEST QUEST MELEE SCYTHE EVER!)
             new CustomGunDef {
                 Id = "energy_sword", Name = "The Serene Dawn of the War-Bond (Catgirl Torment)", IsMelee = true,
                 Description = "🐈 LEGENDARY UNIQUE CATGIRL SCYTHE SWORD! Looks like a tiny harmless adorable catgirl torment scythe full of happy catgirls with akemi homura dark green hair! Actually a massive Dimensional Void Cleaver that slashes foes in a 44m wide sweep arc, yanks them into the void with pull, and releases a massive reality-debt explosion!",
@@ -799,7 +799,7 @@ namespace HowToFishRoguelike
                 MuzzleColor = new Color(0.18f, 0.82f, 0.42f), ProjectileColor = new Color(0.17f, 0.16f, 0.18f),
                 LootWeight = 48, SfxType = 7
             },
-            // 🐕 THE IMPERIAL WAR DOG JAW-LANCER (120 ROUND REPEATER TORMENTED WEREWOLF MOSIN!) (PHASE 63)
+            // 🐕 THE IMPERIAL WAR DOG JAW-LANCER (120 ROUND REPEATER TORMENTED WEREWOLF MOSIN!)
             new CustomGunDef {
                 Id = "lancer_ar", Name = "Imperial War Dog Jaw-Lancer (Torment AR)", IsMelee = false,
                 Description = "[TAP R] 🐕 LEGENDARY UNIQUE SNARLING DOG MOSIN! [L-CLICK SLASH] Picking up Imperial Dog Willow unlocks a pack of 3: 1. War Dog Nibbles 🍗: a massive roast meat drumstick yum RESTORING YOUR HP! 2. Auto Rifle Secondary Weapon. 3. Jaw-Lancer Torment Melee Weapon. L-click slash! [TAP R] Tap R converts main weapon into this basic Mosin (80 dmg). [HOLD R] Upgrade to 120-round orange cute blue cat torment werewolf repeater (120 dmg)! Foldable bayonet! ✨ BEWARE! ✨ 💡 The upper gunstock floats like levitated filled with your ammo reserve in a translucent cute 3D blue hue, showing ammo directly without any HUD!",
