@@ -20,31 +20,31 @@ namespace HowToFishRoguelike
             // text, category, then a bool. Percentage stats are fractions of one: "+18%" is stored
             // as 0.18f. The text is only what the player reads. Each number in it has to be
             // matched by hand to the field assignments below.
-            CardDefinition c1 = new CardDefinition("swift_stride", "Swift Stride", "Lightweight Trekking Boots", CardRarity.Common, "+18% Walk & Sprint Speed", "-8% Reel Speed", "Mobility", false);
-            c1.MoveSpeedDelta = 0.18f;
-            c1.SprintSpeedDelta = 0.18f;
+            CardDefinition cSwiftStride = new CardDefinition("swift_stride", "Swift Stride", "Lightweight Trekking Boots", CardRarity.Common, "+18% Walk & Sprint Speed", "-8% Reel Speed", "Mobility", false);
+            cSwiftStride.MoveSpeedDelta = 0.18f;
+            cSwiftStride.SprintSpeedDelta = 0.18f;
             // A negative fraction is a penalty on the same stat. Here "-8% Reel Speed" in the
             // drawback text becomes -0.08f.
-            c1.ReelSpeedDelta = -0.08f;
-            allCards.Add(c1);
+            cSwiftStride.ReelSpeedDelta = -0.08f;
+            allCards.Add(cSwiftStride);
 
-            CardDefinition c2 = new CardDefinition("patience_angler", "Patience of Angler", "Calm Mindful Rhythm", CardRarity.Common, "+22% Faster Fish Bite Rate", "-10% Jump Force", "Angler", false);
-            c2.BiteRateDelta = 0.22f;
-            c2.JumpForceDelta = -0.10f;
-            allCards.Add(c2);
+            CardDefinition cPatienceOfAngler = new CardDefinition("patience_angler", "Patience of Angler", "Calm Mindful Rhythm", CardRarity.Common, "+22% Faster Fish Bite Rate", "-10% Jump Force", "Angler", false);
+            cPatienceOfAngler.BiteRateDelta = 0.22f;
+            cPatienceOfAngler.JumpForceDelta = -0.10f;
+            allCards.Add(cPatienceOfAngler);
 
-            CardDefinition c3 = new CardDefinition("sturdy_grip", "Sturdy Grip", "Braided Grip Wrap", CardRarity.Common, "+22% Reel Speed", "-10% Walk Speed", "Angler", false);
-            c3.ReelSpeedDelta = 0.22f;
-            c3.MoveSpeedDelta = -0.10f;
-            allCards.Add(c3);
+            CardDefinition cSturdyGrip = new CardDefinition("sturdy_grip", "Sturdy Grip", "Braided Grip Wrap", CardRarity.Common, "+22% Reel Speed", "-10% Walk Speed", "Angler", false);
+            cSturdyGrip.ReelSpeedDelta = 0.22f;
+            cSturdyGrip.MoveSpeedDelta = -0.10f;
+            allCards.Add(cSturdyGrip);
 
-            CardDefinition c4 = new CardDefinition("scavengers_eye", "Scavenger's Eye", "Keen Maritime Eye", CardRarity.Common, "+$3 Instant Cash on every catch", "Hunger drains 12% faster", "Economy", false);
+            CardDefinition cScavengersEye = new CardDefinition("scavengers_eye", "Scavenger's Eye", "Keen Maritime Eye", CardRarity.Common, "+$3 Instant Cash on every catch", "Hunger drains 12% faster", "Economy", false);
             // GoldOnCatch is a whole dollar amount, not a fraction: 3 matches "+$3".
-            c4.GoldOnCatch = 3;
+            cScavengersEye.GoldOnCatch = 3;
             // For HungerDrainDelta a positive value means faster drain. "12% faster" is 0.12f, and
             // "20% slower" on Warm Broth is -0.20f.
-            c4.HungerDrainDelta = 0.12f;
-            allCards.Add(c4);
+            cScavengersEye.HungerDrainDelta = 0.12f;
+            allCards.Add(cScavengersEye);
 
             // Extra benefit lines are joined with "\n• ", so the first line has no bullet and each
             // later line starts with one. The final bool is chosen per card, not taken from the
@@ -61,10 +61,10 @@ namespace HowToFishRoguelike
             cGunCadence.SprintSpeedDelta = -0.08f;
             allCards.Add(cGunCadence);
 
-            CardDefinition c5 = new CardDefinition("slick_coating", "Slick Coating", "Waxed Deck Boots", CardRarity.Common, "+22% Sprint Speed", "-10% Jump Force", "Mobility", false);
-            c5.SprintSpeedDelta = 0.22f;
-            c5.JumpForceDelta = -0.10f;
-            allCards.Add(c5);
+            CardDefinition cSlickCoating = new CardDefinition("slick_coating", "Slick Coating", "Waxed Deck Boots", CardRarity.Common, "+22% Sprint Speed", "-10% Jump Force", "Mobility", false);
+            cSlickCoating.SprintSpeedDelta = 0.22f;
+            cSlickCoating.JumpForceDelta = -0.10f;
+            allCards.Add(cSlickCoating);
 
             CardDefinition cWarmBroth = new CardDefinition("warm_broth", "Warm Fisher's Broth", "Hearty Sea Stew", CardRarity.Common, "+15 Max Health\n• Hunger drains 20% slower", "-8% Walk Speed", "Survival", false);
             // MaxHealthDelta is a flat amount of health, not a fraction: 15 matches "+15 Max
@@ -272,107 +272,107 @@ namespace HowToFishRoguelike
 
             // An empty drawback string marks a card with no downside. None of its deltas are
             // negative.
-            CardDefinition r1 = new CardDefinition("melee_warrior", "Melee Warrior", "Deckhand Champion", CardRarity.Rare, "+65% Melee Impact Force\n• +30% Melee Range & Hit Radius\n• +25 Max Health", "", "Combat", true);
-            r1.MeleeForceDelta = 0.65f;
-            r1.MeleeRangeDelta = 0.30f;
-            r1.MeleeHitRadiusDelta = 0.30f;
-            r1.MaxHealthDelta = 25;
-            allCards.Add(r1);
+            CardDefinition rMeleeWarrior = new CardDefinition("melee_warrior", "Melee Warrior", "Deckhand Champion", CardRarity.Rare, "+65% Melee Impact Force\n• +30% Melee Range & Hit Radius\n• +25 Max Health", "", "Combat", true);
+            rMeleeWarrior.MeleeForceDelta = 0.65f;
+            rMeleeWarrior.MeleeRangeDelta = 0.30f;
+            rMeleeWarrior.MeleeHitRadiusDelta = 0.30f;
+            rMeleeWarrior.MaxHealthDelta = 25;
+            allCards.Add(rMeleeWarrior);
 
             // WeaponSprintDelta is its own field, apart from SprintSpeedDelta. "+20% Weapon Sprint
             // Speed" does not change the player's sprint speed field.
-            CardDefinition r2 = new CardDefinition("gunslinger_quickdraw", "Gunslinger's Quickdraw", "Fastest Draw at Sea", CardRarity.Rare, "+35% Firearm Fire Rate\n• +35% Bullet Velocity\n• +20% Weapon Sprint Speed", "", "Combat", true);
-            r2.GunFireRateDelta = 0.35f;
-            r2.GunProjSpeedDelta = 0.35f;
-            r2.WeaponSprintDelta = 0.20f;
-            allCards.Add(r2);
+            CardDefinition rGunslingersQuickdraw = new CardDefinition("gunslinger_quickdraw", "Gunslinger's Quickdraw", "Fastest Draw at Sea", CardRarity.Rare, "+35% Firearm Fire Rate\n• +35% Bullet Velocity\n• +20% Weapon Sprint Speed", "", "Combat", true);
+            rGunslingersQuickdraw.GunFireRateDelta = 0.35f;
+            rGunslingersQuickdraw.GunProjSpeedDelta = 0.35f;
+            rGunslingersQuickdraw.WeaponSprintDelta = 0.20f;
+            allCards.Add(rGunslingersQuickdraw);
 
-            CardDefinition r3 = new CardDefinition("titanium_deflector", "Titanium Deflector", "Alloy Bulwark Shield", CardRarity.Rare, "+45% Melee Impact Force\n• +25% Melee Haste\n• +35 Max Health & -15% Damage Taken", "", "Combat", true);
-            r3.MeleeForceDelta = 0.45f;
-            r3.MeleeHasteDelta = 0.25f;
-            r3.MaxHealthDelta = 35;
-            r3.DamageTakenDelta = -0.15f;
-            allCards.Add(r3);
+            CardDefinition rTitaniumDeflector = new CardDefinition("titanium_deflector", "Titanium Deflector", "Alloy Bulwark Shield", CardRarity.Rare, "+45% Melee Impact Force\n• +25% Melee Haste\n• +35 Max Health & -15% Damage Taken", "", "Combat", true);
+            rTitaniumDeflector.MeleeForceDelta = 0.45f;
+            rTitaniumDeflector.MeleeHasteDelta = 0.25f;
+            rTitaniumDeflector.MaxHealthDelta = 35;
+            rTitaniumDeflector.DamageTakenDelta = -0.15f;
+            allCards.Add(rTitaniumDeflector);
 
-            CardDefinition r7 = new CardDefinition("ironscale_ward", "Ironscale Ward", "Tempered Leviathan Scales", CardRarity.Rare, "+55 Max Health\n• -22% Damage Taken from all hazards", "", "Survival", false);
-            r7.MaxHealthDelta = 55;
-            r7.DamageTakenDelta = -0.22f;
-            allCards.Add(r7);
+            CardDefinition rIronscaleWard = new CardDefinition("ironscale_ward", "Ironscale Ward", "Tempered Leviathan Scales", CardRarity.Rare, "+55 Max Health\n• -22% Damage Taken from all hazards", "", "Survival", false);
+            rIronscaleWard.MaxHealthDelta = 55;
+            rIronscaleWard.DamageTakenDelta = -0.22f;
+            allCards.Add(rIronscaleWard);
 
-            CardDefinition r10 = new CardDefinition("blade_dancer", "Blade Dancer", "Whirling Sea Duelist", CardRarity.Rare, "+45% Melee Hit Radius\n• +35% Melee Haste\n• +22% Sprint Speed", "", "Combat", true);
-            r10.MeleeHitRadiusDelta = 0.45f;
-            r10.MeleeHasteDelta = 0.35f;
-            r10.SprintSpeedDelta = 0.22f;
-            allCards.Add(r10);
+            CardDefinition rBladeDancer = new CardDefinition("blade_dancer", "Blade Dancer", "Whirling Sea Duelist", CardRarity.Rare, "+45% Melee Hit Radius\n• +35% Melee Haste\n• +22% Sprint Speed", "", "Combat", true);
+            rBladeDancer.MeleeHitRadiusDelta = 0.45f;
+            rBladeDancer.MeleeHasteDelta = 0.35f;
+            rBladeDancer.SprintSpeedDelta = 0.22f;
+            allCards.Add(rBladeDancer);
 
             // One percentage in the text can feed two fields: "+55% Firearm & Melee Damage" sets
             // both GunDamageDelta and MeleeForceDelta to 0.55f.
-            CardDefinition r12 = new CardDefinition("bloodpact_harpoon", "Bloodpact Harpoon", "Crimson Leviathan Spear", CardRarity.Rare, "+55% Firearm & Melee Damage\n• +25 HP Heal on catch\n• +25% Fish Bite Rate", "-12 Max Health", "Combat", true);
-            r12.GunDamageDelta = 0.55f;
-            r12.MeleeForceDelta = 0.55f;
-            r12.HealOnCatch = 25;
-            r12.BiteRateDelta = 0.25f;
-            r12.MaxHealthDelta = -12;
-            allCards.Add(r12);
+            CardDefinition rBloodpactHarpoon = new CardDefinition("bloodpact_harpoon", "Bloodpact Harpoon", "Crimson Leviathan Spear", CardRarity.Rare, "+55% Firearm & Melee Damage\n• +25 HP Heal on catch\n• +25% Fish Bite Rate", "-12 Max Health", "Combat", true);
+            rBloodpactHarpoon.GunDamageDelta = 0.55f;
+            rBloodpactHarpoon.MeleeForceDelta = 0.55f;
+            rBloodpactHarpoon.HealOnCatch = 25;
+            rBloodpactHarpoon.BiteRateDelta = 0.25f;
+            rBloodpactHarpoon.MaxHealthDelta = -12;
+            allCards.Add(rBloodpactHarpoon);
 
-            CardDefinition r13 = new CardDefinition("vampiric_hook", "Vampiric Hook", "Sanguine Barbed Rig", CardRarity.Rare, "+40 HP Heal on every catch\n• +35% Faster Fish Bite Rate", "-15 Max Health", "Angler", false);
-            r13.HealOnCatch = 40;
-            r13.BiteRateDelta = 0.35f;
-            r13.MaxHealthDelta = -15;
-            allCards.Add(r13);
+            CardDefinition rVampiricHook = new CardDefinition("vampiric_hook", "Vampiric Hook", "Sanguine Barbed Rig", CardRarity.Rare, "+40 HP Heal on every catch\n• +35% Faster Fish Bite Rate", "-15 Max Health", "Angler", false);
+            rVampiricHook.HealOnCatch = 40;
+            rVampiricHook.BiteRateDelta = 0.35f;
+            rVampiricHook.MaxHealthDelta = -15;
+            allCards.Add(rVampiricHook);
 
-            CardDefinition r14 = new CardDefinition("berserkers_drag", "Berserker's Drag", "Overclocked Tension Reel", CardRarity.Rare, "+55% Reel Speed\n• +25% Sprint Speed", "+15% Damage Taken", "Angler", false);
-            r14.ReelSpeedDelta = 0.55f;
-            r14.SprintSpeedDelta = 0.25f;
-            r14.DamageTakenDelta = 0.15f;
-            allCards.Add(r14);
+            CardDefinition rBerserkersDrag = new CardDefinition("berserkers_drag", "Berserker's Drag", "Overclocked Tension Reel", CardRarity.Rare, "+55% Reel Speed\n• +25% Sprint Speed", "+15% Damage Taken", "Angler", false);
+            rBerserkersDrag.ReelSpeedDelta = 0.55f;
+            rBerserkersDrag.SprintSpeedDelta = 0.25f;
+            rBerserkersDrag.DamageTakenDelta = 0.15f;
+            allCards.Add(rBerserkersDrag);
 
-            CardDefinition r15 = new CardDefinition("high_caliber_hollowpoints", "High-Caliber Hollowpoints", "Heavy Stopper Rounds", CardRarity.Rare, "+60% Firearm Shot Damage\n• +30% Bullet Velocity", "+12% Bullet Spread", "Combat", true);
-            r15.GunDamageDelta = 0.60f;
-            r15.GunProjSpeedDelta = 0.30f;
-            r15.GunSpreadDelta = -0.12f;
-            allCards.Add(r15);
+            CardDefinition rHighCaliberHollowpoints = new CardDefinition("high_caliber_hollowpoints", "High-Caliber Hollowpoints", "Heavy Stopper Rounds", CardRarity.Rare, "+60% Firearm Shot Damage\n• +30% Bullet Velocity", "+12% Bullet Spread", "Combat", true);
+            rHighCaliberHollowpoints.GunDamageDelta = 0.60f;
+            rHighCaliberHollowpoints.GunProjSpeedDelta = 0.30f;
+            rHighCaliberHollowpoints.GunSpreadDelta = -0.12f;
+            allCards.Add(rHighCaliberHollowpoints);
 
             // The id rampart_shield shows as "Rampart Bastion", so ids cannot be derived from
             // names.
-            CardDefinition r16 = new CardDefinition("rampart_shield", "Rampart Bastion", "Fortress Breakwater Plate", CardRarity.Rare, "-28% Damage Taken\n• +50 Max Health", "", "Survival", false);
-            r16.DamageTakenDelta = -0.28f;
-            r16.MaxHealthDelta = 50;
-            allCards.Add(r16);
+            CardDefinition rRampartBastion = new CardDefinition("rampart_shield", "Rampart Bastion", "Fortress Breakwater Plate", CardRarity.Rare, "-28% Damage Taken\n• +50 Max Health", "", "Survival", false);
+            rRampartBastion.DamageTakenDelta = -0.28f;
+            rRampartBastion.MaxHealthDelta = 50;
+            allCards.Add(rRampartBastion);
 
-            CardDefinition r17 = new CardDefinition("mantis_reflexes", "Mantis Reflexes", "Razor-Quick Counter", CardRarity.Rare, "+50% Melee Haste & Recovery\n• +35% Jump Force", "", "Combat", true);
-            r17.MeleeHasteDelta = 0.50f;
-            r17.MeleeReturnSpeedDelta = 0.50f;
-            r17.JumpForceDelta = 0.35f;
-            allCards.Add(r17);
+            CardDefinition rMantisReflexes = new CardDefinition("mantis_reflexes", "Mantis Reflexes", "Razor-Quick Counter", CardRarity.Rare, "+50% Melee Haste & Recovery\n• +35% Jump Force", "", "Combat", true);
+            rMantisReflexes.MeleeHasteDelta = 0.50f;
+            rMantisReflexes.MeleeReturnSpeedDelta = 0.50f;
+            rMantisReflexes.JumpForceDelta = 0.35f;
+            allCards.Add(rMantisReflexes);
 
-            CardDefinition r18 = new CardDefinition("trophy_hunters_scope", "Trophy Hunter's Scope", "Precision Brass Optics", CardRarity.Rare, "+55% Bullet Velocity\n• -50% Bullet Spread\n• +30% Firearm Damage", "", "Combat", true);
-            r18.GunProjSpeedDelta = 0.55f;
-            r18.GunSpreadDelta = 0.50f;
-            r18.GunDamageDelta = 0.30f;
-            allCards.Add(r18);
+            CardDefinition rTrophyHuntersScope = new CardDefinition("trophy_hunters_scope", "Trophy Hunter's Scope", "Precision Brass Optics", CardRarity.Rare, "+55% Bullet Velocity\n• -50% Bullet Spread\n• +30% Firearm Damage", "", "Combat", true);
+            rTrophyHuntersScope.GunProjSpeedDelta = 0.55f;
+            rTrophyHuntersScope.GunSpreadDelta = 0.50f;
+            rTrophyHuntersScope.GunDamageDelta = 0.30f;
+            allCards.Add(rTrophyHuntersScope);
 
-            CardDefinition r19 = new CardDefinition("abyssal_magnet", "Abyssal Magnet", "Deep-Current Attractor", CardRarity.Rare, "+55% Faster Fish Bite Rate\n• +40% Reel Speed", "", "Angler", false);
-            r19.BiteRateDelta = 0.55f;
-            r19.ReelSpeedDelta = 0.40f;
-            allCards.Add(r19);
+            CardDefinition rAbyssalMagnet = new CardDefinition("abyssal_magnet", "Abyssal Magnet", "Deep-Current Attractor", CardRarity.Rare, "+55% Faster Fish Bite Rate\n• +40% Reel Speed", "", "Angler", false);
+            rAbyssalMagnet.BiteRateDelta = 0.55f;
+            rAbyssalMagnet.ReelSpeedDelta = 0.40f;
+            allCards.Add(rAbyssalMagnet);
 
-            CardDefinition r20 = new CardDefinition("golden_touch", "Golden Touch", "Midas Tackle Blessing", CardRarity.Rare, "+$15 Instant Cash on every catch\n• +35% Fish Trophy Weight", "", "Economy", false);
-            r20.GoldOnCatch = 15;
-            r20.FishWeightDelta = 0.35f;
-            allCards.Add(r20);
+            CardDefinition rGoldenTouch = new CardDefinition("golden_touch", "Golden Touch", "Midas Tackle Blessing", CardRarity.Rare, "+$15 Instant Cash on every catch\n• +35% Fish Trophy Weight", "", "Economy", false);
+            rGoldenTouch.GoldOnCatch = 15;
+            rGoldenTouch.FishWeightDelta = 0.35f;
+            allCards.Add(rGoldenTouch);
 
-            CardDefinition r21 = new CardDefinition("zephyr_strider", "Zephyr Strider", "Gale-Force Deck Boots", CardRarity.Rare, "+38% Walk & Sprint Speed\n• +45% Jump Force", "", "Mobility", false);
-            r21.MoveSpeedDelta = 0.38f;
-            r21.SprintSpeedDelta = 0.38f;
-            r21.JumpForceDelta = 0.45f;
-            allCards.Add(r21);
+            CardDefinition rZephyrStrider = new CardDefinition("zephyr_strider", "Zephyr Strider", "Gale-Force Deck Boots", CardRarity.Rare, "+38% Walk & Sprint Speed\n• +45% Jump Force", "", "Mobility", false);
+            rZephyrStrider.MoveSpeedDelta = 0.38f;
+            rZephyrStrider.SprintSpeedDelta = 0.38f;
+            rZephyrStrider.JumpForceDelta = 0.45f;
+            allCards.Add(rZephyrStrider);
 
-            CardDefinition r22 = new CardDefinition("gladiators_resolve", "Gladiator's Resolve", "Arena Deck Champion", CardRarity.Rare, "+75% Melee Impact Force\n• +25 HP Heal on catch", "+15% Damage Taken", "Combat", true);
-            r22.MeleeForceDelta = 0.75f;
-            r22.HealOnCatch = 25;
-            r22.DamageTakenDelta = 0.15f;
-            allCards.Add(r22);
+            CardDefinition rGladiatorsResolve = new CardDefinition("gladiators_resolve", "Gladiator's Resolve", "Arena Deck Champion", CardRarity.Rare, "+75% Melee Impact Force\n• +25 HP Heal on catch", "+15% Damage Taken", "Combat", true);
+            rGladiatorsResolve.MeleeForceDelta = 0.75f;
+            rGladiatorsResolve.HealOnCatch = 25;
+            rGladiatorsResolve.DamageTakenDelta = 0.15f;
+            allCards.Add(rGladiatorsResolve);
 
             // "+400%" in the text means five times the base odds, 1% to 5%. Neither the odds nor
             // the two rerolls are stats here. Only the three curse penalties are assigned below.
@@ -387,124 +387,124 @@ namespace HowToFishRoguelike
             CardDefinition rMystic = new CardDefinition("pandoras_mystery_box", "Pandora's Mystery Box", "Forbidden Sea Reliquary", CardRarity.Rare, "GRAND ASCEND: Immediately grants a guaranteed random EPIC or LEGENDARY card!", "Suffers 30 instant damage upon opening", "Mystic", false);
             allCards.Add(rMystic);
 
-            CardDefinition e1 = new CardDefinition("deadeye_sniper", "Deadeye Marksman", "Pinpoint Long-Range Mastery", CardRarity.Epic, "+105% Firearm Shot Damage\n• +80% Bullet Velocity\n• -65% Bullet Spread", "", "Combat", true);
+            CardDefinition eDeadeyeMarksman = new CardDefinition("deadeye_sniper", "Deadeye Marksman", "Pinpoint Long-Range Mastery", CardRarity.Epic, "+105% Firearm Shot Damage\n• +80% Bullet Velocity\n• -65% Bullet Spread", "", "Combat", true);
             // Deltas are not capped at one: 1.05f stands for "+105%". Legendary values go as high
             // as 1.65f.
-            e1.GunDamageDelta = 1.05f;
-            e1.GunProjSpeedDelta = 0.80f;
+            eDeadeyeMarksman.GunDamageDelta = 1.05f;
+            eDeadeyeMarksman.GunProjSpeedDelta = 0.80f;
             // Spread reduction is stored as a positive value: 0.65f matches "-65% Bullet Spread".
-            e1.GunSpreadDelta = 0.65f;
-            allCards.Add(e1);
+            eDeadeyeMarksman.GunSpreadDelta = 0.65f;
+            allCards.Add(eDeadeyeMarksman);
 
-            CardDefinition e2 = new CardDefinition("viking_berserker", "Viking Berserker", "Fury of the Northern Sea", CardRarity.Epic, "+95% Melee Impact Force\n• +35% Walk & Sprint Speed\n• +30 HP Heal on catch", "", "Combat", true);
-            e2.MeleeForceDelta = 0.95f;
-            e2.MoveSpeedDelta = 0.35f;
-            e2.SprintSpeedDelta = 0.35f;
-            e2.HealOnCatch = 30;
-            allCards.Add(e2);
+            CardDefinition eVikingBerserker = new CardDefinition("viking_berserker", "Viking Berserker", "Fury of the Northern Sea", CardRarity.Epic, "+95% Melee Impact Force\n• +35% Walk & Sprint Speed\n• +30 HP Heal on catch", "", "Combat", true);
+            eVikingBerserker.MeleeForceDelta = 0.95f;
+            eVikingBerserker.MoveSpeedDelta = 0.35f;
+            eVikingBerserker.SprintSpeedDelta = 0.35f;
+            eVikingBerserker.HealOnCatch = 30;
+            allCards.Add(eVikingBerserker);
 
-            CardDefinition e3 = new CardDefinition("berserker_brawler", "Berserker Brawler", "Unstoppable Deck Juggernaut", CardRarity.Epic, "+110% Melee Impact Force\n• +50% Melee Lunge Speed\n• +45 Max Health", "", "Combat", true);
-            e3.MeleeForceDelta = 1.10f;
-            e3.MeleeReturnSpeedDelta = 0.50f;
-            e3.MaxHealthDelta = 45;
-            allCards.Add(e3);
+            CardDefinition eBerserkerBrawler = new CardDefinition("berserker_brawler", "Berserker Brawler", "Unstoppable Deck Juggernaut", CardRarity.Epic, "+110% Melee Impact Force\n• +50% Melee Lunge Speed\n• +45 Max Health", "", "Combat", true);
+            eBerserkerBrawler.MeleeForceDelta = 1.10f;
+            eBerserkerBrawler.MeleeReturnSpeedDelta = 0.50f;
+            eBerserkerBrawler.MaxHealthDelta = 45;
+            allCards.Add(eBerserkerBrawler);
 
-            CardDefinition e4 = new CardDefinition("bulletstorm_overclock", "Bulletstorm Cyclone", "Full-Auto Overdrive", CardRarity.Epic, "+70% Firearm Fire Rate\n• +25% Weapon Sprint Speed\n• +35% Bullet Velocity", "+12% Weapon Recoil", "Combat", true);
-            e4.GunFireRateDelta = 0.70f;
-            e4.WeaponSprintDelta = 0.25f;
-            e4.GunProjSpeedDelta = 0.35f;
+            CardDefinition eBulletstormCyclone = new CardDefinition("bulletstorm_overclock", "Bulletstorm Cyclone", "Full-Auto Overdrive", CardRarity.Epic, "+70% Firearm Fire Rate\n• +25% Weapon Sprint Speed\n• +35% Bullet Velocity", "+12% Weapon Recoil", "Combat", true);
+            eBulletstormCyclone.GunFireRateDelta = 0.70f;
+            eBulletstormCyclone.WeaponSprintDelta = 0.25f;
+            eBulletstormCyclone.GunProjSpeedDelta = 0.35f;
             // Recoil is inverted again: "+12% Weapon Recoil" is stored as -0.12f.
-            e4.GunRecoilDelta = -0.12f;
-            allCards.Add(e4);
+            eBulletstormCyclone.GunRecoilDelta = -0.12f;
+            allCards.Add(eBulletstormCyclone);
 
-            CardDefinition e7 = new CardDefinition("juggernaut_carapace", "Juggernaut Carapace", "Titan Crab Exoshell", CardRarity.Epic, "-35% Damage Taken\n• +75 Max Health", "", "Survival", false);
-            e7.DamageTakenDelta = -0.35f;
-            e7.MaxHealthDelta = 75;
-            allCards.Add(e7);
+            CardDefinition eJuggernautCarapace = new CardDefinition("juggernaut_carapace", "Juggernaut Carapace", "Titan Crab Exoshell", CardRarity.Epic, "-35% Damage Taken\n• +75 Max Health", "", "Survival", false);
+            eJuggernautCarapace.DamageTakenDelta = -0.35f;
+            eJuggernautCarapace.MaxHealthDelta = 75;
+            allCards.Add(eJuggernautCarapace);
 
-            CardDefinition e8 = new CardDefinition("ghost_angler", "Ghost Angler", "Spectral Tide Walker", CardRarity.Epic, "+48% Walk & Sprint Speed\n• +65% Jump Force\n• -22% Damage Taken", "", "Mobility", false);
-            e8.MoveSpeedDelta = 0.48f;
-            e8.SprintSpeedDelta = 0.48f;
-            e8.JumpForceDelta = 0.65f;
-            e8.DamageTakenDelta = -0.22f;
-            allCards.Add(e8);
+            CardDefinition eGhostAngler = new CardDefinition("ghost_angler", "Ghost Angler", "Spectral Tide Walker", CardRarity.Epic, "+48% Walk & Sprint Speed\n• +65% Jump Force\n• -22% Damage Taken", "", "Mobility", false);
+            eGhostAngler.MoveSpeedDelta = 0.48f;
+            eGhostAngler.SprintSpeedDelta = 0.48f;
+            eGhostAngler.JumpForceDelta = 0.65f;
+            eGhostAngler.DamageTakenDelta = -0.22f;
+            allCards.Add(eGhostAngler);
 
-            CardDefinition e9 = new CardDefinition("caffeine_overdrive", "Caffeine Overdrive", "Triple-Shot Sea Espresso", CardRarity.Epic, "+45% Walk & Sprint Speed\n• +50% Reel Speed\n• +40% Fish Bite Rate", "Hunger drains 35% faster", "Mobility", false);
-            e9.MoveSpeedDelta = 0.45f;
-            e9.SprintSpeedDelta = 0.45f;
-            e9.ReelSpeedDelta = 0.50f;
-            e9.BiteRateDelta = 0.40f;
-            e9.HungerDrainDelta = 0.35f;
-            allCards.Add(e9);
+            CardDefinition eCaffeineOverdrive = new CardDefinition("caffeine_overdrive", "Caffeine Overdrive", "Triple-Shot Sea Espresso", CardRarity.Epic, "+45% Walk & Sprint Speed\n• +50% Reel Speed\n• +40% Fish Bite Rate", "Hunger drains 35% faster", "Mobility", false);
+            eCaffeineOverdrive.MoveSpeedDelta = 0.45f;
+            eCaffeineOverdrive.SprintSpeedDelta = 0.45f;
+            eCaffeineOverdrive.ReelSpeedDelta = 0.50f;
+            eCaffeineOverdrive.BiteRateDelta = 0.40f;
+            eCaffeineOverdrive.HungerDrainDelta = 0.35f;
+            allCards.Add(eCaffeineOverdrive);
 
-            CardDefinition e10 = new CardDefinition("colossal_lure", "Colossal Leviathan", "Apex Trophy Rig", CardRarity.Epic, "+85% Fish Trophy Weight & Value\n• +$45 Instant Cash on every catch", "-15% Reel Speed", "Angler", false);
-            e10.FishWeightDelta = 0.85f;
-            e10.GoldOnCatch = 45;
-            e10.ReelSpeedDelta = -0.15f;
-            allCards.Add(e10);
+            CardDefinition eColossalLeviathan = new CardDefinition("colossal_lure", "Colossal Leviathan", "Apex Trophy Rig", CardRarity.Epic, "+85% Fish Trophy Weight & Value\n• +$45 Instant Cash on every catch", "-15% Reel Speed", "Angler", false);
+            eColossalLeviathan.FishWeightDelta = 0.85f;
+            eColossalLeviathan.GoldOnCatch = 45;
+            eColossalLeviathan.ReelSpeedDelta = -0.15f;
+            allCards.Add(eColossalLeviathan);
 
-            CardDefinition e12 = new CardDefinition("dragons_breath_shotgun", "Dragon's Breath", "Incendiary Powder Load", CardRarity.Epic, "SHOOTS BLAZING INCENDIARY FIRE ROUNDS!\n• Ignites enemies for burning fire damage\n• +95% Firearm Damage & +35% Fire Rate", "+15% Bullet Spread", "Combat", true);
-            e12.GunDamageDelta = 0.95f;
-            e12.GunFireRateDelta = 0.35f;
-            e12.GunSpreadDelta = -0.15f;
-            allCards.Add(e12);
+            CardDefinition eDragonsBreath = new CardDefinition("dragons_breath_shotgun", "Dragon's Breath", "Incendiary Powder Load", CardRarity.Epic, "SHOOTS BLAZING INCENDIARY FIRE ROUNDS!\n• Ignites enemies for burning fire damage\n• +95% Firearm Damage & +35% Fire Rate", "+15% Bullet Spread", "Combat", true);
+            eDragonsBreath.GunDamageDelta = 0.95f;
+            eDragonsBreath.GunFireRateDelta = 0.35f;
+            eDragonsBreath.GunSpreadDelta = -0.15f;
+            allCards.Add(eDragonsBreath);
 
-            CardDefinition e13 = new CardDefinition("thunderstrike_hammer", "Thunderstrike Core", "Storm-Forged Warhead", CardRarity.Epic, "+90% Melee Impact Force\n• +45% Melee Hit Radius\n• +45 Max Health", "", "Combat", true);
-            e13.MeleeForceDelta = 0.90f;
-            e13.MeleeHitRadiusDelta = 0.45f;
-            e13.MaxHealthDelta = 45;
-            allCards.Add(e13);
+            CardDefinition eThunderstrikeCore = new CardDefinition("thunderstrike_hammer", "Thunderstrike Core", "Storm-Forged Warhead", CardRarity.Epic, "+90% Melee Impact Force\n• +45% Melee Hit Radius\n• +45 Max Health", "", "Combat", true);
+            eThunderstrikeCore.MeleeForceDelta = 0.90f;
+            eThunderstrikeCore.MeleeHitRadiusDelta = 0.45f;
+            eThunderstrikeCore.MaxHealthDelta = 45;
+            allCards.Add(eThunderstrikeCore);
 
-            CardDefinition e14 = new CardDefinition("poseidons_surge", "Poseidon's Surge", "Tidal Sovereign Blessing", CardRarity.Epic, "+80% Reel Speed\n• +80% Faster Fish Bite Rate\n• +35 HP Heal on every catch", "", "Angler", false);
-            e14.ReelSpeedDelta = 0.80f;
-            e14.BiteRateDelta = 0.80f;
-            e14.HealOnCatch = 35;
-            allCards.Add(e14);
+            CardDefinition ePoseidonsSurge = new CardDefinition("poseidons_surge", "Poseidon's Surge", "Tidal Sovereign Blessing", CardRarity.Epic, "+80% Reel Speed\n• +80% Faster Fish Bite Rate\n• +35 HP Heal on every catch", "", "Angler", false);
+            ePoseidonsSurge.ReelSpeedDelta = 0.80f;
+            ePoseidonsSurge.BiteRateDelta = 0.80f;
+            ePoseidonsSurge.HealOnCatch = 35;
+            allCards.Add(ePoseidonsSurge);
 
-            CardDefinition e15 = new CardDefinition("diamondback_exoskeleton", "Diamondback Exoskeleton", "Crystalline Sea Armor", CardRarity.Epic, "+90 Max Health\n• -35% Damage Taken from all sources", "", "Survival", false);
-            e15.MaxHealthDelta = 90;
-            e15.DamageTakenDelta = -0.35f;
-            allCards.Add(e15);
+            CardDefinition eDiamondbackExoskeleton = new CardDefinition("diamondback_exoskeleton", "Diamondback Exoskeleton", "Crystalline Sea Armor", CardRarity.Epic, "+90 Max Health\n• -35% Damage Taken from all sources", "", "Survival", false);
+            eDiamondbackExoskeleton.MaxHealthDelta = 90;
+            eDiamondbackExoskeleton.DamageTakenDelta = -0.35f;
+            allCards.Add(eDiamondbackExoskeleton);
 
             // Only max health and damage taken are stats here. Keeping items on death and the
             // one-time revive appear only in the text.
-            CardDefinition l0 = new CardDefinition("aegis_soulbound", "Aegis of the Soulbound", "Immortal Angler's Vow", CardRarity.Legendary, "KEEP ALL INVENTORY ITEMS, WEAPONS & RODS ON DEATH!\n• Instant 50% HP Revive (1x per run)\n• +60 Max Health & -20% Damage Taken", "", "Survival", false);
-            l0.MaxHealthDelta = 60;
-            l0.DamageTakenDelta = -0.20f;
-            allCards.Add(l0);
+            CardDefinition lAegisOfTheSoulbound = new CardDefinition("aegis_soulbound", "Aegis of the Soulbound", "Immortal Angler's Vow", CardRarity.Legendary, "KEEP ALL INVENTORY ITEMS, WEAPONS & RODS ON DEATH!\n• Instant 50% HP Revive (1x per run)\n• +60 Max Health & -20% Damage Taken", "", "Survival", false);
+            lAegisOfTheSoulbound.MaxHealthDelta = 60;
+            lAegisOfTheSoulbound.DamageTakenDelta = -0.20f;
+            allCards.Add(lAegisOfTheSoulbound);
 
-            CardDefinition l4 = new CardDefinition("john_wick_pistol", "John Wick: Pistol Expert", "Baba Yaga of the Sea", CardRarity.Legendary, "+140% Firearm Damage & +55% Fire Rate\n• -60% Recoil & -60% Bullet Spread\n• +80% Bullet Velocity & +35% Weapon Sprint\n• +$35 Cash on every catch", "", "Combat", true);
-            l4.GunDamageDelta = 1.40f;
-            l4.GunFireRateDelta = 0.55f;
+            CardDefinition lJohnWickPistolExpert = new CardDefinition("john_wick_pistol", "John Wick: Pistol Expert", "Baba Yaga of the Sea", CardRarity.Legendary, "+140% Firearm Damage & +55% Fire Rate\n• -60% Recoil & -60% Bullet Spread\n• +80% Bullet Velocity & +35% Weapon Sprint\n• +$35 Cash on every catch", "", "Combat", true);
+            lJohnWickPistolExpert.GunDamageDelta = 1.40f;
+            lJohnWickPistolExpert.GunFireRateDelta = 0.55f;
             // Both 0.60f values are reductions, matching "-60% Recoil & -60% Bullet Spread" in the
             // text.
-            l4.GunRecoilDelta = 0.60f;
-            l4.GunSpreadDelta = 0.60f;
-            l4.GunProjSpeedDelta = 0.80f;
-            l4.WeaponSprintDelta = 0.35f;
-            l4.GoldOnCatch = 35;
-            allCards.Add(l4);
+            lJohnWickPistolExpert.GunRecoilDelta = 0.60f;
+            lJohnWickPistolExpert.GunSpreadDelta = 0.60f;
+            lJohnWickPistolExpert.GunProjSpeedDelta = 0.80f;
+            lJohnWickPistolExpert.WeaponSprintDelta = 0.35f;
+            lJohnWickPistolExpert.GoldOnCatch = 35;
+            allCards.Add(lJohnWickPistolExpert);
 
-            CardDefinition l5 = new CardDefinition("abyssal_sovereign", "Abyssal Sovereign", "Crown of the Deep", CardRarity.Legendary, "+120% Reel Speed\n• +130% Instant Fish Bite Rate\n• +60 HP Heal & +$60 Cash on every catch", "", "Angler", false);
-            l5.ReelSpeedDelta = 1.20f;
-            l5.BiteRateDelta = 1.30f;
-            l5.HealOnCatch = 60;
-            l5.GoldOnCatch = 60;
-            allCards.Add(l5);
+            CardDefinition lAbyssalSovereign = new CardDefinition("abyssal_sovereign", "Abyssal Sovereign", "Crown of the Deep", CardRarity.Legendary, "+120% Reel Speed\n• +130% Instant Fish Bite Rate\n• +60 HP Heal & +$60 Cash on every catch", "", "Angler", false);
+            lAbyssalSovereign.ReelSpeedDelta = 1.20f;
+            lAbyssalSovereign.BiteRateDelta = 1.30f;
+            lAbyssalSovereign.HealOnCatch = 60;
+            lAbyssalSovereign.GoldOnCatch = 60;
+            allCards.Add(lAbyssalSovereign);
 
-            CardDefinition l6 = new CardDefinition("trophy_tycoon", "Trophy Tycoon", "Gilded Fleet Mogul", CardRarity.Legendary, "+$120 Instant Cash on EVERY catch\n• +110% Fish Trophy Weight & Value", "", "Economy", false);
-            l6.GoldOnCatch = 120;
-            l6.FishWeightDelta = 1.10f;
-            allCards.Add(l6);
+            CardDefinition lTrophyTycoon = new CardDefinition("trophy_tycoon", "Trophy Tycoon", "Gilded Fleet Mogul", CardRarity.Legendary, "+$120 Instant Cash on EVERY catch\n• +110% Fish Trophy Weight & Value", "", "Economy", false);
+            lTrophyTycoon.GoldOnCatch = 120;
+            lTrophyTycoon.FishWeightDelta = 1.10f;
+            allCards.Add(lTrophyTycoon);
 
-            CardDefinition l7 = new CardDefinition("avatar_of_war", "Avatar of War", "Apex Sea Conqueror", CardRarity.Legendary, "+165% Firearm Damage & +165% Melee Force\n• +110 Max Health & -45% Damage Taken\n• +30% Walk & Sprint Speed", "", "Combat", true);
-            l7.GunDamageDelta = 1.65f;
-            l7.MeleeForceDelta = 1.65f;
-            l7.MaxHealthDelta = 110;
-            l7.DamageTakenDelta = -0.45f;
-            l7.MoveSpeedDelta = 0.30f;
-            l7.SprintSpeedDelta = 0.30f;
-            allCards.Add(l7);
+            CardDefinition lAvatarOfWar = new CardDefinition("avatar_of_war", "Avatar of War", "Apex Sea Conqueror", CardRarity.Legendary, "+165% Firearm Damage & +165% Melee Force\n• +110 Max Health & -45% Damage Taken\n• +30% Walk & Sprint Speed", "", "Combat", true);
+            lAvatarOfWar.GunDamageDelta = 1.65f;
+            lAvatarOfWar.MeleeForceDelta = 1.65f;
+            lAvatarOfWar.MaxHealthDelta = 110;
+            lAvatarOfWar.DamageTakenDelta = -0.45f;
+            lAvatarOfWar.MoveSpeedDelta = 0.30f;
+            lAvatarOfWar.SprintSpeedDelta = 0.30f;
+            allCards.Add(lAvatarOfWar);
 
             // The cards from here on are appended out of rarity order, which the note at the top
             // of the method describes.
