@@ -709,7 +709,7 @@ namespace HowToFishRoguelike
                 : UnityEngine.Mathf.Max(1, isHead ? UnityEngine.Mathf.RoundToInt(dmg * 1.5f) : dmg);
             // HP never goes below 0.
             leviathanHp = UnityEngine.Mathf.Max(0, leviathanHp - appliedDmg);
-            bool killedLevithan = (leviathanHp <= 0);
+            bool killedLeviathan = (leviathanHp <= 0);
 
             if (!fromRemote && IsMultiplayerConnected())
             {
@@ -719,7 +719,7 @@ namespace HowToFishRoguelike
                 // masked to 15 bits. For example, 75 damage, killed, shooter 3 gives 75 | 65536 |
                 // 393216 = 458827. Receivers must unpack with the same masks.
                 int levPayload = (UnityEngine.Mathf.Clamp(appliedDmg, 1, 0xFFFF) & 0xFFFF)
-                               | (killedLevithan ? (1 << 16) : 0)
+                               | (killedLeviathan ? (1 << 16) : 0)
                                | (shooterObjId << 17);
                 // World event 13 carries leviathan damage. Only local hits are sent, so a remote
                 // echo is never rebroadcast.
@@ -730,7 +730,7 @@ namespace HowToFishRoguelike
             {
                 try
                 {
-                    PlayerUI.AddDamageNumber(hitPos + UnityEngine.Vector3.up * 0.4f, appliedDmg, isHead || killedLevithan);
+                    PlayerUI.AddDamageNumber(hitPos + UnityEngine.Vector3.up * 0.4f, appliedDmg, isHead || killedLeviathan);
                 }
                 catch
                 {
