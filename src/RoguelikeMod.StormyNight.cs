@@ -531,16 +531,11 @@ namespace HowToFishRoguelike
                 }
                 foreach (var it in UnityEngine.Object.FindObjectsOfType<Item>()) {
                     if (it == null || it.Holder != null || it.AttachedRod != null || it.BirdHolder != null) continue;
-                    if (it is Bird) {
-                        var bird = it as Bird;
-                        // Among birds only dead ones are washed; a living bird is kept even below
-                        // the flood.
-                        if (!bird.IsDead) continue;
-                    }
                     if (it is Creature) {
-                        var liveCr = it as Creature;
-                        // Living creatures of any kind are kept; only corpses and loose items wash.
-                        if (!liveCr.IsDead) continue;
+                        var creature = it as Creature;
+                        // Among creatures only dead ones are washed; a living bird or fish is kept
+                        // even below the flood.
+                        if (!creature.IsDead) continue;
                     }
                     // Shop stock stays.
                     if (it.GetComponentInParent<Purchasable>() != null) continue;

@@ -127,7 +127,7 @@ namespace HowToFishRoguelike
                     // A crew member can own several colliders, so this set keeps each one to a
                     // single hit per swing.
                     HashSet<PirateCrewMember> alreadyHit = new HashSet<PirateCrewMember>();
-                    bool bossAlreadyHit = false;
+                    bool leviathanHit = false;
                     // Damage has a floor of 20. At TotalMeleeForceDelta -0.5, 35 × 0.5 = 17.5
                     // rounds to 18 and is raised to 20.
                     int baseMeleeDmg = Math.Max(20, (int)Math.Round(35f * (1f + TotalMeleeForceDelta)));
@@ -165,12 +165,12 @@ namespace HowToFishRoguelike
                         // Boss parts have no facing check. The first boss collider within
                         // radiusP + 1.2 calls DamageLeviathan, once per swing.
                         LeviathanBossTarget bossPartCol = cols[i].GetComponentInParent<LeviathanBossTarget>();
-                        if (bossPartCol != null && !bossAlreadyHit)
+                        if (bossPartCol != null && !leviathanHit)
                         {
                             Vector3 hitPt = cols[i].ClosestPoint(originP);
                             if (Vector3.Distance(hitPt, originP) <= radiusP + 1.2f)
                             {
-                                bossAlreadyHit = true;
+                                leviathanHit = true;
                                 DamageLeviathan(baseMeleeDmg, hitPt, bossPartCol.IsHead, false);
                             }
                         }
