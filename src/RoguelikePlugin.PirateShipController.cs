@@ -496,7 +496,8 @@ namespace HowToFishRoguelike
                     BroadcastWorldEventState(7, transform.position, CrewIndex);
                 if (Role == PirateRole.Driver)
                 {
-                    PirateShipController ship = GetComponentInParent<PirateShipController>();
+                    // includeInactive, as this driver was deactivated above.
+                    PirateShipController ship = GetComponentInParent<PirateShipController>(true);
                     // The IsCrashing check makes a second driver death, for example a remote echo,
                     // not restart the crash or repeat the notice.
                     if (ship != null && !ship.IsCrashing)
